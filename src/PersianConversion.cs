@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.UI;
+public class PersianConversion : MonoBehaviour
+{
+	public Text m_textToConvert;
+
+    void Start()
+    {
+		// Converts once at start; later text changes stay as they are.
+		string str = m_textToConvert.text;
+		m_textToConvert.text = System.Collections.Fa.faConvert(str);
+    }
+
+    void Update()
+    {
+        
+    }
+}
