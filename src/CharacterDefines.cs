@@ -41,9 +41,8 @@ public class CharacterDefines
     /// </summary>
     public static void DecodeScore(long rawScore, out int score, out int characterIndex, out HatDefines.HatId hat)
     {
-        // The hat is read from this fixed value, not from rawScore, and 12 is at least 9, so hat
-        // always comes out as NONE whatever was encoded.
-        long hatValue = 12L;
+        // Hat values of 9 and up are not hats and decode as NONE.
+        long hatValue = rawScore & 0xF;
         if ((hatValue >= 9L)) {
             hat = HatDefines.HatId.NONE;
         }else{
@@ -70,9 +69,7 @@ public class CharacterDefines
         // Indexes above 255 wrap; 256 packs as 0 and decodes as the wrong character.
         characterIndex &= 0xFF /* ((1 << CHARACTER_BITS) - 1) */;
         int hatBits = ((int)hat) & 0xF /* ((1 << HAT_BITS) - 1)*/;
-        // The shift is done on an int before widening to long, so scores at or above 2^19 (524288)
-        // overflow into the sign bit and come back wrong.
-        return ((score << (CHARACTER_BITS + HAT_BITS))
+        return (((long)score << (CHARACTER_BITS + HAT_BITS))
                     | (characterIndex << HAT_BITS)
                     | hatBits);
     }

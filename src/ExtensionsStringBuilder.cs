@@ -303,7 +303,7 @@ static public class ExtensionsStringBuilder
             }
             catch (Exception e)
             {
-                Debug.LogError("String SafeFormat Error: " + e.InnerException);
+                Debug.LogError("String SafeFormat Error: " + e);
             }
         }
         else
