@@ -16,6 +16,7 @@ namespace UnityEngine
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+        static readonly List<Action> s_posted = new List<Action>();
         static float s_fixedAccumulator;
         static bool s_quitRequested;
 
@@ -40,6 +41,7 @@ namespace UnityEngine
             s_live.Clear();
             s_coroutines.Clear();
             s_destroyQueue.Clear();
+            s_posted.Clear();
             s_fixedAccumulator = 0f;
             s_quitRequested = false;
             HasQuit = false;
@@ -483,6 +485,7 @@ namespace UnityEngine
             }
 
             Call("Update");
+            RunPosted();
             RunCoroutines();
             Call("LateUpdate");
 
@@ -516,6 +519,29 @@ namespace UnityEngine
                 Broadcast("OnApplicationQuit");
                 PlayerPrefs.Save();
                 HasQuit = true;
+            }
+        }
+
+        /// <summary>Runs an action on the next frame, after Update: how stand-ins for servers and SDKs call back.</summary>
+        public static void Post(Action action)
+        {
+            s_posted.Add(action);
+        }
+
+        static void RunPosted()
+        {
+            Action[] due = s_posted.ToArray();
+            s_posted.Clear();
+            foreach (Action action in due)
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
         }
 
