@@ -3,6 +3,7 @@ using PlayFab;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -1144,7 +1145,7 @@ public class BackendManager {
 	{
 		if (Game.GDPRManager.IsUserInEU())
 		{
-			if (Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.DECLINED || Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.UNASKED)
+			if (Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.DECLINED || Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.UNREQUESTED)
 			{
 				return false;
 			}
@@ -1269,7 +1270,7 @@ public class BackendManager {
 
 	internal bool IsTimeForAgeConsentPrompt()
 	{
-		if (!Game.UI.Dialog.IsShowingDialog() && HasPassedNoLoginPeriod() && Game.GDPRManager.IsUserInEU() && Game.GDPRManager.GetConsentAge() == GDPRManager.ConsentAge.UNSET)
+		if (!Game.UI.Dialog.IsShowingDialog() && HasPassedNoLoginPeriod() && Game.GDPRManager.IsUserInEU() && Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.UNREQUESTED)
 		{
 			//We withold this prompt until at least after round 3
 			return Game.Stats.GetStatPersistent("sessions") > 3;
@@ -1297,7 +1298,7 @@ public class BackendManager {
 			{
 				if (Game.GDPRManager.IsUserInEU())
 				{
-					if (Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.DECLINED || Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.UNASKED)
+					if (Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.DECLINED || Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.UNREQUESTED)
 					{
 						//## Refuser - prompt
 						Game.UI.Dialog.ShowDialogOk("GAME/SORRY", "GAME/GDPR_SERVER_PROMPT_RESTORE", null, UIDialog.LocaliseFlags.ALL, UIResourceTextures.GetKongSprite(UIResourceTextures.KongSprites.stickerMonkeyHurt));

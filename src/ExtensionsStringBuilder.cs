@@ -290,7 +290,7 @@ static public class ExtensionsStringBuilder
 
 
     // Can be used to safeformat strings on strings from external non-authoritative sources.
-    public static string SafeFormat(string format, params object[] args)
+    public static string SafeFormat(this string format, params object[] args)
     {
         // On a format error the format string comes back unformatted and the error is logged.
         String safeString = format;

@@ -247,7 +247,7 @@ public static class NativeUtils
             case UIDialog.ButtonPressed.BUTTON_1:
                 {
                     ratedUs = DialogResult.DECLINED;
-                    Game.UI.Dialog.ShowDialog(Game.Instance.RateUsStrings.negativeTitle, Game.Instance.RateUsStrings.message_nagative, OnRatePopUpNegative, "GAME/RATE_GAME_FEEDBACK_BUTTON", "GAME/BACK", flags: UIDialog.LocaliseFlags.ALL, sprite: UIResourceTextures.GetKongSprite(UIResourceTextures.KongSprites.stickerPandaCry));
+                    Game.UI.Dialog.ShowDialog(Game.Instance.RateUsStrings.negativeTitle, Game.Instance.RateUsStrings.message_nagative, OnRatePopUpNegative, "GAME/RATE_GAME_FEEDBACK_BUTTON", "GAME/BACK", null, localise: UIDialog.LocaliseFlags.ALL, dialogSprite: UIResourceTextures.GetKongSprite(UIResourceTextures.KongSprites.stickerPandaCry));
                     break;
                 }
 
@@ -282,7 +282,7 @@ public static class NativeUtils
     /// </summary>
     public static void ShowRateAppDialog(RateMeSettings strings)
     {
-        Game.UI.Dialog.ShowDialog(strings.title, strings.message, OnRatePopUpClose, strings.buttonOk.ToUpper(), strings.buttonNo.ToUpper(), strings.buttonLater.ToUpper(), flags: UIDialog.LocaliseFlags.ALL, sprite: UIResourceTextures.GetKongSprite(UIResourceTextures.KongSprites.stickerMonkeyFriendly));
+        Game.UI.Dialog.ShowDialog(strings.title, strings.message, OnRatePopUpClose, strings.buttonOk.ToUpper(), strings.buttonNo.ToUpper(), strings.buttonLater.ToUpper(), localise: UIDialog.LocaliseFlags.ALL, dialogSprite: UIResourceTextures.GetKongSprite(UIResourceTextures.KongSprites.stickerMonkeyFriendly));
     }
 
     /// <summary>

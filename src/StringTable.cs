@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 
 public static class StringTable
 {

@@ -134,7 +134,7 @@ public static class TeltaVanAnalytics
 
 	/// <summary>
 	/// Consent is checked again on every event, so an EU user who withdraws consent stops reporting
-	/// without the object being unloaded. NOT_SET counts as refusal.
+	/// without the object being unloaded. UNREQUESTED counts as refusal.
 	/// </summary>
 	static bool IsAnalyticsDisabled()
 	{
@@ -144,7 +144,7 @@ public static class TeltaVanAnalytics
 		if ( Game.GDPRManager.IsUserInEU() )
 		{
 			if ( Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.DECLINED
-				|| Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.NOT_SET )
+				|| Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.UNREQUESTED )
 			{
 				return true;
 			}

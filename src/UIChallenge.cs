@@ -153,7 +153,7 @@ public class UIChallenge : UIScreen
         {
             // EU users under 16 or of unknown consent age are kept behind the darkness with player
             // grabbing still allowed.
-            if (Game.GDPRManager.IsUserInEU() && (Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.BELOW_16 || Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.UNKNOWN))
+            if (Game.GDPRManager.IsUserInEU() && (Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.BELOW_16 || Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.UNREQUESTED))
             {
                 TurnOnDarkness(true);//Means block them
             }

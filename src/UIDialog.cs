@@ -215,6 +215,11 @@ public class UIDialog : MonoBehaviour
 	}
 
 
+	public void ShowDialog(string title, string body, System.Action<ButtonPressed> action, string button0, string button1 = null, LocaliseFlags localize = LocaliseFlags.ALL, Sprite giftSprite = null, Texture2D topImage = null)
+	{
+		ShowDialog(title, body, action, button0, button1, null, localize, false, giftSprite, topImage);
+	}
+
 	/// <summary>
 	/// Show a special dialog for the star fish promo
 	/// </summary>

@@ -46,7 +46,7 @@ public class UIGDPRConsentOptionsScreen : UIScreen
 	{
 		// Unset age and under-16 both show only the age prompt; the consent toggles need an
 		// above-16 answer.
-		if (Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.NOT_SET || Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.BELOW_16)
+		if (Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.UNREQUESTED || Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.BELOW_16)
 		{
 			m_ageConsentObject.SetActive(true);
 			m_serverGameObject.SetActive(false);

@@ -6,7 +6,7 @@ using System.Text;
 using System;
 using UnityEngine.UI;
 using UnityEngine.SocialPlatforms;
-using GameServices;
+using static GameServices;
 #if UNITY_IOS
 using UnityEngine.SocialPlatforms.GameCenter;
 #endif
@@ -110,12 +110,12 @@ public class UILeaderboard : MonoBehaviour
             // If the user is in the EU and hasn't consented to play the Daily challenge, show the consent screen.
             ToAgeConsentDeclined();
         }
-        else if (Game.GDPRManager.IsUserInEU() && Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.UNSET)
+        else if (Game.GDPRManager.IsUserInEU() && Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.UNREQUESTED)
         {
             // If the user is in the EU and they haven't seen the screen yet, show them the consent screen.
             ToAgeConsentUnrequested();
         }
-        else if (Game.GDPRManager.IsUserInEU() && (Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.DECLINED || Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.UNSET))
+        else if (Game.GDPRManager.IsUserInEU() && (Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.DECLINED || Game.GDPRManager.GetServerConnectState() == GDPRManager.ServerConnectState.UNREQUESTED))
         {
             ToServerConnectDeclined();
         }
@@ -300,7 +300,7 @@ public class UILeaderboard : MonoBehaviour
         DailyChallengeManager.DailyChallengeStats stats = Game.DailyChallengeManager.GetCurrentChallengeStats();
         if (stats.NotNull())
         {
-            worldScore = CharacterDefines.EncodeScore(Game.DailyChallengeManager.GetCurrentWorldScore());
+            worldScore = CharacterDefines.EncodeScore(Game.DailyChallengeManager.GetCurrentWorldScore(), 0, HatDefines.HatId.NONE);
             if (worldScore <= 0)
             {
                 worldScore = -1;
@@ -649,7 +649,7 @@ public class UILeaderboard : MonoBehaviour
     {
         if (gameObject.activeInHierarchy)
         {
-            if (result == BackendManager.FacebookLoginResult.CONNECTED)
+            if (result == BackendManager.FacebookLoginResult.SUCCESS)
             {
                 if (m_friendScores == null && Game.DailyChallengeManager.IsModeReady())
                 {

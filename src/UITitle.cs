@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using ProtoAPIDefines;
 using System;
-using NewsClient.NewsUpdate;
 using P31RestKit;
 
 // this is hooked up to all buttons and the static stuff on the menu screen
@@ -1126,7 +1125,7 @@ public class UITitle : UIScreen
 
 	private void ShowAgeConsentScreen()
 	{
-		Game.UI.Dialog.ShowFeatureConsentScreen("GAME/GDPR_CONFIRM_AGE", giftSprite: UIResourceTextures.GetKongSprite(UIResourceTextures.KongSprites.stickerMonkeyFriendly));
+		Game.UI.Dialog.ShowFeatureConsentScreen("GAME/GDPR_CONFIRM_AGE", null, null, null, null, dialogSprite: UIResourceTextures.GetKongSprite(UIResourceTextures.KongSprites.stickerMonkeyFriendly));
 	}
 
 	private void OnThemeBundlePromptDialog(UIDialog.ButtonPressed button)
