@@ -44,7 +44,7 @@ public class EntityManager : MonoBehaviour
         public string m_id;
         public bool m_isStartNode;
         public bool m_lightOn = true;
-        public float m_catchRadius = 1f;
+        public float m_catchRadius = 2f;
 
         public NodeContent()
         {

@@ -318,9 +318,8 @@ public class GameStateNormalGame : GameStateBase
     private void FrenzyEventRespawn(CharacterBase chara)
     {
         chara.DespawnPlayer();
-        // This reads the Seconds component of the remaining time, not the total. No revive happens
-        // when 2 or fewer seconds remain, and the despawned player is left in place.
-        if (Game.LiveEvents.GetTimeTillFrenzyEnds().Seconds > 2f)
+        // No revive happens when 2 or fewer seconds remain, and the despawned player is left in place.
+        if (Game.LiveEvents.GetTimeTillFrenzyEnds().TotalSeconds > 2f)
         {
             DoRevive();
             Sound.Play("uiRevive", 1f, null, 0f, null, false, false);

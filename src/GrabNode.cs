@@ -29,7 +29,7 @@ public class GrabNode : EntityTemplated<GrabNodeTemplate>
 
     internal float CatchRadius
     {
-        get { return Template != null ? Template.m_catchRadius : 1f; }
+        get { return Template != null ? Template.m_catchRadius : 2f; }
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ public class GrabNodeTemplate : EntityTemplateBase
 {
     public bool m_isStartNode;
     public bool m_lightOn = true;
-    public float m_catchRadius = 1f;
+    public float m_catchRadius = 2f;
 
     internal void Setup(string id, bool isStartNode, bool lightOn, float catchRadius)
     {
