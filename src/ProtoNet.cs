@@ -124,14 +124,13 @@ public class ProtoNet : GameServices
 				ProtoNetLeaderboard outLeaderboard = (ProtoNetLeaderboard)GetRequestingLeaderboard();
 						
 				// something went wrong
-				if(current.GetErrors() != null && outLeaderboard.NotNull())
+				if(current.GetErrors() != null)
 				{
 					if(m_settings.m_debugMode)
 						Debug.Log("ProtoNet: Got Errors:" + current.GetErrors());
 					
-					// When the requesting leaderboard is null, an errored request falls through to
-					// the parse branch below.
-					outLeaderboard.SetLoadState(LeaderboardBase.LoadResult.FAILED, false);
+					if(outLeaderboard.NotNull())
+						outLeaderboard.SetLoadState(LeaderboardBase.LoadResult.FAILED, false);
 				}
 				else
 				{

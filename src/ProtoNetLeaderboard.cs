@@ -21,9 +21,7 @@ public class ProtoNetLeaderboard : GameServices.LeaderboardInternal
 	{
 		if(m_lastScoresGot != null && m_lastScoresGot.list != null && m_lastScoresGot.list.Count > 0)
 		{
-			// The upper bound passed is the row count, one past the last row, so the highest index
-			// accessed depends on how Clamp handles its bounds.
-			index = index.Clamp(0, GetNumRowsInternal());
+			index = index.Clamp(0, GetNumRowsInternal() - 1);
 			
 			JSONObjectTorlavan row = m_lastScoresGot.list[index];
 			// Ranks are 1-based here, but the error row below passes the raw index. The name is
