@@ -152,6 +152,11 @@ public static class Program
                 button.onClick.Invoke();
                 return;
             }
+            if (field != null && arg != null && field.GetValue(component) is Slider slider)
+            {
+                slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
+                return;
+            }
         }
         MethodInfo method = type.GetMethods(ALL).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == (arg == null ? 0 : 1))
             ?? type.GetMethods(ALL).FirstOrDefault(m => m.Name == member);

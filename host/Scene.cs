@@ -29,7 +29,25 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
+        SetGameServicesSheet();
         return Object.Instantiate(prefab);
+    }
+
+    /// <summary>The title's game-services screen in the ui prefab is the sheet UIGameServices.</summary>
+    static void SetGameServicesSheet()
+    {
+        UITitle title = (UITitle)Get(Resources.Load<UI>("ui"), "m_title");
+        UIScreen screen = (UIScreen)Get(title, "m_gameServicesScreen");
+        if (screen is UIGameServices)
+        {
+            return;
+        }
+        UIGameServices sheet = Prefabs.Build<UIGameServices>(screen.name);
+        ((RectTransform)Get(sheet, "m_darkness")).gameObject.AddComponent<UnityEngine.UI.Image>();
+        sheet.transform.SetParent(screen.transform.parent, false);
+        sheet.gameObject.SetActive(screen.gameObject.activeSelf);
+        Object.DestroyImmediate(screen.gameObject);
+        Set(title, "m_gameServicesScreen", sheet);
     }
 
     static StoreSettings.StoreItem Product(string productId, bool consumable, float basePrice)

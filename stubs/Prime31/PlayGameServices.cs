@@ -1,4 +1,4 @@
-// Stand-in for Prime31's Google Play Games plug-in (PlayGameServices): plain stand-in keeping sign-in, best scores, achievements and event counts for the run.
+// Stand-in for Prime31's Google Play Games plug-in (PlayGameServices): plain stand-in keeping sign-in, best scores, achievements and event counts for the device (the data folder).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,7 +21,9 @@ namespace Prime31
         const string NETWORK_ERROR = "CGSStatus(statusCode=NETWORK_ERROR,serviceErrorCode:7,serviceErrorResolution:null,activityResultCode:0,isSuccess:false)";
         const string NOT_SIGNED_IN = "SIGN_IN_REQUIRED";
 
+        static string s_device;
         static bool s_signedIn;
+        static readonly List<GPGScore> s_otherScores = new List<GPGScore>();
         static readonly Dictionary<string, long> s_bestScores = new Dictionary<string, long>();
         static readonly List<string> s_achievements = new List<string>();
         static readonly Dictionary<string, int> s_eventCounts = new Dictionary<string, int>();
@@ -34,32 +36,64 @@ namespace Prime31
         /// <summary>The steps added per event id.</summary>
         public static IReadOnlyDictionary<string, int> EventCounts { get; } = new ReadOnlyDictionary<string, int>(s_eventCounts);
 
+        /// <summary>Another player's score on a board, as the service would list it among the player's circle; only a test's own call.</summary>
+        public static void TestAddScore(string leaderboardId, string playerId, string displayName, long score)
+        {
+            Device();
+            s_otherScores.Add(new GPGScore { playerId = playerId, displayName = displayName, value = score, leaderboardId = leaderboardId });
+        }
+
         public static void authenticate()
         {
-            SignIn();
+            SignIn("authenticate");
         }
 
         public static void attemptSilentAuthentication()
         {
-            SignIn();
+            SignIn("attemptSilentAuthentication");
         }
 
-        static void SignIn()
+        // A data folder stands for a device: another folder starts signed out with nothing kept.
+        static void Device()
         {
-            if (Application.internetReachability == NetworkReachability.NotReachable)
+            if (s_device != Application.persistentDataPath)
             {
-                EngineLoop.Post(() => GPGManager.RaiseAuthenticationFailed(NETWORK_ERROR));
+                s_device = Application.persistentDataPath;
+                s_signedIn = false;
+                s_bestScores.Clear();
+                s_achievements.Clear();
+                s_eventCounts.Clear();
+                s_otherScores.Clear();
+            }
+        }
+
+        // PLAY_GAMES_SIGN_IN_ERROR names the failure the Games client reports instead of signing in (e.g. SIGN_IN_REQUIRED).
+        static void SignIn(string call)
+        {
+            Device();
+            Debug.Log("PlayGameServices." + call);
+            string error = Environment.GetEnvironmentVariable("PLAY_GAMES_SIGN_IN_ERROR");
+            if (Application.internetReachability == NetworkReachability.NotReachable || !string.IsNullOrEmpty(error))
+            {
+                string reported = Application.internetReachability == NetworkReachability.NotReachable ? NETWORK_ERROR : error;
+                EngineLoop.Post(() =>
+                {
+                    Debug.Log("PlayGameServices: sign-in failed " + reported);
+                    GPGManager.RaiseAuthenticationFailed(reported);
+                });
                 return;
             }
             EngineLoop.Post(() =>
             {
                 s_signedIn = true;
+                Debug.Log("PlayGameServices: signed in " + LOCAL_PLAYER_ID);
                 GPGManager.RaiseAuthenticationSucceeded(LOCAL_PLAYER_ID);
             });
         }
 
         public static bool isSignedIn()
         {
+            Device();
             return s_signedIn;
         }
 
@@ -87,6 +121,7 @@ namespace Prime31
             {
                 s_bestScores[leaderboardId] = score;
             }
+            Debug.Log("PlayGameServices.submitScore " + leaderboardId + " " + score + (newBest ? " (best)" : ""));
             Dictionary<string, object> report = new Dictionary<string, object>
             {
                 { "leaderboardId", leaderboardId },
@@ -97,7 +132,7 @@ namespace Prime31
             EngineLoop.Post(() => GPGManager.RaiseSubmitScoreSucceeded(leaderboardId, report));
         }
 
-        // Only the local player has a score here, and it was made this run, so every time scope holds the same single row.
+        // The scores kept are recent, so every time scope holds the same rows: the local player's best and the others', highest first.
         public static void loadScoresForLeaderboard(string leaderboardId, GPGLeaderboardTimeScope timeScope, bool isSocial, bool personalWindow)
         {
             if (!s_signedIn)
@@ -109,8 +144,23 @@ namespace Prime31
             long best;
             if (s_bestScores.TryGetValue(leaderboardId, out best))
             {
-                scores.Add(new GPGScore { playerId = LOCAL_PLAYER_ID, displayName = LOCAL_PLAYER_NAME, value = best, rank = 1, leaderboardId = leaderboardId });
+                scores.Add(new GPGScore { playerId = LOCAL_PLAYER_ID, displayName = LOCAL_PLAYER_NAME, value = best, leaderboardId = leaderboardId });
             }
+            foreach (GPGScore other in s_otherScores)
+            {
+                if (other.leaderboardId == leaderboardId)
+                {
+                    scores.Add(new GPGScore { playerId = other.playerId, displayName = other.displayName, value = other.value, leaderboardId = leaderboardId });
+                }
+            }
+            scores.Sort((a, b) => b.value.CompareTo(a.value));
+            List<string> listed = new List<string>();
+            for (int i = 0; i < scores.Count; i++)
+            {
+                scores[i].rank = i + 1;
+                listed.Add(scores[i].rank + ". " + scores[i].displayName + " " + scores[i].value);
+            }
+            Debug.Log("PlayGameServices.loadScoresForLeaderboard " + leaderboardId + " " + timeScope + ": " + string.Join(", ", listed));
             EngineLoop.Post(() => GPGManager.RaiseLoadScoresSucceeded(scores));
         }
 
@@ -135,6 +185,7 @@ namespace Prime31
                 int count;
                 s_eventCounts.TryGetValue(eventId, out count);
                 s_eventCounts[eventId] = count + steps;
+                Debug.Log("PlayGameServices.incrementEvent " + eventId + " " + steps);
             }
         }
 
