@@ -65,6 +65,7 @@ public class GDPRManager : MonoBehaviour
             }
 
             TeltaVanAnalytics.Init ();
+            TeltaVanAnalytics.PostInit ();
         }
         else if(state == ServerConnectState.DECLINED)
         {
