@@ -29,6 +29,17 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
+        // The dialog's consent screens start hidden and carry the prompt buttons' handlers.
+        UIDialog dialog = (UIDialog)Get(Resources.Load<UI>("ui"), "m_dialog");
+        foreach (string screen in new[] { "m_featureConsentScreen", "m_advertisingConsentScreen" })
+        {
+            GameObject consent = (GameObject)Get(dialog, screen);
+            consent.SetActive(false);
+            if (consent.GetComponent<UIGDPRConsentPrompts>() == null)
+            {
+                consent.AddComponent<UIGDPRConsentPrompts>();
+            }
+        }
         return Object.Instantiate(prefab);
     }
 
