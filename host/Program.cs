@@ -125,8 +125,9 @@ public static class Program
     }
 
     /// <summary>
-    /// On the active component of the type, fires the onClick of its Button field, or else calls its
-    /// handler method with the argument, as the button a prefab wires to it would.
+    /// On the active component of the type, fires the onClick of its Button field, sets its Slider
+    /// field to the argument, or else calls its handler method with the argument, as the button a
+    /// prefab wires to it would.
     /// </summary>
     public static void Press(string target, string arg)
     {
@@ -150,6 +151,11 @@ public static class Program
             if (field != null && field.GetValue(component) is Button button)
             {
                 button.onClick.Invoke();
+                return;
+            }
+            if (field != null && arg != null && field.GetValue(component) is Slider slider)
+            {
+                slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
                 return;
             }
         }
