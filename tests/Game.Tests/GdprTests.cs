@@ -11,14 +11,12 @@ public class GdprTests : EngineTest
     const string ANALYTICS_STARTED = "Analytics : Initialising the GameAnalytics SDK";
     const string RUN_EVENT = "GameAnalytics: Progression Start normalMode";
 
-    readonly string m_serverDir;
-
     public GdprTests()
     {
-        m_serverDir = Path.Combine(DataDir, "server");
-        Directory.CreateDirectory(m_serverDir);
-        File.WriteAllText(Path.Combine(m_serverDir, "fetch.json"), "{\"news\":{\"seq\":1,\"local\":[{\"lang\":\"en\",\"txt\":\"Fresh news\",\"url\":\"\"}]}}");
-        Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", LocalServer.Start(m_serverDir));
+        string serverDir = Path.Combine(DataDir, "server");
+        Directory.CreateDirectory(serverDir);
+        File.WriteAllText(Path.Combine(serverDir, "fetch.json"), "{\"news\":{\"seq\":1,\"local\":[{\"lang\":\"en\",\"txt\":\"Fresh news\",\"url\":\"\"}]}}");
+        Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", LocalServer.Start(serverDir));
     }
 
     public override void Dispose()
@@ -45,7 +43,7 @@ public class GdprTests : EngineTest
         File.WriteAllText(catalog, "{\"priceCurrencyCode\":\"" + currency + "\",\"products\":[{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\",\"price\":\"0.99\",\"priceAmountMicros\":990000}]}");
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", catalog);
         PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\",\"dean\",\"matt\",\"starfish\"]}");
-        PlayerPrefs.SetString("STATS", "{\"sessions\":4}");
+        PlayerPrefs.SetString("STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":4}");
         PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"firstStartup\"]}");
         if (currency == "EUR")
         {
