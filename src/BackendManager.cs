@@ -1607,10 +1607,6 @@ public class BackendManager {
 			var record = Game.Backend.GetCloudscriptFunctionParams();
 			request.FunctionParameter = new { language = record.language, sku = record.sku, staging = record.staging, version = record.version, purchaseTier = tier };
 
-			// This sets the title-data busy flag, but neither callback clears it, so
-			// FetchTitleData and TriggerTitleDataRefresh stay blocked after a purchase tier
-			// report.
-			m_fetchingTitleData = true;
 			// Fire-and-forget report; errors are only recorded as the last error code.
 			PlayFabClientAPI.ExecuteCloudScript(request, OnReportPurchaseTier, OnApiCallError);
 		}
