@@ -46,9 +46,19 @@ namespace UnityEngine
             {
                 return null;
             }
-            object obj = Activator.CreateInstance(type, true);
+            object obj = Create(type);
             FromJsonOverwrite(json, obj);
             return obj;
+        }
+
+        // As Unity does, a type without a parameterless constructor is made without running one.
+        static object Create(Type type)
+        {
+            if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            {
+                return Activator.CreateInstance(type, true);
+            }
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
@@ -217,7 +227,7 @@ namespace UnityEngine
                         {
                             return false;
                         }
-                        object obj = existing ?? Activator.CreateInstance(t, true);
+                        object obj = existing ?? Create(t);
                         ReadFields(e, obj, depth + 1);
                         result = obj;
                         return true;
