@@ -1,10 +1,12 @@
 using System;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
 /// Cloud save of the backend account records. No cloud save service exists on this device, so the
 /// records handed over are kept in memory for the run: SetCloudAccounts queues them,
-/// SaveIfNeccessary commits them, and Init hands the committed ones back as a load would.
+/// SaveIfNeccessary commits them, and Init hands the committed ones back as a load would. The setting
+/// PLAYER_CLOUD_SAVE names a file that keeps them between runs and devices, as the player's cloud save.
 /// </summary>
 public static class GoogleSaveManager
 {
@@ -17,6 +19,11 @@ public static class GoogleSaveManager
     {
         // Listeners of an earlier game start would otherwise hear this start's load too.
         OnCloudAccountsLoaded = null;
+        string file = Environment.GetEnvironmentVariable("PLAYER_CLOUD_SAVE");
+        if (file.NotNullOrEmpty() && File.Exists(file))
+        {
+            s_savedRecords = File.ReadAllText(file);
+        }
         if (s_savedRecords.NotNullOrEmpty())
         {
             string saved = s_savedRecords;
@@ -40,6 +47,11 @@ public static class GoogleSaveManager
         if (s_pendingRecords.NotNullOrEmpty() && s_pendingRecords != s_savedRecords)
         {
             s_savedRecords = s_pendingRecords;
+            string file = Environment.GetEnvironmentVariable("PLAYER_CLOUD_SAVE");
+            if (file.NotNullOrEmpty())
+            {
+                File.WriteAllText(file, s_savedRecords);
+            }
             Debug.Log("GoogleSaveManager: account records saved");
         }
         s_pendingRecords = null;
