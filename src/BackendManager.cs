@@ -342,9 +342,8 @@ public class BackendManager {
 			{
 				ShouldShowStarfishKong = false;
 			}
+			Game.LiveOps.UpdateData(paramsJSON.GetField(KEY_LIVEOPS));
 		}
-		// This runs outside the null check, so a null paramsJSON throws here.
-		Game.LiveOps.UpdateData(paramsJSON.GetField(KEY_LIVEOPS));
 	}
 
 
@@ -1132,11 +1131,11 @@ public class BackendManager {
 			if (DoRestore())
 			{
 				// The prompt flag is set only when a dialog was actually shown. A restore blocked
-				// by GDPR state, or no valid record, returns true from TriggerAutomaticRestore but
-				// leaves the flag unset, so the offer can come back later.
+				// by GDPR state, or no valid record, leaves the flag unset, so the offer can come
+				// back later.
 				Game.Save.SetIntValue(GameSave.KeyInt.HAS_HAD_RESTORE_PROMPT, 1);
+				return true;
 			}
-			return true;
 		}
 		return false;
 	}
