@@ -24,6 +24,7 @@ public class AccountTests : EngineTest
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", null);
         Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", null);
         Environment.SetEnvironmentVariable("PLAYER_OFFLINE", null);
+        Environment.SetEnvironmentVariable("PLAYFAB_STATE_FILE", null);
         // The cloud save and the title's flags outlive a game start; later tests start on a new device.
         GoogleSaveManager.SetCloudAccounts(new CloudAccountRecords());
         GoogleSaveManager.SaveIfNeccessary();
@@ -126,6 +127,35 @@ public class AccountTests : EngineTest
         EngineLoop.Run(12f);
         Assert.Contains("\"cn\": 30", File.ReadAllText(Path.Combine(DataDir, "playfab-server.json")));
         Assert.Contains("\"serverBal\":30,\"localBal\":0,\"syncBal\":0", Game.Save.GetStringValue("cn"));
+    }
+
+    [Fact]
+    public void ANewDeviceRestoresTheAccountFromTheCloudRecords()
+    {
+        string server = Path.Combine(DataDir, "server.json");
+        Environment.SetEnvironmentVariable("PLAYFAB_STATE_FILE", server);
+        StartAndConsent();
+        string first = Game.Backend.UserId;
+        Game.Inventory.AddCoins(40, ServerCurrency.TRANSACTION_SOURCE_GIFT);
+        EngineLoop.Run(11f);
+        GoogleSaveManager.SaveIfNeccessary();
+        Program.Run("quit");
+        EngineLoop.Reset();
+
+        Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", Path.Combine(DataDir, "second-device"));
+        StartAndConsent();
+        string second = Game.Backend.UserId;
+        Assert.NotEqual(first, second);
+        Assert.Equal(0, Game.Inventory.TotalCoins);
+
+        Program.Run("press UIGDPRConsentOptionsScreen.OnClickedBack");
+        Program.Run("press UIOptions.OnRestoreAccountsButton");
+        Assert.True(Game.UI.Dialog.IsShowingDialog());
+        Program.Run("press UIDialog.button0");
+        EngineLoop.Run(1f);
+        Assert.Equal(first, Game.Backend.UserId);
+        Assert.Equal(40, Game.Inventory.TotalCoins);
+        Assert.Contains(second, Game.Save.GetStringValue(GameSave.KeyString.ACCOUNTS));
     }
 
     [Fact]
