@@ -137,6 +137,8 @@ public class AccountTests : EngineTest
         StartAndConsent();
         string first = Game.Backend.UserId;
         Game.Inventory.AddCoins(40, ServerCurrency.TRANSACTION_SOURCE_GIFT);
+        Game.Inventory.GrantItem("earth");
+        Game.Backend.ReportLuckySling(7);
         EngineLoop.Run(11f);
         GoogleSaveManager.SaveIfNeccessary();
         Program.Run("quit");
@@ -147,6 +149,7 @@ public class AccountTests : EngineTest
         string second = Game.Backend.UserId;
         Assert.NotEqual(first, second);
         Assert.Equal(0, Game.Inventory.TotalCoins);
+        Assert.False(Game.Inventory.IsCharacterUnlocked("earth", true));
 
         Program.Run("press UIGDPRConsentOptionsScreen.OnClickedBack");
         Program.Run("press UIOptions.OnRestoreAccountsButton");
@@ -155,6 +158,8 @@ public class AccountTests : EngineTest
         EngineLoop.Run(1f);
         Assert.Equal(first, Game.Backend.UserId);
         Assert.Equal(40, Game.Inventory.TotalCoins);
+        Assert.True(Game.Inventory.IsCharacterUnlocked("earth", true));
+        Assert.Equal(7, (int)Game.Stats.GetStatPersistent("luckySessions"));
         Assert.Contains(second, Game.Save.GetStringValue(GameSave.KeyString.ACCOUNTS));
     }
 
