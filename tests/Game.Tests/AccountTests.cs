@@ -14,7 +14,7 @@ public class AccountTests : EngineTest
         m_titleData = Path.Combine(DataDir, "title.json");
         Directory.CreateDirectory(DataDir);
         File.WriteAllText(catalog, "{\"priceCurrencyCode\":\"EUR\",\"products\":[{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\",\"price\":\"0,99 €\"}]}");
-        WriteTitleData("first news", 120);
+        WriteTitleData("first news");
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", catalog);
         Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", m_titleData);
     }
@@ -32,12 +32,12 @@ public class AccountTests : EngineTest
         base.Dispose();
     }
 
-    void WriteTitleData(string news, int rewardedInterval)
+    void WriteTitleData(string news)
     {
         File.WriteAllText(m_titleData, "{\"news\":{\"seq\":" + (++m_newsSeq) + ",\"local\":[{\"lang\":\"en\",\"txt\":\"" + news + "\",\"url\":\"\"}]},"
             + "\"dailyChallenge\":{\"id\":\"dc-1\",\"name\":\"One\",\"start\":1700000000000,\"end\":4102444800000,\"version\":1},"
             + "\"dailyChallengeNext\":{\"id\":\"dc-2\",\"name\":\"Two\",\"start\":4102444800000,\"end\":4102531200000,\"version\":1},"
-            + "\"gameParams\":{\"ads.int.rewarded\":" + rewardedInterval + ",\"kong.starfish.available\":1,\"kong.starfish.minversion\":1,\"liveOps\":{\"boost\":2}}}");
+            + "\"gameParams\":{\"ads.int.rewarded\":120,\"kong.starfish.available\":1,\"kong.starfish.minversion\":1,\"liveOps\":{\"boost\":2}}}");
     }
 
     static string News()
@@ -81,7 +81,7 @@ public class AccountTests : EngineTest
         Assert.Contains("dc-1", Game.Save.GetStringValue("dailyChallenge"));
         Assert.Contains(id, Game.Save.GetStringValue(GameSave.KeyString.ACCOUNTS));
 
-        WriteTitleData("second news", 120);
+        WriteTitleData("second news");
         Restart();
         EngineLoop.Run(1.5f);
         Assert.Equal(id, Game.Backend.UserId);
@@ -217,7 +217,7 @@ public class AccountTests : EngineTest
         Restart();
         EngineLoop.Run(1.5f);
         Assert.Contains("first news", News());
-        WriteTitleData("second news", 120);
+        WriteTitleData("second news");
         Game.Backend.TriggerTitleDataRefresh();
         EngineLoop.Run(1f);
         Assert.Contains("first news", News());
@@ -230,7 +230,7 @@ public class AccountTests : EngineTest
         Assert.Contains("second news", News());
 
         // Back after an hour away, once a minute has passed since the last fetch.
-        WriteTitleData("third news", 120);
+        WriteTitleData("third news");
         EngineLoop.Run(61f);
         Program.Run("focus off");
         Program.Run("focus on");
