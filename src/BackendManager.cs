@@ -342,9 +342,8 @@ public class BackendManager {
 			{
 				ShouldShowStarfishKong = false;
 			}
+			Game.LiveOps.UpdateData(paramsJSON.GetField(KEY_LIVEOPS));
 		}
-		// This runs outside the null check, so a null paramsJSON throws here.
-		Game.LiveOps.UpdateData(paramsJSON.GetField(KEY_LIVEOPS));
 	}
 
 
@@ -1132,11 +1131,11 @@ public class BackendManager {
 			if (DoRestore())
 			{
 				// The prompt flag is set only when a dialog was actually shown. A restore blocked
-				// by GDPR state, or no valid record, returns true from TriggerAutomaticRestore but
-				// leaves the flag unset, so the offer can come back later.
+				// by GDPR state, or no valid record, leaves the flag unset, so the offer can come
+				// back later.
 				Game.Save.SetIntValue(GameSave.KeyInt.HAS_HAD_RESTORE_PROMPT, 1);
+				return true;
 			}
-			return true;
 		}
 		return false;
 	}
@@ -1607,10 +1606,6 @@ public class BackendManager {
 			var record = Game.Backend.GetCloudscriptFunctionParams();
 			request.FunctionParameter = new { language = record.language, sku = record.sku, staging = record.staging, version = record.version, purchaseTier = tier };
 
-			// This sets the title-data busy flag, but neither callback clears it, so
-			// FetchTitleData and TriggerTitleDataRefresh stay blocked after a purchase tier
-			// report.
-			m_fetchingTitleData = true;
 			// Fire-and-forget report; errors are only recorded as the last error code.
 			PlayFabClientAPI.ExecuteCloudScript(request, OnReportPurchaseTier, OnApiCallError);
 		}
