@@ -105,11 +105,11 @@ public static class Program
         EngineLoop.Frame();
     }
 
-    /// <summary>The active screens and the text of their active Text and TextMeshPro children.</summary>
+    /// <summary>The active screens and dialog and the text of their active Text and TextMeshPro children.</summary>
     public static string ScreenText()
     {
         StringBuilder sb = new StringBuilder();
-        foreach (UIScreen screen in EngineLoop.FindAll<UIScreen>())
+        foreach (MonoBehaviour screen in EngineLoop.FindAll<MonoBehaviour>().Where(c => c is UIScreen || c is UIDialog))
         {
             sb.Append("[").Append(screen.GetType().Name).Append("] ").AppendLine(screen.name);
             foreach (Graphic g in screen.GetComponentsInChildren<Graphic>())

@@ -113,6 +113,8 @@ public class UI : MonoBehaviour
     {
         m_group = GetComponent<CanvasGroup>();
         GiveWidgetsHolders();
+        GiveDialogButtonsLabels();
+        SetUpDialogScreens();
         // Everything starts hidden, so nothing inside wakes before it is first shown.
         foreach (UIScreen screen in GetComponentsInChildren<UIScreen>(true))
         {
@@ -170,6 +172,54 @@ public class UI : MonoBehaviour
                 holder.transform.localPosition = widget.transform.localPosition;
                 widget.transform.SetParent(holder.transform, false);
                 widget.transform.localPosition = Vector3.zero;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The dialog's buttons carry their caption in a Text child, which the dialog looks up in Init.
+    /// </summary>
+    private void GiveDialogButtonsLabels()
+    {
+        if (m_dialog.IsNull())
+        {
+            return;
+        }
+        foreach (UIButton button in m_dialog.GetComponentsInChildren<UIButton>(true))
+        {
+            if (button.GetComponentInChildren<Text>(true).IsNull())
+            {
+                GameObject label = new GameObject(button.name + "Text");
+                label.transform.SetParent(button.transform, false);
+                label.AddComponent<Text>();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The dialog's variant screens start hidden; the promo one holds the starfish promo, the consent
+    /// ones the consent prompts' buttons.
+    /// </summary>
+    private void SetUpDialogScreens()
+    {
+        if (m_dialog.IsNull())
+        {
+            return;
+        }
+        foreach (string name in new[] { "starFishPromo", "starFishPromoBacking", "featureConsentScreen", "advertisingConsentScreen" })
+        {
+            Transform screen = m_dialog.transform.Find(name);
+            if (screen.NotNull())
+            {
+                screen.gameObject.SetActive(false);
+                if (name.EndsWith("ConsentScreen") && screen.GetComponent<UIGDPRConsentPrompts>().IsNull())
+                {
+                    screen.gameObject.AddComponent<UIGDPRConsentPrompts>();
+                }
+                else if (name == "starFishPromo" && screen.GetComponent<UIStarfishPromo>().IsNull())
+                {
+                    screen.gameObject.AddComponent<UIStarfishPromo>();
+                }
             }
         }
     }

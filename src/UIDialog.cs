@@ -630,6 +630,8 @@ public class UIDialog : MonoBehaviour
 	/// </summary>
 	private void OnScaleOut()
 	{				
+		DisableCustomScreens();
+
 		// If another dialog is queued, it is set up immediately and the object stays active.
 		// Images are cleared only when nothing follows.
 		if(PopDialog() == false)
@@ -642,10 +644,6 @@ public class UIDialog : MonoBehaviour
 			m_dialogImageBody.texture = null;
 			m_dialogImageTop.sprite = null;
 		}
-
-		// The variant screens are reset after PopDialog. A queued promo or consent screen set up
-		// above is therefore switched off again here.
-		DisableCustomScreens();
 	}
 
 
