@@ -160,4 +160,108 @@ public class LifecycleTests : EngineTest
         Assert.True(Game.MusicManager.MusicEnabled);
         Assert.True(Sound.IsSFXEnabled());
     }
+
+    static void Restart()
+    {
+        Program.Run("quit");
+        EngineLoop.Reset();
+        Scene.Load();
+        Program.Boot();
+    }
+
+    [Fact]
+    public void WhatIsSavedOutlivesARestartAndTheFirstPlayAndVersionHooksRunOnce()
+    {
+        StartGame();
+        Assert.Equal(3, Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS));
+        Assert.Equal(5, Game.Save.GetIntValue(GameSave.KeyInt.NEXT_RATE_US_PROMPT));
+        Game.Stats.SetStat("sessions", 4, true);
+        Game.Save.SetIntValue(GameSave.KeyInt.OPTION_ENABLED_MUSIC, 0);
+        Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.SEEN_OPTIONS);
+        Game.Save.SetIntValue(GameSave.KeyInt.RATE_US_STATUS, (int)DialogResult.RATED);
+        Program.Run("focus off");
+        Assert.Contains("sessions", Game.Save.GetStringValue(GameSave.KeyString.STATS));
+        Program.Run("focus on");
+
+        Restart();
+        Assert.Equal(4, (int)Game.Stats.GetStatPersistent("sessions"));
+        Assert.Equal(0, Game.Save.GetIntValue(GameSave.KeyInt.OPTION_ENABLED_MUSIC));
+        Assert.True(Game.Save.FirstTimeEvents.IsTutorialEventRegistered(HintDefines.SEEN_OPTIONS));
+        Assert.Equal((int)DialogResult.RATED, Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS));
+
+        System.Environment.SetEnvironmentVariable("PLAYER_APP_VERSION", "1.0.1");
+        try
+        {
+            Restart();
+            Assert.Equal(3, Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS));
+            Assert.Equal(9, Game.Save.GetIntValue(GameSave.KeyInt.NEXT_RATE_US_PROMPT));
+            Assert.Equal("1.0.1", Game.Save.GetStringValue(GameSave.KeyString.LAST_PLAYED_VERSION));
+            Assert.Equal(0, Game.Save.GetIntValue(GameSave.KeyInt.OPTION_ENABLED_MUSIC));
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("PLAYER_APP_VERSION", null);
+        }
+    }
+
+    [Fact]
+    public void TheTitleShowsOnePromptPerSettleInPriorityOrder()
+    {
+        StartGame();
+        Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.MAIN_TUTORIAL);
+        Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.FIRST_PRIZE_WHEEL);
+        Game.Inventory.UnlockCharacter("starfish", false, 1);
+        BackendManager.ShouldShowStarfishKong = true;
+        try
+        {
+            Game.UI.Title.OnTitleSettled();
+            EngineLoop.Run(1f);
+            Assert.True(FindDeep(Game.UI.Title.transform, "pachinkoHint").gameObject.activeSelf);
+            Assert.False(Game.UI.Dialog.IsShowingDialog());
+
+            Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.SEEN_PACHINKO);
+            Game.UI.Title.OnTitleSettled();
+            EngineLoop.Run(1f);
+            Assert.False(FindDeep(Game.UI.Title.transform, "pachinkoHint").gameObject.activeSelf);
+            Assert.Contains("title: GAME/CUSTOMIZE_INTRO_HINT_TITLE", Program.ScreenText());
+            Program.Run("press UIDialog.Button0");
+            EngineLoop.Run(1f);
+            Assert.Contains("[UICharacterSelect]", Program.ScreenText());
+
+            Program.Run("press UICharacterSelect.OnBack");
+            EngineLoop.Run(3f);
+            Assert.True(Game.State.IsComingFromCharacterSelect());
+            Assert.Contains("button0Text: " + TermDefines.NEWS_CHECK_IT, Program.ScreenText());
+            Assert.False(Game.MusicManager.MusicEnabled);
+            Program.Run("press UIDialog.Button0");
+            EngineLoop.Run(1f);
+            Assert.Contains(Debug.Recent, l => l == "Application.OpenURL: http://promo.example/starfish");
+            Assert.True(Game.MusicManager.MusicEnabled);
+
+            Game.UI.Title.OnTitleSettled();
+            EngineLoop.Run(1f);
+            Assert.False(Game.UI.Dialog.IsShowingDialog());
+        }
+        finally
+        {
+            BackendManager.ShouldShowStarfishKong = false;
+        }
+    }
+
+    static Transform FindDeep(Transform t, string name)
+    {
+        if (t.name == name)
+        {
+            return t;
+        }
+        for (int i = 0; i < t.childCount; i++)
+        {
+            Transform found = FindDeep(t.GetChild(i), name);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
 }
