@@ -248,6 +248,16 @@ public class LifecycleTests : EngineTest
         }
     }
 
+    [Fact]
+    public void TheTitlesButtonsStayLockedUntilTheFirstRunIsPlayed()
+    {
+        StartGame();
+        UIButton options = (UIButton)typeof(UITitle).GetField("m_options", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Game.UI.Title);
+        Assert.False(options.interactable);
+        PlayOneRun();
+        Assert.True(options.interactable);
+    }
+
     static Transform FindDeep(Transform t, string name)
     {
         if (t.name == name)
