@@ -249,13 +249,21 @@ public class LifecycleTests : EngineTest
     }
 
     [Fact]
-    public void TheTitlesButtonsStayLockedUntilTheFirstRunIsPlayed()
+    public void TheTitlesButtonsAndSpecialsDotWaitUntilTheFirstRunIsPlayed()
     {
         StartGame();
         UIButton options = (UIButton)typeof(UITitle).GetField("m_options", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Game.UI.Title);
+        GameObject specialsDot = FindDeep(Game.UI.Title.transform, "storeSpecialsRolloverNotification").gameObject;
         Assert.False(options.interactable);
+        Assert.True(Game.Offers.StoreSpecials.NeedsRolloverAck());
+        Assert.False(specialsDot.activeSelf);
+
         PlayOneRun();
         Assert.True(options.interactable);
+        Assert.True(specialsDot.activeSelf);
+        Game.Offers.StoreSpecials.AcknowledgeRollover();
+        EngineLoop.Run(0.5f);
+        Assert.False(specialsDot.activeSelf);
     }
 
     static Transform FindDeep(Transform t, string name)
