@@ -1,0 +1,89 @@
+using DarkTonic.MasterAudio;
+using UnityEngine;
+using Xunit;
+
+public class PachinkoTests : EngineTest
+{
+    static void StartGame()
+    {
+        Random.InitState(7);
+        Scene.Load();
+        Program.Boot();
+        EngineLoop.Run(2f);
+        Program.Press("UITitle.OnPachinko", null);
+        EngineLoop.Run(3f);
+    }
+
+    /// <summary>Starts a drop, lets the character swing for the given time, then drops it and waits for the end.</summary>
+    static void Drop(float swing)
+    {
+        Program.Press("UIPachinko.OnPlay", null);
+        EngineLoop.Run(swing);
+        Program.Run("tap");
+        EngineLoop.Run(5f);
+    }
+
+    [Fact]
+    public void AFreeDropWinsTheCharacterSlotAndTheCharacterStaysOwned()
+    {
+        StartGame();
+        Assert.True(Game.State.PachinkoMode);
+        Assert.Contains(MasterAudio.Played, p => p.Name == "songPachinko");
+        Assert.True(Game.Offers.HasFreePachinko);
+
+        Drop(0.45f);
+        CharacterTemplate won = Game.Offers.RecentPrizeUnlock as CharacterTemplate;
+        Assert.NotNull(won);
+        Assert.True(Game.Inventory.IsCharacterUnlocked(won.Id, true));
+        Assert.Equal(1, (int)Game.Stats.GetStatPersistent("pachinkoSessions"));
+        Assert.Contains("prizeName: " + won.DisplayName, Program.ScreenText());
+        Assert.False(Game.Offers.HasFreePachinko);
+
+        Program.Press("UIPachinko.OnBack", null);
+        EngineLoop.Run(3f);
+        Assert.Contains("[UITitle]", Program.ScreenText());
+
+        Program.Run("quit");
+        EngineLoop.Reset();
+        Scene.Load();
+        Program.Boot();
+        Assert.True(Game.Inventory.IsCharacterUnlocked(won.Id, true));
+    }
+
+    [Fact]
+    public void APaidDropNeedsTheCoinsAndSpendsThem()
+    {
+        StartGame();
+        Drop(0.6f);
+        Assert.Null(Game.Offers.RecentPrizeUnlock);
+        int coins = Game.Inventory.TotalCoins;
+        Assert.True(coins < Game.Offers.PachinkoCost);
+
+        Program.Press("UIPachinko.OnPlayAgain", null);
+        Program.Press("UIPachinko.OnPlay", null);
+        EngineLoop.Run(0.5f);
+        Assert.True(Game.UI.Purchases.IsShowing());
+        Assert.False(Game.Player.NotNullOrDespawned());
+        Assert.Equal(coins, Game.Inventory.TotalCoins);
+
+        Program.Press("UIPurchases.OnBack", null);
+        EngineLoop.Run(1f);
+        Game.Inventory.AddCoins(Game.Offers.PachinkoCost, ServerCurrency.TRANSACTION_SOURCE_PURCHASE);
+        Drop(0.2f);
+        Assert.Equal(coins + 25, Game.Inventory.TotalCoins);
+        Assert.Equal(25, Game.Inventory.SessionCoins);
+        Assert.Equal(2, (int)Game.Stats.GetStatPersistent("pachinkoSessions"));
+    }
+
+    [Fact]
+    public void AMissedDropLosesWithItsSoundsAndAchievement()
+    {
+        StartGame();
+        Drop(0.6f);
+        Assert.Null(Game.Offers.RecentPrizeUnlock);
+        Assert.Equal(OfferManager.PachinkoPrizeType.NONE, Game.Offers.RecentPrizeType);
+        Assert.Contains(MasterAudio.Played, p => p.Name == SoundDefines.PACHINKO_NOPRIZE);
+        Assert.Contains("GameAnalytics: Design pachinkoPrizeNotWon", Debug.Recent);
+        Assert.Equal(1, (int)Game.Stats.GetStatPersistent("pachinkoSessions"));
+    }
+}
