@@ -29,7 +29,52 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
+        SetUpRenders(Resources.Load<UI>("ui"));
         return Object.Instantiate(prefab);
+    }
+
+    /// <summary>
+    /// The render boxes as the ui prefab holds them: each screenshot camera on its camera's object,
+    /// the character name with its gradient and outline, and the snapshot's layouts (one per
+    /// DeathCause, each with one layout child).
+    /// </summary>
+    static void SetUpRenders(UI ui)
+    {
+        foreach (ScreenshotCamera screenie in ui.GetComponentsInChildren<ScreenshotCamera>(true))
+        {
+            Camera cam = screenie.GetComponent<Camera>() ?? screenie.gameObject.AddComponent<Camera>();
+            Set(screenie, "m_cam", cam);
+        }
+        foreach (SingleKongRender render in ui.GetComponentsInChildren<SingleKongRender>(true))
+        {
+            GameObject name = render.m_characterName.gameObject;
+            if (name.GetComponent<Gradient>() == null)
+            {
+                name.AddComponent<Gradient>();
+            }
+            if (name.GetComponent<UnityEngine.UI.Outline>() == null)
+            {
+                name.AddComponent<UnityEngine.UI.Outline>();
+            }
+        }
+        foreach (ResultsRender results in ui.GetComponentsInChildren<ResultsRender>(true))
+        {
+            if (((GameObject[])Get(results, "m_layouts")).Length > 0)
+            {
+                continue;
+            }
+            string[] causes = System.Enum.GetNames(typeof(ResultsRender.DeathCause));
+            GameObject[] layouts = new GameObject[causes.Length];
+            for (int i = 0; i < causes.Length; i++)
+            {
+                layouts[i] = new GameObject(causes[i]);
+                layouts[i].transform.SetParent(results.transform, false);
+                GameObject layout = new GameObject("layout");
+                layout.transform.SetParent(layouts[i].transform, false);
+                layout.AddComponent<UIResultsLayout>();
+            }
+            Set(results, "m_layouts", layouts);
+        }
     }
 
     static StoreSettings.StoreItem Product(string productId, bool consumable, float basePrice)

@@ -41,7 +41,6 @@ public class ResultsRender : MonoBehaviour
     [SerializeField] ScreenshotCamera m_screenieCam = null;
 
     string m_charId = null;
-    CharacterBase   m_char  = null;
     GrabNode        m_node  = null;
     UIResultsLayout m_selectedLayout    = null;
     CharacterBase   m_character         = null;
@@ -54,7 +53,7 @@ public class ResultsRender : MonoBehaviour
         StringTable.OnSetLanguage += OnSetLanguage;
     }
 
-    public CharacterBase Character { get { return m_char; } }
+    public CharacterBase Character { get { return m_character; } }
 
     /// <summary>
     /// Does nothing until SetPlayer has stored a live character. It relies on m_selectedLayout set
@@ -200,10 +199,10 @@ public class ResultsRender : MonoBehaviour
         // Detaches the camera from the shared render texture before the scene objects go away.
         m_screenieCam.Release();
 
-        if(m_char.NotNullOrDespawned())
+        if(m_character.NotNullOrDespawned())
         {
-            m_char.Despawn();
-            m_char = null;
+            m_character.Despawn();
+            m_character = null;
         }
 
         if(m_node.NotNullOrDespawned())

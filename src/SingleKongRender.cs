@@ -238,10 +238,9 @@ public class SingleKongRender : MonoBehaviour {
     {
         m_charId = character;
         m_char = CharacterBase.SpawnCharacterFromPrizeString(m_charId, m_charPos.position);
-        // Called before the null check below, so a spawn that returns null fails here.
-        m_char.ForceArmsDisabled( hideArms );
         if (m_char.NotNullOrDespawned())
         {
+            m_char.ForceArmsDisabled( hideArms );
             (m_char as CharacterCustom).DummySetAccessory(accessory);
             m_char.SetForceOnScreen();
             m_char.SetVelocity(new Vector2(0, -10));
@@ -258,9 +257,9 @@ public class SingleKongRender : MonoBehaviour {
 	public void Drop( string character, HatDefines.HatId equippedHat = HatDefines.HatId.NONE, bool hideArms = false ) {
         m_charId = character;
         m_char = CharacterBase.SpawnCharacterFromPrizeString( m_charId, m_charPos.position );
-        m_char.ForceArmsDisabled( hideArms );
-        m_char.EquipHat( equippedHat );
         if ( m_char.NotNullOrDespawned() ) {
+            m_char.ForceArmsDisabled( hideArms );
+            m_char.EquipHat( equippedHat );
             m_char.SetForceOnScreen();
             m_char.SetVelocity(new Vector2(0, -10));
 

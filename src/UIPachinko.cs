@@ -27,6 +27,7 @@ public class UIPachinko : UIScreen
     public override void Hide()
     {
         StopDrumroll();
+        Game.UI.SingleKongRender.Hide(true);
         base.Hide();
     }
 
@@ -118,6 +119,26 @@ public class UIPachinko : UIScreen
         if (prize != null)
         {
             Sound.Play(SoundDefines.PACHINKO_PRIZE);
+            ShowPrize(prize);
+        }
+    }
+
+    /// <summary>
+    /// The prize in the character box: a character drops in, an accessory is revealed on its node.
+    /// </summary>
+    private static void ShowPrize(object prize)
+    {
+        SingleKongRender render = Game.UI.SingleKongRender;
+        render.Show();
+        render.SetMode(SingleKongRender.MenuScreen.PACHINKO);
+        CharacterTemplate character = prize as CharacterTemplate;
+        if (character.NotNull())
+        {
+            render.Drop(character.Id);
+        }
+        else if (Game.Offers.RecentPrizeType == OfferManager.PachinkoPrizeType.ACCESSORY)
+        {
+            render.RevealAccessoryPrize(prize.ToString());
         }
     }
 

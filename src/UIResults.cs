@@ -13,6 +13,11 @@ public class UIResults : UIScreen
     [SerializeField] private GameObject m_newBest;
     [SerializeField] private GameObject m_reviving;
     [SerializeField] private float m_autoReviveDelay = 1f;
+    [SerializeField] private ResultsRender m_resultsRender;
+    [SerializeField] private GameObject m_shareButton;
+    [SerializeField] private string m_shareText = "";
+
+    private RenderTexture m_screenie;
 
     public override void Show()
     {
@@ -26,6 +31,8 @@ public class UIResults : UIScreen
             m_newBest.SetActive(Game.Scoreboard.IsNewBest());
         }
 
+        TakeSnapshot();
+
         bool revive = CanAutoRevive();
         if (m_reviving.NotNull())
         {
@@ -34,6 +41,61 @@ public class UIResults : UIScreen
         if (revive)
         {
             LeanTween.delayedCall(m_autoReviveDelay, AutoRevive);
+        }
+    }
+
+    public override void Hide()
+    {
+        if (m_resultsRender.NotNull())
+        {
+            m_resultsRender.Hide();
+        }
+        m_screenie = null;
+        base.Hide();
+    }
+
+    /// <summary>
+    /// Shares the snapshot of the run, where the device allows it.
+    /// </summary>
+    public void OnShare()
+    {
+        if (m_screenie.IsNull() || !Game.Instance.AndroidAllowSharing())
+        {
+            return;
+        }
+        Texture2D tex = new Texture2D(m_screenie.width, m_screenie.height);
+        NativeUtils.RenderTexToTex(m_screenie, ref tex);
+        NativeUtils.ShareScreenie(m_shareText, tex);
+    }
+
+    /// <summary>
+    /// The dead player goes into the end-of-run snapshot, which is rendered for sharing. A fall
+    /// has no killer object, so the snapshot takes its default layout.
+    /// </summary>
+    private void TakeSnapshot()
+    {
+        m_screenie = null;
+        if (m_shareButton.NotNull())
+        {
+            m_shareButton.SetActive(false);
+        }
+        if (m_resultsRender.IsNull() || !Game.Player.NotNullOrDespawned())
+        {
+            return;
+        }
+        m_resultsRender.SetPlayer(Game.Player, null);
+        m_resultsRender.Show();
+        m_resultsRender.TakeScreenie(OnScreenieTaken);
+    }
+
+    private void OnScreenieTaken(RenderTexture tex)
+    {
+        UIResultsLayout layout = m_resultsRender.GetComponentInChildren<UIResultsLayout>();
+        Debug.Log("Results: snapshot taken, layout " + (layout.NotNull() ? layout.transform.parent.name : "none"));
+        m_screenie = tex;
+        if (m_shareButton.NotNull())
+        {
+            m_shareButton.SetActive(Game.Instance.AndroidAllowSharing());
         }
     }
 
