@@ -86,4 +86,70 @@ public class PachinkoTests : EngineTest
         Assert.Contains("GameAnalytics: Design pachinkoPrizeNotWon", Debug.Recent);
         Assert.Equal(1, (int)Game.Stats.GetStatPersistent("pachinkoSessions"));
     }
+
+    [Fact]
+    public void ARunsEndIsSnapshottedAndSharedWithNoCharacterLeft()
+    {
+        Random.InitState(7);
+        Scene.Load();
+        Program.Boot();
+        EngineLoop.Run(2f);
+        CharacterBase player = Game.Player;
+        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
+        {
+            Program.Run("tap");
+            EngineLoop.Run(1.5f);
+        }
+        Assert.Contains("Results: snapshot taken, layout DEFAULT", Debug.Recent);
+        Assert.False(player.IsSpawned);
+
+        Program.Press("UIResults.OnShare", null);
+        Assert.Contains(Debug.Recent, l => l.StartsWith("SPAndroidShare: share "));
+        Program.Press("UIResults.OnContinue", null);
+        EngineLoop.Run(3f);
+        Assert.Contains("[UITitle]", Program.ScreenText());
+    }
+
+    [Fact]
+    public void TheKillerPicksTheSnapshotLayoutAndHideDespawnsTheCharacter()
+    {
+        StartGame();
+        ResultsRender render = Game.UI.GetComponentsInChildren<ResultsRender>(true)[0];
+        GameObject cull = new GameObject("cull");
+        cull.tag = "Cull";
+        GameObject saw = new GameObject("saw");
+        saw.AddComponent<ObstacleSaw>();
+        GameObject sawPart = new GameObject("blade");
+        sawPart.transform.SetParent(saw.transform, false);
+
+        CharacterBase character = Game.SpawnCharacter("monkey", Vector3.zero);
+        render.SetPlayer(character, cull);
+        Assert.True(render.transform.Find("FALL").gameObject.activeSelf);
+        render.SetPlayer(character, sawPart);
+        Assert.True(render.transform.Find("SAW").gameObject.activeSelf);
+        Assert.False(render.transform.Find("FALL").gameObject.activeSelf);
+        render.SetPlayer(character, null);
+        Assert.True(render.transform.Find("DEFAULT").gameObject.activeSelf);
+        Assert.Same(character, render.Character);
+
+        render.Hide();
+        Assert.False(character.IsSpawned);
+        Assert.Null(render.Character);
+    }
+
+    [Fact]
+    public void TheCharacterBoxShowsAPrizeAndSurvivesAFailedSpawn()
+    {
+        StartGame();
+        Drop(0.45f);
+        SingleKongRender box = Game.UI.SingleKongRender;
+        Assert.NotNull(box.Character);
+        Assert.Equal(((CharacterTemplate)Game.Offers.RecentPrizeUnlock).Id, box.Character.Template.Id);
+
+        box.Drop("noSuchCharacter", HatDefines.HatId.NONE, true);
+        Assert.Null(box.Character);
+        Program.Press("UIPachinko.OnBack", null);
+        EngineLoop.Run(3f);
+        Assert.False(box.gameObject.activeSelf);
+    }
 }
