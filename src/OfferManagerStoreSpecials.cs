@@ -263,15 +263,15 @@ public class OfferManagerStoreSpecials : MonoBehaviour
 			switch ((int)Game.Stats.GetStatPersistent("highestPurchasedTier"))
 			{
 				case 0:
-					return "com.protostar.sling.coins0special";
+					return OfferDefines.COIN_PURCHASE_SPECIAL_0;
 				case 1:
 				case 2:
-					return "com.protostar.sling.coins1special";
+					return OfferDefines.COIN_PURCHASE_SPECIAL_1;
 				case 3:
 				case 4:
-					return "com.protostar.sling.coins3special";
+					return OfferDefines.COIN_PURCHASE_SPECIAL_3;
 				default:
-					return "com.protostar.sling.coins3special";
+					return OfferDefines.COIN_PURCHASE_SPECIAL_3;
 			}
 		}
 

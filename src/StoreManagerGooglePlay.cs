@@ -151,7 +151,7 @@ using Prime31;
 
                 if( product != null)
                 {
-                    return (float)product.priceAmountMicros;		
+                    return product.priceAmountMicros * MICROS_TO_UNITS;		
                 }
             }
                 

@@ -153,7 +153,7 @@ public class UIStoreSpecials : MonoBehaviour
         m_smallSpecialButton.interactable = true;
 
         m_smallSpecialPaidOwnedItemImage.SetActive(false);
-        m_smallSpecialButton.interactable = true;
+        m_smallSpecialPaidButton.interactable = true;
 
         m_largeSpecialOwnedItemImage.SetActive(false);
         m_largeSpecialButton.interactable = true;
