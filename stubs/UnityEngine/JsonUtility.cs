@@ -46,7 +46,10 @@ namespace UnityEngine
             {
                 return null;
             }
-            object obj = Activator.CreateInstance(type, true);
+            // Unity also fills classes that have no parameterless constructor.
+            object obj = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             FromJsonOverwrite(json, obj);
             return obj;
         }
