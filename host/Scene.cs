@@ -29,7 +29,16 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
+        CustomCharacterManager custom = (CustomCharacterManager)Get(prefab, "m_customCharacters");
+        Set(custom, "m_accessories", new List<CustomAccessory> { Accessory("acc.glasses"), Accessory("acc.bowtie") });
         return Object.Instantiate(prefab);
+    }
+
+    static CustomAccessory Accessory(string id)
+    {
+        CustomAccessory accessory = new CustomAccessory();
+        Set(accessory, "m_id", id);
+        return accessory;
     }
 
     static StoreSettings.StoreItem Product(string productId, bool consumable, float basePrice)

@@ -201,6 +201,37 @@ public class StoreTests : EngineTest
     }
 
     [Fact]
+    public void AfterTheCustomizeTutorialTheLargeSpecialIsAnAccessoryAndTheRareACharacterBoughtForCoins()
+    {
+        Start("USD");
+        Assert.False(Specials.GetSlot(SlotType.DAILY_LARGE).HasItem());
+        Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.DONE_CUSTOMIZE);
+        Specials.ForceRollover();
+        string accessory = Specials.GetSlot(SlotType.DAILY_LARGE).ItemId;
+        Assert.StartsWith("acc.", accessory);
+        OpenShop();
+        Assert.Contains("largeSpecialCost: 1000", Program.ScreenText());
+
+        string character = Specials.GetSlot(SlotType.DAILY_RARE).ItemId;
+        Assert.False(Game.Inventory.GetCharacterById(character).IsRare);
+
+        Game.Inventory.AddCoins(2200, ServerCurrency.TRANSACTION_SOURCE_PURCHASE);
+        Program.Press("UIStoreSpecials.OnLargeSpecialPurchase", null);
+        Program.Press("UIStoreSpecials.OnLargeSpecialPurchase", null);
+        EngineLoop.Run(1.5f);
+        Assert.Equal(1200, Game.Inventory.TotalCoins);
+        Assert.True(Game.CustomCharacters.IsPrizeUnlocked(accessory));
+        Assert.True(Specials.IsOfferClaimed(SlotType.DAILY_LARGE));
+
+        OpenShop();
+        Program.Press("UIStoreSpecials.OnRareSpecialPurchase", null);
+        EngineLoop.Run(2f);
+        Assert.Equal(200, Game.Inventory.TotalCoins);
+        Assert.True(Game.Inventory.IsCharacterUnlocked(character, true));
+        Assert.Equal(character, Game.Instance.GetSelectedCharacter());
+    }
+
+    [Fact]
     public void TheRareSpecialIsRefusedWithoutTheCoinsThenBoughtAndADayLaterNewSlotsCome()
     {
         Start("USD");
