@@ -29,6 +29,8 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
+        UIPurchases purchases = (UIPurchases)Get(Resources.Load<UI>("ui"), "m_purchases");
+        Set(Get(purchases, "m_kongMeBundle"), "m_offerId", OfferDefines.CUSTOM_CHARACTERS_BASE_PACK);
         CustomCharacterManager custom = (CustomCharacterManager)Get(prefab, "m_customCharacters");
         Set(custom, "m_accessories", new List<CustomAccessory> { Accessory("acc.glasses"), Accessory("acc.bowtie") });
         return Object.Instantiate(prefab);

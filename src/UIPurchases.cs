@@ -7,6 +7,7 @@ using UnityEngine;
 public class UIPurchases : UIScreen
 {
     [SerializeField] private UIStoreSpecials m_storeSpecials;
+    [SerializeField] private UIKongMEBundleBuy m_kongMeBundle;
     [SerializeField] private RectTransform m_panel;
 
     private const float SLIDE_TIME = 0.3f;
