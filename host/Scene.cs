@@ -29,7 +29,18 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
-        UIPurchases purchases = (UIPurchases)Get(Resources.Load<UI>("ui"), "m_purchases");
+        UI ui = Resources.Load<UI>("ui");
+        // The character renders' name text carries the gradient and outline the renders set.
+        foreach (SingleKongRender render in ui.GetComponentsInChildren<SingleKongRender>(true))
+        {
+            Component name = (Component)Get(render, "m_characterName");
+            if (name.GetComponent<Gradient>() == null)
+            {
+                name.gameObject.AddComponent<Gradient>();
+                name.gameObject.AddComponent<UnityEngine.UI.Outline>();
+            }
+        }
+        UIPurchases purchases = (UIPurchases)Get(ui, "m_purchases");
         Set(Get(purchases, "m_kongMeBundle"), "m_offerId", OfferDefines.CUSTOM_CHARACTERS_BASE_PACK);
         CustomCharacterManager custom = (CustomCharacterManager)Get(prefab, "m_customCharacters");
         Set(custom, "m_accessories", new List<CustomAccessory> { Accessory("acc.glasses"), Accessory("acc.bowtie") });

@@ -229,6 +229,7 @@ public class StoreTests : EngineTest
         Assert.Equal(200, Game.Inventory.TotalCoins);
         Assert.True(Game.Inventory.IsCharacterUnlocked(character, true));
         Assert.Equal(character, Game.Instance.GetSelectedCharacter());
+        Assert.Empty(EngineLoop.Errors);
     }
 
     [Fact]
