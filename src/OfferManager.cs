@@ -474,10 +474,6 @@ public class OfferManager : MonoBehaviour
 
     #region Offers
 
-    /// <summary>
-    /// Matches the offer's product id; a product id of the old studio name
-    /// ("com.&lt;studio&gt;.sling.&lt;name&gt;") matches the same product under the current one.
-    /// </summary>
     public OfferBase FindOfferByProductId(string productId)
     {
         if (productId.IsNullOrEmpty())
@@ -489,17 +485,6 @@ public class OfferManager : MonoBehaviour
             if (m_offers[i] != null && m_offers[i].ProductId == productId)
             {
                 return m_offers[i];
-            }
-        }
-        string productName = GetStoreProductName(productId);
-        if (productName != null)
-        {
-            for (int i = 0; i < m_offers.Count; i++)
-            {
-                if (m_offers[i] != null && GetStoreProductName(m_offers[i].ProductId) == productName)
-                {
-                    return m_offers[i];
-                }
             }
         }
         return null;
@@ -892,24 +877,6 @@ public class OfferManager : MonoBehaviour
             }
         }
         return null;
-    }
-
-    /// <summary>
-    /// "com.&lt;studio&gt;.sling.coins0special" gives "sling.coins0special"; null for ids of
-    /// another form.
-    /// </summary>
-    private static string GetStoreProductName(string productId)
-    {
-        if (productId.IsNullOrEmpty() || !productId.StartsWith("com."))
-        {
-            return null;
-        }
-        string[] parts = productId.Split('.');
-        if (parts.Length < 4)
-        {
-            return null;
-        }
-        return string.Join(".", parts, 2, parts.Length - 2);
     }
 
     private void OnProductPurchased(bool success, string productId)
