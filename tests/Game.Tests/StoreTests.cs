@@ -14,31 +14,34 @@ public class StoreTests : EngineTest
 
     public StoreTests()
     {
-        ResetBilling();
+        ResetBilling(false);
     }
 
     public override void Dispose()
     {
-        ResetBilling();
+        ResetBilling(false);
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", null);
         base.Dispose();
     }
 
     /// <summary>
-    /// One billing service per process: the owned list, the approval and the stores earlier games
-    /// subscribed go with the test that made them.
+    /// One billing service per process: the stores earlier games subscribed are dropped, and what
+    /// billing owns and its approval too unless a restart keeps them.
     /// </summary>
-    static void ResetBilling()
+    static void ResetBilling(bool keepOwned)
     {
-        GoogleIAB.TestApprovesPurchases = false;
         const BindingFlags STATICS = BindingFlags.Static | BindingFlags.NonPublic;
-        typeof(GoogleIAB).GetField("s_owned", STATICS).FieldType.GetMethod("Clear").Invoke(typeof(GoogleIAB).GetField("s_owned", STATICS).GetValue(null), null);
         foreach (FieldInfo f in typeof(GoogleIABManager).GetFields(STATICS))
         {
             if (typeof(Delegate).IsAssignableFrom(f.FieldType))
             {
                 f.SetValue(null, null);
             }
+        }
+        if (!keepOwned)
+        {
+            GoogleIAB.TestApprovesPurchases = false;
+            ((System.Collections.IList)typeof(GoogleIAB).GetField("s_owned", STATICS).GetValue(null)).Clear();
         }
     }
 
@@ -65,22 +68,10 @@ public class StoreTests : EngineTest
             whileAway();
         }
         EngineLoop.Reset();
-        ResetBillingSubscribers();
+        ResetBilling(true);
         Scene.Load();
         Program.Boot();
         EngineLoop.Run(1f);
-    }
-
-    /// <summary>Keeps what billing owns, drops the stores of the game that quit.</summary>
-    static void ResetBillingSubscribers()
-    {
-        foreach (FieldInfo f in typeof(GoogleIABManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-        {
-            if (typeof(Delegate).IsAssignableFrom(f.FieldType))
-            {
-                f.SetValue(null, null);
-            }
-        }
     }
 
     static OfferManagerStoreSpecials.StoreSpecials Specials
@@ -191,6 +182,10 @@ public class StoreTests : EngineTest
         Assert.Contains("smallSpecialPaidCost: 0.99", screen);
         Assert.Contains("smallPaidCoinAmount: +1000", screen);
         Assert.True(EngineLoop.FindAll<UIStoreSpecials>()[0].m_smallSpecialPaidButton.interactable);
+        Program.Press("UIStoreSpecials.OnSmallPaidPurchase", null);
+        EngineLoop.Run(0.5f);
+        Assert.Contains(Debug.Recent, l => l.Contains("OnPurchaseFail") && l.Contains("-1005"));
+        Assert.Equal(0, Game.Inventory.TotalCoins);
 
         Game.Offers.UpdatePurchaseTier(2, true);
         for (int i = 0; i < 3; i++)
