@@ -263,6 +263,9 @@ public class StoreTests : EngineTest
         Assert.NotEqual(theme, Specials.GetSlot(SlotType.DAILY_RARE).ItemId);
         Assert.False(Specials.IsOfferClaimed(SlotType.DAILY_RARE));
         Assert.Equal("offerSuperSling", Specials.GetSlot(SlotType.DAILY_SMALL).ItemId);
-        Assert.True(Specials.GetTimeTillRollover().TotalHours > 23d);
+        TimeSpan left = Specials.GetTimeTillRollover();
+        Assert.True(left.TotalHours > 23d);
+        EngineLoop.Run(2f);
+        Assert.InRange((left - Specials.GetTimeTillRollover()).TotalSeconds, 1.9d, 2.1d);
     }
 }
