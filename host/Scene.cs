@@ -29,7 +29,10 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
-        SetUpRenders(Resources.Load<UI>("ui"));
+        UI ui = Resources.Load<UI>("ui");
+        SetUpRenders(ui);
+        UIPurchases purchases = (UIPurchases)Get(ui, "m_purchases");
+        Set(Get(purchases, "m_kongMeBundle"), "m_offerId", OfferDefines.CUSTOM_CHARACTERS_BASE_PACK);
         return Object.Instantiate(prefab);
     }
 
