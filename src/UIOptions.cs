@@ -247,9 +247,9 @@ public class UIOptions : UIScreen
                 }
             } else
             {
-                // Permission is already granted, so only registration happens and the saved state
-                // is left unchanged.
+                // Permission is already granted, so registration needs no prompt.
                 Game.PushManager.RegisterPushWithOS();
+                Game.Save.SetNotificationState(GameSave.NotificationState.ACCEPTED);
             }
             Sound.Play("uiButtonDown");
         } else if (!accepted && state == GameSave.NotificationState.ACCEPTED)
