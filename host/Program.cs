@@ -47,6 +47,7 @@ public static class Program
             EngineLoop.Frame();
             if (Game.HasGameInitialised && EngineLoop.FindAll<UISplashScreen>(true).Count == 0)
             {
+                Scene.WireUI();
                 return;
             }
         }
@@ -105,7 +106,7 @@ public static class Program
         EngineLoop.Frame();
     }
 
-    /// <summary>The active screens and the text of their active Text and TextMeshPro children.</summary>
+    /// <summary>The active screens, the text of their active Text and TextMeshPro children and their sliders' values.</summary>
     public static string ScreenText()
     {
         StringBuilder sb = new StringBuilder();
@@ -120,13 +121,18 @@ public static class Program
                     sb.Append("    ").Append(g.name).Append(": ").AppendLine(text.Replace("\n", " / "));
                 }
             }
+            foreach (Slider slider in screen.GetComponentsInChildren<Slider>())
+            {
+                sb.Append("    ").Append(slider.name).Append(" = ").AppendLine(slider.value.ToString(CultureInfo.InvariantCulture));
+            }
         }
         return sb.ToString();
     }
 
     /// <summary>
-    /// On the active component of the type, fires the onClick of its Button field, or else calls its
-    /// handler method with the argument, as the button a prefab wires to it would.
+    /// On the active component of the type, fires the onClick of its Button field, sets its Slider
+    /// field to the argument (a drag), or else calls its handler method with the argument, as the
+    /// button a prefab wires to it would.
     /// </summary>
     public static void Press(string target, string arg)
     {
@@ -150,6 +156,11 @@ public static class Program
             if (field != null && field.GetValue(component) is Button button)
             {
                 button.onClick.Invoke();
+                return;
+            }
+            if (field != null && arg != null && field.GetValue(component) is Slider slider)
+            {
+                slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
                 return;
             }
         }

@@ -32,6 +32,19 @@ public static class Scene
         return Object.Instantiate(prefab);
     }
 
+    /// <summary>
+    /// Once the boot has built the UI: the options sliders call their handlers on a change, as the UI
+    /// prefab wires them.
+    /// </summary>
+    public static void WireUI()
+    {
+        UIOptions options = Game.UI.Options;
+        ((UnityEngine.UI.Slider)Get(options, "m_musicToggle")).onValueChanged.AddListener(v => options.OnChangeMusic());
+        ((UnityEngine.UI.Slider)Get(options, "m_sfxToggle")).onValueChanged.AddListener(v => options.OnChangeSFX());
+        ((UnityEngine.UI.Slider)Get(options, "m_replaysToggle")).onValueChanged.AddListener(v => options.OnChangeReplaysOption());
+        ((UnityEngine.UI.Slider)Get(options, "m_notificationsToggle")).onValueChanged.AddListener(v => options.OnChangeNotifications());
+    }
+
     static StoreSettings.StoreItem Product(string productId, bool consumable, float basePrice)
     {
         StoreSettings.StoreItem item = new StoreSettings.StoreItem();
