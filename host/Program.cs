@@ -106,7 +106,10 @@ public static class Program
         EngineLoop.Frame();
     }
 
-    /// <summary>The active screens, the text of their active Text and TextMeshPro children and their sliders' values.</summary>
+    /// <summary>
+    /// The active screens, the text of their active Text and TextMeshPro children, the sprites of their
+    /// active Images and their sliders' values.
+    /// </summary>
     public static string ScreenText()
     {
         StringBuilder sb = new StringBuilder();
@@ -115,7 +118,7 @@ public static class Program
             sb.Append("[").Append(screen.GetType().Name).Append("] ").AppendLine(screen.name);
             foreach (Graphic g in screen.GetComponentsInChildren<Graphic>())
             {
-                string text = g is Text t ? t.text : g is TMPro.TMP_Text tmp ? tmp.text : null;
+                string text = g is Text t ? t.text : g is TMPro.TMP_Text tmp ? tmp.text : g is Image image && image.sprite != null && image.sprite.name.Length > 0 ? "<" + image.sprite.name + ">" : null;
                 if (!string.IsNullOrEmpty(text))
                 {
                     sb.Append("    ").Append(g.name).Append(": ").AppendLine(text.Replace("\n", " / "));

@@ -103,6 +103,13 @@ namespace I2.Loc
             LocalizeAll(false);
         }
 
+        /// <summary>A new player process: the language is read from the saved prefs again.</summary>
+        internal static void ResetState()
+        {
+            s_code = null;
+            s_language = null;
+        }
+
         /// <summary>Picks up the saved language, or English when none was ever set.</summary>
         public static void InitializeIfNeeded()
         {

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's Android JNI bridge: plain stand-in answering as a device without the feature would
-// (zero handles and values, null objects).
+// (zero handles and values, null objects); only the default Locale answers, with the language PLAYER_DEVICE_LANGUAGE
+// names.
 using System;
 
 namespace UnityEngine
@@ -24,8 +25,18 @@ namespace UnityEngine
 
     public class AndroidJavaObject : IDisposable
     {
+        const string LOCALE = "java.util.Locale";
+
+        readonly string m_className;
+
         public AndroidJavaObject(string className, params object[] args)
         {
+            m_className = className;
+        }
+
+        static string DeviceLanguage
+        {
+            get { return Environment.GetEnvironmentVariable("PLAYER_DEVICE_LANGUAGE"); }
         }
 
         public void Call(string methodName, params object[] args)
@@ -34,11 +45,19 @@ namespace UnityEngine
 
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
         {
+            if (m_className == LOCALE && methodName == "getLanguage" && DeviceLanguage is ReturnType language)
+            {
+                return language;
+            }
             return default(ReturnType);
         }
 
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args)
         {
+            if (m_className == LOCALE && methodName == "getDefault" && !string.IsNullOrEmpty(DeviceLanguage) && new AndroidJavaObject(LOCALE) is ReturnType locale)
+            {
+                return locale;
+            }
             return default(ReturnType);
         }
 

@@ -27,7 +27,7 @@ namespace UnityEngine
 
         public static bool HasQuit { get; private set; }
 
-        /// <summary>Clears the scene, the clock, input and the logged errors.</summary>
+        /// <summary>Clears the scene, the clock, input, the current language and the logged errors.</summary>
         public static void Reset()
         {
             foreach (GameObject go in s_objects.ToArray())
@@ -48,6 +48,7 @@ namespace UnityEngine
             FrameCount = 0;
             Time.ResetClock();
             Input.ResetState();
+            I2.Loc.LocalizationManager.ResetState();
             Errors.Clear();
             Debug.Recent.Clear();
         }
