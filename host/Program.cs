@@ -71,6 +71,9 @@ public static class Program
             case "wait":
                 EngineLoop.Run(float.Parse(parts[1], CultureInfo.InvariantCulture));
                 break;
+            case "sleep":
+                RunRealTime(float.Parse(parts[1], CultureInfo.InvariantCulture));
+                break;
             case "screen":
                 Console.Write(ScreenText());
                 break;
@@ -95,6 +98,21 @@ public static class Program
             default:
                 Console.WriteLine("! unknown command: " + parts[0]);
                 break;
+        }
+    }
+
+    /// <summary>Runs frames paced to the clock, so replies from servers can arrive meanwhile.</summary>
+    static void RunRealTime(float seconds)
+    {
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        for (float t = 0f; t < seconds && !EngineLoop.HasQuit; t += EngineLoop.FRAME_TIME)
+        {
+            EngineLoop.Frame();
+            int ahead = (int)((t + EngineLoop.FRAME_TIME) * 1000f - clock.ElapsedMilliseconds);
+            if (ahead > 0)
+            {
+                System.Threading.Thread.Sleep(ahead);
+            }
         }
     }
 
