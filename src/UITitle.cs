@@ -943,7 +943,7 @@ public class UITitle : UIScreen
 		if(txt.url.NotNullOrEmpty())
 		{
 			//Are we doing a special internal sling protocol?
-			if(txt.url.Substring(0, "sling:".Length) == "sling:")
+			if(txt.url.StartsWith("sling:"))
 			{
 				// The rest after "sling:" is split on '.', so "sling:setTheme.name" gives the
 				// command "setTheme" and the argument "name". Any further dot-separated parts are
