@@ -125,8 +125,11 @@ public class OptionsTests : EngineTest
         {
             Program.Press("UIOptions." + open, null);
             EngineLoop.Run(1f);
+            UIScreen shown = open == "OnReminders" ? Game.UI.Reminders : Game.UI.Credits;
+            Assert.True(shown.IsShowing());
             Assert.DoesNotContain("[UIOptions]", Program.ScreenText());
-            Game.UI.SwitchScreen(EngineLoop.FindAll<UIScreen>()[0], Game.UI.Options);
+            // Their prefabs' back buttons.
+            Game.UI.SwitchScreen(shown, Game.UI.Options);
             EngineLoop.Run(1f);
             Assert.Contains("[UIOptions]", Program.ScreenText());
         }
@@ -208,6 +211,29 @@ public class OptionsTests : EngineTest
         Assert.Contains(Debug.Recent, l => l == "Application.OpenURL: https://news.example/b");
         Assert.Contains(Debug.Recent, l => l == "Application.OpenURL: x");
         Assert.Contains("[UIPurchases]", Program.ScreenText());
+    }
+
+    [Fact]
+    public void NewsComesFromTitleDataOnceAnEuPlayerConsents()
+    {
+        string catalog = Path.Combine(DataDir, "catalog.json");
+        string titleData = Path.Combine(DataDir, "title.json");
+        Directory.CreateDirectory(DataDir);
+        File.WriteAllText(catalog, "{\"priceCurrencyCode\":\"EUR\",\"products\":[{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\"}]}");
+        File.WriteAllText(titleData, "{\"news\":" + News(6, 0, "en", "From title data", "") + "}");
+        Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", catalog);
+        Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", titleData);
+        Start();
+        OpenOptions();
+        Assert.Contains("newsText: GAME/NEWS_GENERIC", Program.ScreenText());
+        Program.Press("UIOptions.OnClickPrivacyButton", null);
+        EngineLoop.Run(1f);
+        Program.Press("UIGDPRConsentOptionsScreen.OnAgeConsentAccepted", null);
+        EngineLoop.Run(3f);
+        Program.Press("UIGDPRConsentOptionsScreen.OnClickedBack", null);
+        EngineLoop.Run(1f);
+        Assert.Contains("newsText: From title data", Program.ScreenText());
+        Assert.Equal(6, Game.Save.GetIntValue(GameSave.KeyInt.NEWS_SEQ));
     }
 
     [Fact]
