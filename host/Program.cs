@@ -47,6 +47,7 @@ public static class Program
             EngineLoop.Frame();
             if (Game.HasGameInitialised && EngineLoop.FindAll<UISplashScreen>(true).Count == 0)
             {
+                Scene.WireUI();
                 return;
             }
         }
@@ -69,6 +70,9 @@ public static class Program
                 break;
             case "wait":
                 EngineLoop.Run(float.Parse(parts[1], CultureInfo.InvariantCulture));
+                break;
+            case "sleep":
+                RunRealTime(float.Parse(parts[1], CultureInfo.InvariantCulture));
                 break;
             case "screen":
                 Console.Write(ScreenText());
@@ -97,6 +101,21 @@ public static class Program
         }
     }
 
+    /// <summary>Runs frames paced to the clock, so replies from servers can arrive meanwhile.</summary>
+    static void RunRealTime(float seconds)
+    {
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        for (float t = 0f; t < seconds && !EngineLoop.HasQuit; t += EngineLoop.FRAME_TIME)
+        {
+            EngineLoop.Frame();
+            int ahead = (int)((t + EngineLoop.FRAME_TIME) * 1000f - clock.ElapsedMilliseconds);
+            if (ahead > 0)
+            {
+                System.Threading.Thread.Sleep(ahead);
+            }
+        }
+    }
+
     static void Hold(float seconds)
     {
         Input.SetTouch(true);
@@ -105,7 +124,10 @@ public static class Program
         EngineLoop.Frame();
     }
 
-    /// <summary>The active screens and dialog and the text of their active Text and TextMeshPro children.</summary>
+    /// <summary>
+    /// The active screens and dialog, the text of their active Text and TextMeshPro children, the sprites of their
+    /// active Images and their sliders' values.
+    /// </summary>
     public static string ScreenText()
     {
         StringBuilder sb = new StringBuilder();
@@ -114,11 +136,15 @@ public static class Program
             sb.Append("[").Append(screen.GetType().Name).Append("] ").AppendLine(screen.name);
             foreach (Graphic g in screen.GetComponentsInChildren<Graphic>())
             {
-                string text = g is Text t ? t.text : g is TMPro.TMP_Text tmp ? tmp.text : null;
+                string text = g is Text t ? t.text : g is TMPro.TMP_Text tmp ? tmp.text : g is Image image && image.sprite != null && image.sprite.name.Length > 0 ? "<" + image.sprite.name + ">" : null;
                 if (!string.IsNullOrEmpty(text))
                 {
                     sb.Append("    ").Append(g.name).Append(": ").AppendLine(text.Replace("\n", " / "));
                 }
+            }
+            foreach (Slider slider in screen.GetComponentsInChildren<Slider>())
+            {
+                sb.Append("    ").Append(slider.name).Append(" = ").AppendLine(slider.value.ToString(CultureInfo.InvariantCulture));
             }
         }
         return sb.ToString();
@@ -126,8 +152,8 @@ public static class Program
 
     /// <summary>
     /// On the active component of the type, fires the onClick of its Button field, sets its Slider
-    /// field to the argument, or else calls its handler method with the argument, as the button a
-    /// prefab wires to it would.
+    /// field to the argument (a drag), or else calls its handler method with the argument, as the
+    /// button a prefab wires to it would.
     /// </summary>
     public static void Press(string target, string arg)
     {
