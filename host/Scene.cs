@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The main scene: a GameObject "game" with Game, its serialised references built as the engine
@@ -29,6 +30,19 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
+        // The challenge screen's three hearts, children of its life holder.
+        UIChallenge challenge = (UIChallenge)Get(Resources.Load<UI>("ui"), "m_challengeTitle");
+        Image[] lives = (Image[])Get(challenge, "m_lives");
+        if (lives.Length == 0)
+        {
+            lives = new Image[3];
+            for (int i = 0; i < lives.Length; i++)
+            {
+                lives[i] = Prefabs.Build<Image>("life" + i);
+                lives[i].transform.SetParent((Transform)Get(challenge, "m_lifeHolder"), false);
+            }
+            Set(challenge, "m_lives", lives);
+        }
         return Object.Instantiate(prefab);
     }
 

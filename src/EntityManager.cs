@@ -81,6 +81,8 @@ public class EntityManager : MonoBehaviour
         new CharacterContent(CharacterDefines.STARTING_CHARACTER, CharacterDefines.MONKEY_NAME, CharacterTemplate.OccurenceType.NORMAL),
         new CharacterContent(CharacterDefines.DEAN, "CHAR/DEAN", CharacterTemplate.OccurenceType.NORMAL),
         new CharacterContent(CharacterDefines.MATT, "CHAR/MATT", CharacterTemplate.OccurenceType.NORMAL),
+        new CharacterContent("gorilla", "CHAR/GORILLA", CharacterTemplate.OccurenceType.NORMAL),
+        new CharacterContent("lemur", "CHAR/LEMUR", CharacterTemplate.OccurenceType.NORMAL),
         new CharacterContent(CharacterDefines.CHARACTER_TEMPLATE_RANDOM, "CHAR/MAGIC_ORB", CharacterTemplate.OccurenceType.PREMIUM),
         new CharacterContent(CharacterDefines.CHARACTER_TEMPLATE_EARTH, "CHAR/EARTH", CharacterTemplate.OccurenceType.PREMIUM),
         new CharacterContent(CharacterDefines.STARFISH_ID, CharacterDefines.STARFISH_NAME, CharacterTemplate.OccurenceType.SEASONAL),
