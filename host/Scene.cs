@@ -30,8 +30,15 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
-        // The challenge screen's three hearts, children of its life holder.
-        UIChallenge challenge = (UIChallenge)Get(Resources.Load<UI>("ui"), "m_challengeTitle");
+        // The challenge screen's three hearts, children of its life holder, and the consent buttons'
+        // handlers on the dialog's feature-consent screen.
+        UI ui = Resources.Load<UI>("ui");
+        GameObject featureConsent = (GameObject)Get(Get(ui, "m_dialog"), "m_featureConsentScreen");
+        if (featureConsent.GetComponent<UIGDPRConsentPrompts>() == null)
+        {
+            featureConsent.AddComponent<UIGDPRConsentPrompts>();
+        }
+        UIChallenge challenge = (UIChallenge)Get(ui, "m_challengeTitle");
         Image[] lives = (Image[])Get(challenge, "m_lives");
         if (lives.Length == 0)
         {

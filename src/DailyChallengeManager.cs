@@ -392,10 +392,22 @@ public class DailyChallengeManager
         return left > TimeSpan.FromDays(1d) ? TimeSpan.FromDays(1d) : left;
     }
 
+    /// <summary>
+    /// A paid or watched retry: full lives, shown on the challenge screen, and the player back on
+    /// the start node.
+    /// </summary>
     public void ResetLives()
     {
         m_state.lives = MAX_LIVES;
         Save();
+        if (Game.UI.NotNull() && Game.UI.ChallengeTitle.NotNull())
+        {
+            Game.UI.ChallengeTitle.ResetLives();
+        }
+        if (Game.State.NotNull() && Game.State.DailyChallengeMode && !Game.State.IsPlaying)
+        {
+            Game.State.GetState<GameStateDailyChallenge>().RespawnPlayer();
+        }
     }
 
     public bool IsValidVersion()

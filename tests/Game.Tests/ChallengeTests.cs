@@ -100,5 +100,7 @@ public class ChallengeTests : EngineTest
         Assert.Equal(0, Game.DailyChallengeManager.NumberOfLives);
         EngineLoop.Run(5f);
         Assert.Equal(3, Game.DailyChallengeManager.NumberOfLives);
+        Assert.Contains("livesText: GAME/CHALLENGE_LIVES", Program.ScreenText());
+        Assert.True(Game.Player.IsOnStartNode());
     }
 }
