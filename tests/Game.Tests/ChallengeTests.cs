@@ -19,11 +19,11 @@ public class ChallengeTests : EngineTest
     /// A player owning five ordinary characters, with today's challenge in title data and the lives
     /// left today in the save; boots to the title, where the first login fetches the challenge.
     /// </summary>
-    void StartGame(int lives = 3)
+    void StartGame(int lives = 3, int version = 1)
     {
         DateTime day = DateTime.UtcNow.Date;
         long start = new DateTimeOffset(day).ToUnixTimeMilliseconds();
-        string today = JsonSerializer.Serialize(new { id = "dc-test", name = "Test Climb", start, end = start + 86400000L, version = 1 });
+        string today = JsonSerializer.Serialize(new { id = "dc-test", name = "Test Climb", start, end = start + 86400000L, version });
         string next = JsonSerializer.Serialize(new { id = "dc-next", name = "Next Climb", start = start + 86400000L, end = start + 2 * 86400000L, version = 1 });
         Directory.CreateDirectory(DataDir);
         string titleData = Path.Combine(DataDir, "title-data.json");
@@ -102,5 +102,22 @@ public class ChallengeTests : EngineTest
         Assert.Equal(3, Game.DailyChallengeManager.NumberOfLives);
         Assert.Contains("livesText: GAME/CHALLENGE_LIVES", Program.ScreenText());
         Assert.True(Game.Player.IsOnStartNode());
+    }
+
+    [Fact]
+    public void AChallengeForANewerGameShowsTheVersionErrorWhoseCloseLinksToTheStore()
+    {
+        StartGame(3, 2);
+        Program.Press("UITitle.OnChallengeMode", null);
+        EngineLoop.Run(4f);
+        Assert.Contains("errorText: GAME/DAILY_LB_ERROR_VERSION", Program.ScreenText());
+        Program.Run("tap");
+        EngineLoop.Run(1f);
+        Assert.False(Game.State.IsPlaying);
+
+        Program.Press("UILeaderboard.OnPressCloseError", null);
+        Assert.Contains(Debug.Recent, l => l.StartsWith("Application.OpenURL: "));
+        EngineLoop.Run(2f);
+        Assert.Contains("errorText: GAME/DAILY_LB_ERROR_VERSION", Program.ScreenText());
     }
 }
