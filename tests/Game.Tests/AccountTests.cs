@@ -25,10 +25,6 @@ public class AccountTests : EngineTest
         Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", null);
         Environment.SetEnvironmentVariable("PLAYER_OFFLINE", null);
         Environment.SetEnvironmentVariable("PLAYFAB_STATE_FILE", null);
-        // The cloud save and the title's flags outlive a game start; later tests start on a new device.
-        GoogleSaveManager.SetCloudAccounts(new CloudAccountRecords());
-        GoogleSaveManager.SaveIfNeccessary();
-        BackendManager.ShouldShowStarfishKong = false;
         base.Dispose();
     }
 

@@ -11,12 +11,6 @@ public class ChallengeTests : EngineTest
 
     public override void Dispose()
     {
-        // The cloud save outlives the engine: without this the next test's boot offers to restore
-        // this test's account.
-        foreach (string field in new[] { "s_savedRecords", "s_pendingRecords" })
-        {
-            typeof(GoogleSaveManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-        }
         Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", null);
         base.Dispose();
     }

@@ -22,6 +22,17 @@ public abstract class EngineTest : IDisposable
 
     public virtual void Dispose()
     {
+        foreach (string setting in new[] { "GOOGLE_PLAY_CATALOG", "PLAYFAB_TITLE_DATA", "PLAYFAB_STATE_FILE", "PLAYER_OFFLINE", "PLAYER_LOCAL_SERVER", "PLAYER_DEVICE_LANGUAGE", "PLAY_GAMES_SIGN_IN_ERROR" })
+        {
+            Environment.SetEnvironmentVariable(setting, null);
+        }
+        LocalServer.Stop();
+        // The cloud save and the backend's promo flag outlive a game start; the next test is another device.
+        foreach (string field in new[] { "s_savedRecords", "s_pendingRecords" })
+        {
+            typeof(GoogleSaveManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        }
+        BackendManager.ShouldShowStarfishKong = false;
         EngineLoop.Reset();
         try
         {

@@ -24,12 +24,6 @@ public class GdprTests : EngineTest
         LocalServer.Stop();
         Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", null);
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", null);
-        // The cloud keeps the account records of a login for the whole process; later tests start
-        // on a device without them.
-        foreach (string field in new[] { "s_savedRecords", "s_pendingRecords" })
-        {
-            typeof(GoogleSaveManager).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        }
         base.Dispose();
     }
 

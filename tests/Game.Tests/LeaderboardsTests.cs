@@ -20,9 +20,6 @@ public class LeaderboardsTests : EngineTest
         Environment.SetEnvironmentVariable("PLAYER_OFFLINE", null);
         Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", null);
         LocalServer.Stop();
-        // The cloud save outlives a game start; later tests start on a new device.
-        GoogleSaveManager.SetCloudAccounts(new CloudAccountRecords());
-        GoogleSaveManager.SaveIfNeccessary();
         base.Dispose();
     }
 

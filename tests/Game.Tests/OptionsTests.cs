@@ -51,11 +51,6 @@ public class OptionsTests : EngineTest
         Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", null);
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", null);
         Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", null);
-        // The cloud save keeps the account records of a login for the process; the next test is another device.
-        foreach (string field in new[] { "s_savedRecords", "s_pendingRecords" })
-        {
-            typeof(GoogleSaveManager).GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-        }
         base.Dispose();
     }
 
