@@ -214,22 +214,7 @@ public class CustomCharacterManager : MonoBehaviour
         {
             return;
         }
-        string saved = Game.Save.GetStringValue(SAVE_KEY);
-        if (saved.NotNullOrEmpty())
-        {
-            try
-            {
-                m_state = JsonUtility.FromJson<SaveState>(saved);
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("CustomCharacterManager: unreadable save, starting afresh. " + e.Message);
-            }
-        }
-        if (m_state == null)
-        {
-            m_state = new SaveState();
-        }
+        m_state = Game.Save.GetJsonValue<SaveState>(SAVE_KEY);
         if (m_state.accessories == null)
         {
             m_state.accessories = new List<string>();

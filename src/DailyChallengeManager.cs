@@ -189,22 +189,7 @@ public class DailyChallengeManager
 
     public void Init()
     {
-        string saved = Game.Save.GetStringValue(SAVE_KEY);
-        if (saved.NotNullOrEmpty())
-        {
-            try
-            {
-                m_state = JsonUtility.FromJson<SaveState>(saved);
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("DailyChallengeManager: unreadable save, starting afresh. " + e.Message);
-            }
-        }
-        if (m_state == null)
-        {
-            m_state = new SaveState();
-        }
+        m_state = Game.Save.GetJsonValue<SaveState>(SAVE_KEY);
         m_today = ChallengeDefinition.Parse(m_state.todayJson);
         m_next = ChallengeDefinition.Parse(m_state.nextJson);
         if (m_today != null && m_today.id != m_state.challengeId)

@@ -84,6 +84,30 @@ public class GameSave
     }
 
     /// <summary>
+    /// A state saved as JSON under the key, or a new one when the key is unset or unreadable.
+    /// </summary>
+    internal T GetJsonValue<T>(string key) where T : new()
+    {
+        string saved = GetStringValue(key);
+        if (saved.NotNullOrEmpty())
+        {
+            try
+            {
+                T state = JsonUtility.FromJson<T>(saved);
+                if (state != null)
+                {
+                    return state;
+                }
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogError(key + ": unreadable save, starting afresh. " + e.Message);
+            }
+        }
+        return new T();
+    }
+
+    /// <summary>
     /// A null value removes the key.
     /// </summary>
     public void SetStringValue(KeyString key, string value)

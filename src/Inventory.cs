@@ -1011,22 +1011,7 @@ public class Inventory : MonoBehaviour
         {
             return;
         }
-        string saved = Game.Save.GetStringValue(SAVE_KEY);
-        if (saved.NotNullOrEmpty())
-        {
-            try
-            {
-                m_state = JsonUtility.FromJson<SaveState>(saved);
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("Inventory: unreadable save, starting afresh. " + e.Message);
-            }
-        }
-        if (m_state == null)
-        {
-            m_state = new SaveState();
-        }
+        m_state = Game.Save.GetJsonValue<SaveState>(SAVE_KEY);
         // One count per distinct bonus value (REVIVE shares AUTO_REVIVE's count).
         int bonusSlots = 0;
         foreach (GameBonus bonus in Enum.GetValues(typeof(GameBonus)))

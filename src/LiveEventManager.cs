@@ -150,22 +150,7 @@ public class LiveEventManager
 
     public void Init()
     {
-        string saved = Game.Save.GetStringValue(SAVE_KEY);
-        if (saved.NotNullOrEmpty())
-        {
-            try
-            {
-                m_state = JsonUtility.FromJson<SaveState>(saved);
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("LiveEventManager: unreadable save, starting afresh. " + e.Message);
-            }
-        }
-        if (m_state == null)
-        {
-            m_state = new SaveState();
-        }
+        m_state = Game.Save.GetJsonValue<SaveState>(SAVE_KEY);
         m_current = EventDefinition.Parse(m_state.currentJson);
         m_next = EventDefinition.Parse(m_state.nextJson);
         PromoteNextIfDue();

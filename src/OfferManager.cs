@@ -1008,22 +1008,7 @@ public class OfferManager : MonoBehaviour
         {
             return;
         }
-        string saved = Game.Save.GetStringValue(SAVE_KEY);
-        if (saved.NotNullOrEmpty())
-        {
-            try
-            {
-                m_state = JsonUtility.FromJson<SaveState>(saved);
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("OfferManager: unreadable save, starting afresh. " + e.Message);
-            }
-        }
-        if (m_state == null)
-        {
-            m_state = new SaveState();
-        }
+        m_state = Game.Save.GetJsonValue<SaveState>(SAVE_KEY);
     }
 
     private void WriteState()
