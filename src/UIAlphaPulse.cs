@@ -9,23 +9,11 @@ public class UIAlphaPulse : MonoBehaviour
     [SerializeField] private float m_period = 1f;
     [SerializeField] private float m_minAlpha = 0.3f;
 
-    private CanvasGroup m_group;
     private float m_timer;
 
     private CanvasGroup Group
     {
-        get
-        {
-            if (m_group == null)
-            {
-                m_group = GetComponent<CanvasGroup>();
-                if (m_group == null)
-                {
-                    m_group = gameObject.AddComponent<CanvasGroup>();
-                }
-            }
-            return m_group;
-        }
+        get { return GetComponent<CanvasGroup>(); }
     }
 
     private void OnEnable()

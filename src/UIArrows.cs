@@ -9,25 +9,13 @@ public class UIArrows : MonoBehaviour
     [SerializeField] private float m_dimAlpha = 0.2f;
     [SerializeField] private float m_fadeTime = 0.3f;
 
-    private CanvasGroup m_group;
     private bool m_flashing;
     private float m_interval;
     private float m_timer;
 
     private CanvasGroup Group
     {
-        get
-        {
-            if (m_group == null)
-            {
-                m_group = GetComponent<CanvasGroup>();
-                if (m_group == null)
-                {
-                    m_group = gameObject.AddComponent<CanvasGroup>();
-                }
-            }
-            return m_group;
-        }
+        get { return GetComponent<CanvasGroup>(); }
     }
 
     /// <summary>

@@ -14,24 +14,12 @@ public class UIButtonFlash : MonoBehaviour
     [SerializeField] private float m_pulsePeriod = 1.2f;
     [SerializeField] private float m_popTime = 0.3f;
 
-    private CanvasGroup m_group;
     private bool m_glowing;
     private float m_timer;
 
     private CanvasGroup Group
     {
-        get
-        {
-            if (m_group == null)
-            {
-                m_group = GetComponent<CanvasGroup>();
-                if (m_group == null)
-                {
-                    m_group = gameObject.AddComponent<CanvasGroup>();
-                }
-            }
-            return m_group;
-        }
+        get { return GetComponent<CanvasGroup>(); }
     }
 
     public void CheckHint()
