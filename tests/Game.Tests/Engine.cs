@@ -20,6 +20,16 @@ public abstract class EngineTest : IDisposable
         EngineLoop.Reset();
     }
 
+    /// <summary>Quits the game and starts it again on the same data folder.</summary>
+    protected static void Restart()
+    {
+        Program.Run("quit");
+        EngineLoop.Reset();
+        Scene.Load();
+        Program.Boot();
+        EngineLoop.Run(3f);
+    }
+
     public virtual void Dispose()
     {
         foreach (string setting in new[] { "GOOGLE_PLAY_CATALOG", "PLAYFAB_TITLE_DATA", "PLAYFAB_STATE_FILE", "PLAYER_OFFLINE", "PLAYER_LOCAL_SERVER", "PLAYER_DEVICE_LANGUAGE", "PLAY_GAMES_SIGN_IN_ERROR" })

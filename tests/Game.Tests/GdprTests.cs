@@ -49,15 +49,6 @@ public class GdprTests : EngineTest
         EngineLoop.Run(3f);
     }
 
-    static void Restart()
-    {
-        Program.Run("quit");
-        EngineLoop.Reset();
-        Scene.Load();
-        Program.Boot();
-        EngineLoop.Run(3f);
-    }
-
     static bool AgePromptShowing()
     {
         return EngineLoop.FindAll<UIGDPRConsentPrompts>().Count > 0;

@@ -31,15 +31,6 @@ public class LeaderboardsTests : EngineTest
         EngineLoop.Run(3f);
     }
 
-    static void Restart()
-    {
-        Program.Run("quit");
-        EngineLoop.Reset();
-        Scene.Load();
-        Program.Boot();
-        EngineLoop.Run(3f);
-    }
-
     static int PlayUntilDeath()
     {
         Program.Run("tap");
