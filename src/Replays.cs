@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Gameplay recording (replays). This device offers no screen recording, so recording never
-/// starts; the player's replays option is still kept in the save.
+/// Gameplay recording (replays): keeps whether a run is being recorded, while the player's replays
+/// option (kept in the save) allows it. No video is kept on this device.
 /// </summary>
 public static class Replays
 {
@@ -10,7 +10,7 @@ public static class Replays
 
     public static bool IsRecordingAvailable()
     {
-        return false;
+        return true;
     }
 
     public static bool IsGameplayRecordingEnabled()

@@ -139,6 +139,8 @@ public class OptionsTests : EngineTest
         Assert.Contains(Debug.Recent, l => l == "Application.OpenURL: http://studio.example/legal/privacy.html");
         Restart();
         Assert.True(Replays.IsGameplayRecordingEnabled());
+        OpenOptions();
+        Assert.Contains("replaysToggle = 1", Program.ScreenText());
     }
 
     [Fact]
