@@ -50,6 +50,7 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     private float m_swingAmplitude = SWING_AMPLITUDE;
     private bool m_dead;
     private Vector2 m_velocityDeath;
+    private GameObject m_killer;
     private bool m_headStart;
     private float m_headStartTimer;
     private bool m_arriving;
@@ -141,6 +142,7 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
         m_lastNode = null;
         m_dead = false;
         m_velocityDeath = Vector2.zero;
+        m_killer = null;
         m_headStart = false;
         m_arriving = false;
         m_onArrived = null;
@@ -508,8 +510,17 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
         float bottom = Game.Camera.Position.y - Game.Camera.HalfHeight - DEATH_MARGIN;
         if (Position.y < bottom || Position.y < Game.Level.KillHeight)
         {
+            m_killer = Game.Camera.CullZone;
             Die();
         }
+    }
+
+    /// <summary>
+    /// What the character died against (the camera's cull zone for a fall); null for other ends.
+    /// </summary>
+    internal GameObject Killer
+    {
+        get { return m_killer; }
     }
 
     private void Die()

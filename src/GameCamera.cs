@@ -70,6 +70,13 @@ public class GameCamera : MonoBehaviour
     /// <summary>
     /// Half the height of the view in world units.
     /// </summary>
+    private GameObject m_cullZone;
+
+    internal GameObject CullZone
+    {
+        get { return m_cullZone; }
+    }
+
     internal float HalfHeight
     {
         get { return m_orthographicSize; }
@@ -91,6 +98,10 @@ public class GameCamera : MonoBehaviour
 
         m_basePosition = new Vector3(OffsetX(m_offsetType), m_startPos, DEPTH);
         transform.position = m_basePosition;
+        // Below the view: what a falling player dies against.
+        m_cullZone = new GameObject("cull");
+        m_cullZone.tag = "Cull";
+        m_cullZone.transform.SetParent(transform, false);
     }
 
     /// <summary>

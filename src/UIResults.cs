@@ -69,8 +69,8 @@ public class UIResults : UIScreen
     }
 
     /// <summary>
-    /// The dead player goes into the end-of-run snapshot, which is rendered for sharing. A fall
-    /// has no killer object, so the snapshot takes its default layout.
+    /// The dead player and what killed it go into the end-of-run snapshot, which is rendered for
+    /// sharing.
     /// </summary>
     private void TakeSnapshot()
     {
@@ -83,7 +83,7 @@ public class UIResults : UIScreen
         {
             return;
         }
-        m_resultsRender.SetPlayer(Game.Player, null);
+        m_resultsRender.SetPlayer(Game.Player, Game.Player.Killer);
         m_resultsRender.Show();
         m_resultsRender.TakeScreenie(OnScreenieTaken);
     }

@@ -100,7 +100,7 @@ public class PachinkoTests : EngineTest
             Program.Run("tap");
             EngineLoop.Run(1.5f);
         }
-        Assert.Contains("Results: snapshot taken, layout DEFAULT", Debug.Recent);
+        Assert.Contains("Results: snapshot taken, layout FALL", Debug.Recent);
         Assert.False(player.IsSpawned);
 
         Program.Press("UIResults.OnShare", null);
