@@ -19,15 +19,6 @@ public class AccountTests : EngineTest
         Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", m_titleData);
     }
 
-    public override void Dispose()
-    {
-        Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", null);
-        Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", null);
-        Environment.SetEnvironmentVariable("PLAYER_OFFLINE", null);
-        Environment.SetEnvironmentVariable("PLAYFAB_STATE_FILE", null);
-        base.Dispose();
-    }
-
     void WriteTitleData(string news)
     {
         File.WriteAllText(m_titleData, "{\"news\":{\"seq\":" + (++m_newsSeq) + ",\"local\":[{\"lang\":\"en\",\"txt\":\"" + news + "\",\"url\":\"\"}]},"

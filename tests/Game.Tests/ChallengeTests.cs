@@ -9,12 +9,6 @@ public class ChallengeTests : EngineTest
 {
     static readonly string[] OWNED = { "monkey", "dean", "matt", "starfish", "custom0" };
 
-    public override void Dispose()
-    {
-        Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", null);
-        base.Dispose();
-    }
-
     /// <summary>
     /// A player owning five ordinary characters, with today's challenge in title data and the lives
     /// left today in the save; boots to the title, where the first login fetches the challenge.

@@ -19,14 +19,6 @@ public class GdprTests : EngineTest
         Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", LocalServer.Start(serverDir));
     }
 
-    public override void Dispose()
-    {
-        LocalServer.Stop();
-        Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", null);
-        Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", null);
-        base.Dispose();
-    }
-
     /// <summary>
     /// A player past the no-login period (four runs, the four non-premium characters) whose store
     /// prices are in the given currency; an EU player was detected as such by an earlier start.

@@ -14,15 +14,6 @@ public class LeaderboardsTests : EngineTest
 {
     static readonly string DISTANCE_ID = GameServicesDefines.GetPlatformLeaderboardId(GameServicesDefines.Leaderboards.DISTANCE, GameServices.GameServicesProvider.GOOGLE_PLAY);
 
-    public override void Dispose()
-    {
-        Environment.SetEnvironmentVariable("PLAY_GAMES_SIGN_IN_ERROR", null);
-        Environment.SetEnvironmentVariable("PLAYER_OFFLINE", null);
-        Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", null);
-        LocalServer.Stop();
-        base.Dispose();
-    }
-
     static void StartGame()
     {
         UnityEngine.Random.InitState(7);

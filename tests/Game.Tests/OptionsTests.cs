@@ -45,15 +45,6 @@ public class OptionsTests : EngineTest
         }
     }
 
-    public override void Dispose()
-    {
-        Environment.SetEnvironmentVariable("PLAYER_DEVICE_LANGUAGE", null);
-        Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", null);
-        Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", null);
-        Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", null);
-        base.Dispose();
-    }
-
     [Fact]
     public void OptionsAndLanguageChangedByThePlayerAreKeptAfterARestart()
     {

@@ -20,7 +20,6 @@ public class StoreTests : EngineTest
     public override void Dispose()
     {
         ResetBilling(false);
-        Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", null);
         base.Dispose();
     }
 
