@@ -14,6 +14,8 @@ using UnityEngine.UI;
 public static class Program
 {
     const float BOOT_LIMIT_SECONDS = 30f;
+    const float SWIPE_PIXELS = 200f;
+    const int DRAG_STEPS = 4;
 
     public static int Main(string[] args)
     {
@@ -87,6 +89,12 @@ public static class Program
             case "hold":
                 Hold(float.Parse(parts[1], CultureInfo.InvariantCulture));
                 break;
+            case "swipe":
+                Swipe(parts[1]);
+                break;
+            case "drag":
+                Drag(parts[1], float.Parse(parts[2], CultureInfo.InvariantCulture), float.Parse(parts[3], CultureInfo.InvariantCulture));
+                break;
             case "focus":
                 EngineLoop.SetFocus(parts[1] == "on");
                 EngineLoop.Frame();
@@ -151,53 +159,103 @@ public static class Program
     }
 
     /// <summary>
-    /// On the active component of the type, fires the onClick of its Button field, sets its Slider
-    /// field to the argument (a drag), or else calls its handler method with the argument, as the
-    /// button a prefab wires to it would.
+    /// As a finger would on the active component of that type under the ui: fires the onClick of its
+    /// Button field, drags its Slider field to the argument, or calls its public handler with at most
+    /// the one argument (through the button the scene wires to it, if any). Refuses a button that is
+    /// not interactable or not active.
     /// </summary>
     public static void Press(string target, string arg)
     {
         int dot = target.LastIndexOf('.');
-        string typeName = target.Substring(0, dot);
         string member = target.Substring(dot + 1);
-        Type type = typeof(Game).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName);
-        if (type == null)
+        Component component = OnScreen(target.Substring(0, dot));
+        for (Type t = component.GetType(); t != null; t = t.BaseType)
         {
-            throw new ArgumentException("no type " + typeName);
-        }
-        Component component = EngineLoop.FindAll<Component>().FirstOrDefault(c => type.IsInstanceOfType(c));
-        if (component == null)
-        {
-            throw new ArgumentException("no active " + typeName);
-        }
-        const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        for (Type t = type; t != null; t = t.BaseType)
-        {
-            FieldInfo field = t.GetField(member, ALL | BindingFlags.DeclaredOnly) ?? t.GetField("m_" + char.ToLower(member[0]) + member.Substring(1), ALL | BindingFlags.DeclaredOnly);
+            const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            FieldInfo field = t.GetField(member, ALL) ?? t.GetField("m_" + char.ToLower(member[0]) + member.Substring(1), ALL);
             if (field != null && field.GetValue(component) is Button button)
             {
+                Touch(target, button);
                 button.onClick.Invoke();
                 return;
             }
             if (field != null && arg != null && field.GetValue(component) is Slider slider)
             {
+                Touch(target, slider);
                 slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
                 return;
             }
         }
-        MethodInfo method = type.GetMethods(ALL).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == (arg == null ? 0 : 1))
-            ?? type.GetMethods(ALL).FirstOrDefault(m => m.Name == member);
+        MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == (arg == null ? 0 : 1));
         if (method == null)
         {
-            throw new ArgumentException("no button or handler " + target);
+            throw new InvalidOperationException("can't press " + target + ": no button, slider or public handler of that name");
         }
-        ParameterInfo[] parameters = method.GetParameters();
-        object[] values = new object[parameters.Length];
-        for (int i = 0; i < parameters.Length; i++)
+        Button wired = Scene.WiredButton(component, member);
+        if (wired != null)
         {
-            values[i] = i == 0 && arg != null ? Parse(arg, parameters[0].ParameterType) : (parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null);
+            Touch(target, wired);
         }
-        method.Invoke(component, values);
+        method.Invoke(component, arg == null ? new object[0] : new[] { Parse(arg, method.GetParameters()[0].ParameterType) });
+    }
+
+    /// <summary>The active component of the type under the ui, which a finger can reach.</summary>
+    static Component OnScreen(string typeName)
+    {
+        Type type = typeof(Game).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName);
+        if (type == null)
+        {
+            throw new ArgumentException("no type " + typeName);
+        }
+        Component component = EngineLoop.FindAll<Component>().FirstOrDefault(c => type.IsInstanceOfType(c) && c.GetComponentInParent<UI>() != null);
+        if (component == null)
+        {
+            throw new InvalidOperationException("no " + typeName + " on the screen");
+        }
+        return component;
+    }
+
+    static void Touch(string target, Selectable control)
+    {
+        if (!control.gameObject.activeInHierarchy || !control.interactable)
+        {
+            throw new InvalidOperationException("can't press " + target + ": " + (control.interactable ? "not shown" : "not interactable"));
+        }
+    }
+
+    /// <summary>A touch that moves up, down, left or right between down and up, as a finger swipes.</summary>
+    static void Swipe(string direction)
+    {
+        int i = Array.IndexOf(new[] { "up", "down", "left", "right" }, direction);
+        if (i < 0)
+        {
+            throw new ArgumentException("swipe up|down|left|right");
+        }
+        Vector2 start = Input.mousePosition;
+        Vector2 end = start + new[] { new Vector2(0f, 1f), new Vector2(0f, -1f), new Vector2(-1f, 0f), new Vector2(1f, 0f) }[i] * SWIPE_PIXELS;
+        Input.SetTouch(true, start);
+        EngineLoop.Frame();
+        Input.SetTouch(true, end);
+        EngineLoop.Frame();
+        Input.SetTouch(false, end);
+        EngineLoop.Frame();
+        Input.SetTouch(false, start);
+    }
+
+    /// <summary>Begin, move and end drag events to the component, over dx, dy screen pixels.</summary>
+    static void Drag(string typeName, float dx, float dy)
+    {
+        Component component = OnScreen(typeName);
+        Vector2 start = Input.mousePosition;
+        Vector2 step = new Vector2(dx, dy) / DRAG_STEPS;
+        ((UnityEngine.EventSystems.IBeginDragHandler)component).OnBeginDrag(new UnityEngine.EventSystems.PointerEventData { position = start });
+        for (int i = 1; i <= DRAG_STEPS; i++)
+        {
+            ((UnityEngine.EventSystems.IDragHandler)component).OnDrag(new UnityEngine.EventSystems.PointerEventData { position = start + step * i, delta = step });
+            EngineLoop.Frame();
+        }
+        ((UnityEngine.EventSystems.IEndDragHandler)component).OnEndDrag(new UnityEngine.EventSystems.PointerEventData { position = start + step * DRAG_STEPS });
+        EngineLoop.Frame();
     }
 
     static object Parse(string arg, Type type)

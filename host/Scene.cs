@@ -11,12 +11,17 @@ public static class Scene
 {
     const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
+    static readonly Dictionary<(Component, string), Button> s_wired = new Dictionary<(Component, string), Button>();
+
     public static Game Load()
     {
         Game prefab = Prefabs.Build<Game>("game");
         Set(prefab, "m_version", 1);
         Set(prefab, "m_dailyChallengeVersion", 1);
         Set(prefab, "m_soundFalloffMapping", new RangeNormaliser(0f, 30f, 1f, 0f));
+        // The easter-egg swipe codes (see README).
+        Set(Get(prefab, "m_codeMatt"), "m_sequence", new[] { MapDirection.Id.UP, MapDirection.Id.UP, MapDirection.Id.DOWN, MapDirection.Id.DOWN });
+        Set(Get(prefab, "m_codeDean"), "m_sequence", new[] { MapDirection.Id.LEFT, MapDirection.Id.RIGHT, MapDirection.Id.LEFT, MapDirection.Id.RIGHT });
 
         StoreSettings store = (StoreSettings)Get(prefab, "m_storeSettings");
         store.m_products = new List<StoreSettings.StoreItem>
@@ -34,7 +39,9 @@ public static class Scene
         SetUpRenders(ui);
         UIPurchases purchases = (UIPurchases)Get(ui, "m_purchases");
         Set(Get(purchases, "m_kongMeBundle"), "m_offerId", OfferDefines.CUSTOM_CHARACTERS_BASE_PACK);
+        SetUpBundleScroll(purchases);
         SetGameServicesSheet();
+        SetUpConsentPanels(ui.ConsentScreen);
         // The challenge screen's three hearts, children of its life holder.
         UIChallenge challenge = (UIChallenge)Get(ui, "m_challengeTitle");
         Image[] lives = (Image[])Get(challenge, "m_lives");
@@ -48,6 +55,9 @@ public static class Scene
             }
             Set(challenge, "m_lives", lives);
         }
+        GiveWidgetsHolders(ui);
+        GiveDialogButtonsLabels(ui.Dialog);
+        SetUpDialogScreens(ui.Dialog);
         return Object.Instantiate(prefab);
     }
 
@@ -96,16 +106,142 @@ public static class Scene
     }
 
     /// <summary>
-    /// Once the boot has built the UI: the options sliders call their handlers on a change, as the UI
-    /// prefab wires them.
+    /// Screens show and hide a button or label as a group by switching its parent, so each one
+    /// sits in a holder of its own rather than directly on the screen or panel that owns it.
+    /// </summary>
+    static void GiveWidgetsHolders(UI ui)
+    {
+        List<Component> widgets = new List<Component>();
+        widgets.AddRange(ui.GetComponentsInChildren<Selectable>(true));
+        widgets.AddRange(ui.GetComponentsInChildren<Graphic>(true));
+        foreach (Component widget in widgets)
+        {
+            Transform parent = widget.transform.parent;
+            if (parent != null && parent.GetComponents<Component>().Length > 1)
+            {
+                GameObject holder = new GameObject(widget.name + "Holder");
+                holder.transform.SetParent(parent, false);
+                holder.transform.localPosition = widget.transform.localPosition;
+                widget.transform.SetParent(holder.transform, false);
+                widget.transform.localPosition = Vector3.zero;
+            }
+        }
+    }
+
+    /// <summary>The dialog's buttons carry their caption in a Text child, which the dialog looks up in Init.</summary>
+    static void GiveDialogButtonsLabels(UIDialog dialog)
+    {
+        foreach (UIButton button in dialog.GetComponentsInChildren<UIButton>(true))
+        {
+            if (button.GetComponentInChildren<Text>(true) == null)
+            {
+                GameObject label = new GameObject(button.name + "Text");
+                label.transform.SetParent(button.transform, false);
+                label.AddComponent<Text>();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The dialog's variant screens start hidden; the promo one holds the starfish promo, the consent
+    /// ones the consent prompts' buttons.
+    /// </summary>
+    static void SetUpDialogScreens(UIDialog dialog)
+    {
+        foreach (string name in new[] { "starFishPromo", "starFishPromoBacking", "featureConsentScreen", "advertisingConsentScreen" })
+        {
+            Transform screen = dialog.transform.Find(name);
+            if (screen != null)
+            {
+                screen.gameObject.SetActive(false);
+                if (name.EndsWith("ConsentScreen") && screen.GetComponent<UIGDPRConsentPrompts>() == null)
+                {
+                    screen.gameObject.AddComponent<UIGDPRConsentPrompts>();
+                }
+                else if (name == "starFishPromo" && screen.GetComponent<UIStarfishPromo>() == null)
+                {
+                    screen.gameObject.AddComponent<UIStarfishPromo>();
+                }
+            }
+        }
+    }
+
+    /// <summary>The EU privacy screen's server and advertising panels hold their slider and status text.</summary>
+    static void SetUpConsentPanels(UIGDPRConsentOptionsScreen screen)
+    {
+        foreach (string panel in new[] { "server", "advertising" })
+        {
+            Transform holder = ((GameObject)Get(screen, "m_" + panel + "GameObject")).transform;
+            ((Component)Get(screen, "m_" + panel + "ToggleSlider")).transform.SetParent(holder, false);
+            ((Component)Get(screen, panel == "server" ? "m_serverCurrentStatusText" : "m_advertisingStatusText")).transform.SetParent(holder, false);
+        }
+    }
+
+    /// <summary>
+    /// The shop's Kong-ME bundle button sits in the shop's scrolling list and passes its drags on to
+    /// the list's ScrollRect.
+    /// </summary>
+    static void SetUpBundleScroll(UIPurchases purchases)
+    {
+        UIKongMEBundleBuy bundle = (UIKongMEBundleBuy)Get(purchases, "m_kongMeBundle");
+        Button old = (Button)Get(bundle, "m_kongMeBundleButton");
+        if (old is UIButton)
+        {
+            return;
+        }
+        UIButton button = Prefabs.Build<UIButton>(old.name);
+        button.transform.SetParent(old.transform.parent, false);
+        Object.DestroyImmediate(old.gameObject);
+        Set(bundle, "m_kongMeBundleButton", button);
+        RectTransform list = (RectTransform)Get(purchases, "m_panel");
+        ScrollRectPass pass = button.gameObject.AddComponent<ScrollRectPass>();
+        pass.m_productID = OfferDefines.CUSTOM_CHARACTERS_BASE_PACK;
+        pass.m_scrollRect = list.GetComponent<ScrollRect>() ?? list.gameObject.AddComponent<ScrollRect>();
+        pass.m_sourceButtonButton = button;
+    }
+
+    /// <summary>
+    /// Once the boot has built the UI: the buttons and sliders call their handlers, as the UI prefab
+    /// wires them.
     /// </summary>
     public static void WireUI()
     {
+        s_wired.Clear();
         UIOptions options = Game.UI.Options;
-        ((UnityEngine.UI.Slider)Get(options, "m_musicToggle")).onValueChanged.AddListener(v => options.OnChangeMusic());
-        ((UnityEngine.UI.Slider)Get(options, "m_sfxToggle")).onValueChanged.AddListener(v => options.OnChangeSFX());
-        ((UnityEngine.UI.Slider)Get(options, "m_replaysToggle")).onValueChanged.AddListener(v => options.OnChangeReplaysOption());
-        ((UnityEngine.UI.Slider)Get(options, "m_notificationsToggle")).onValueChanged.AddListener(v => options.OnChangeNotifications());
+        ((Slider)Get(options, "m_musicToggle")).onValueChanged.AddListener(v => options.OnChangeMusic());
+        ((Slider)Get(options, "m_sfxToggle")).onValueChanged.AddListener(v => options.OnChangeSFX());
+        ((Slider)Get(options, "m_replaysToggle")).onValueChanged.AddListener(v => options.OnChangeReplaysOption());
+        ((Slider)Get(options, "m_notificationsToggle")).onValueChanged.AddListener(v => options.OnChangeNotifications());
+        UITitle title = Game.UI.Title;
+        Wire(title, "m_options", title.OnOptions);
+        Wire(title, "m_prizes", title.OnPachinko);
+        Wire(title, "m_characters", title.OnClickedCharacterSelect);
+        Wire(title, "m_purchases", () => Game.UI.ShowPurchases(false, Game.UI.Title));
+        Wire(title, "m_hatCycle", title.OnClickedHatCycle);
+        Wire(title, "m_gameServices", title.OnShowGameServices);
+        Wire(title, "m_eventButton", title.OnShowEvent);
+        UIGameServices sheet = (UIGameServices)Get(title, "m_gameServicesScreen");
+        ((Slider)Get(sheet, "m_gameServiceToggle")).onValueChanged.AddListener(v => sheet.OnChangeGameService());
+        UIGDPRConsentOptionsScreen consent = Game.UI.ConsentScreen;
+        ((Slider)Get(consent, "m_serverToggleSlider")).onValueChanged.AddListener(v => consent.OnServerToggleChanged());
+        ((Slider)Get(consent, "m_advertisingToggleSlider")).onValueChanged.AddListener(v => consent.OnAdvertisingToggleChanged());
+        UIKongMEBundleBuy bundle = (UIKongMEBundleBuy)Get(Game.UI.Purchases, "m_kongMeBundle");
+        Wire(bundle, "m_kongMeBundleButton", bundle.Buy);
+    }
+
+    /// <summary>The button of the screen's field that the prefab wires to the handler.</summary>
+    static void Wire(Component screen, string field, UnityEngine.Events.UnityAction handler)
+    {
+        Button button = (Button)Get(screen, field);
+        button.onClick.AddListener(handler);
+        s_wired[(screen, handler.Method.Name)] = button;
+    }
+
+    /// <summary>The button wired to the screen's handler, or null when the scene wires none to it.</summary>
+    public static Button WiredButton(Component screen, string handler)
+    {
+        s_wired.TryGetValue((screen, handler), out Button button);
+        return button;
     }
 
     /// <summary>The title's game-services screen in the ui prefab is the sheet UIGameServices.</summary>

@@ -350,6 +350,14 @@ public abstract class GameServices
             m_preferenceLoaded = true;
             m_enabledPreference = value;
             Game.Save.SetStringValue(SAVE_KEY_PREFIX + m_provider + ".preference", ((int)value).ToString());
+            if (value == GameServicesPreference.DISABLED && IsLoggedIn())
+            {
+                LogOut();
+            }
+            else if (value == GameServicesPreference.ENABLED && !IsLoggedIn())
+            {
+                LogIn();
+            }
         }
     }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -112,9 +111,6 @@ public class UI : MonoBehaviour
     private void Awake()
     {
         m_group = GetComponent<CanvasGroup>();
-        GiveWidgetsHolders();
-        GiveDialogButtonsLabels();
-        SetUpDialogScreens();
         // Everything starts hidden, so nothing inside wakes before it is first shown.
         foreach (UIScreen screen in GetComponentsInChildren<UIScreen>(true))
         {
@@ -150,77 +146,6 @@ public class UI : MonoBehaviour
         if (m_group.NotNull())
         {
             LeanTween.alphaCanvas(m_group, 1f, m_initialFadeTime);
-        }
-    }
-
-    /// <summary>
-    /// Screens show and hide a button or label as a group by switching its parent, so each one
-    /// sits in a holder of its own rather than directly on the screen or panel that owns it.
-    /// </summary>
-    private void GiveWidgetsHolders()
-    {
-        List<Component> widgets = new List<Component>();
-        widgets.AddRange(GetComponentsInChildren<Selectable>(true));
-        widgets.AddRange(GetComponentsInChildren<Graphic>(true));
-        foreach (Component widget in widgets)
-        {
-            Transform parent = widget.transform.parent;
-            if (parent.NotNull() && parent.GetComponents<Component>().Length > 1)
-            {
-                GameObject holder = new GameObject(widget.name + "Holder");
-                holder.transform.SetParent(parent, false);
-                holder.transform.localPosition = widget.transform.localPosition;
-                widget.transform.SetParent(holder.transform, false);
-                widget.transform.localPosition = Vector3.zero;
-            }
-        }
-    }
-
-    /// <summary>
-    /// The dialog's buttons carry their caption in a Text child, which the dialog looks up in Init.
-    /// </summary>
-    private void GiveDialogButtonsLabels()
-    {
-        if (m_dialog.IsNull())
-        {
-            return;
-        }
-        foreach (UIButton button in m_dialog.GetComponentsInChildren<UIButton>(true))
-        {
-            if (button.GetComponentInChildren<Text>(true).IsNull())
-            {
-                GameObject label = new GameObject(button.name + "Text");
-                label.transform.SetParent(button.transform, false);
-                label.AddComponent<Text>();
-            }
-        }
-    }
-
-    /// <summary>
-    /// The dialog's variant screens start hidden; the promo one holds the starfish promo, the consent
-    /// ones the consent prompts' buttons.
-    /// </summary>
-    private void SetUpDialogScreens()
-    {
-        if (m_dialog.IsNull())
-        {
-            return;
-        }
-        foreach (string name in new[] { "starFishPromo", "starFishPromoBacking", "featureConsentScreen", "advertisingConsentScreen" })
-        {
-            Transform screen = m_dialog.transform.Find(name);
-            if (screen.NotNull())
-            {
-                screen.gameObject.SetActive(false);
-                if (name.EndsWith("ConsentScreen") && screen.GetComponent<UIGDPRConsentPrompts>().IsNull())
-                {
-                    screen.gameObject.AddComponent<UIGDPRConsentPrompts>();
-                }
-                else if (name == "starFishPromo" && screen.GetComponent<UIStarfishPromo>().IsNull())
-                {
-                    screen.gameObject.AddComponent<UIStarfishPromo>();
-                }
-            }
         }
     }
 

@@ -35,6 +35,7 @@ public class AccountTests : EngineTest
     /// <summary>An EU player accepts the server connection on the privacy screen of the options.</summary>
     static void StartAndConsent()
     {
+        ReturningPlayer();
         Scene.Load();
         Program.Boot();
         EngineLoop.Run(1f);
@@ -141,6 +142,7 @@ public class AccountTests : EngineTest
         Program.Run("press UIGDPRConsentOptionsScreen.OnClickedBack");
         Program.Run("press UIOptions.OnRestoreAccountsButton");
         Assert.True(Game.UI.Dialog.IsShowingDialog());
+        EngineLoop.Run(1f);
         Program.Run("press UIDialog.button0");
         EngineLoop.Run(1f);
         Assert.Equal(first, Game.Backend.UserId);

@@ -20,6 +20,16 @@ public abstract class EngineTest : IDisposable
         EngineLoop.Reset();
     }
 
+    /// <summary>
+    /// A player who has played a run before: the title's buttons are not locked as on a first session
+    /// the main tutorial and the first lucky sling are done.
+    /// </summary>
+    protected static void ReturningPlayer()
+    {
+        PlayerPrefs.SetString("STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":1}");
+        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"" + HintDefines.MAIN_TUTORIAL + "\",\"" + HintDefines.FIRST_PRIZE_WHEEL + "\"]}");
+    }
+
     /// <summary>Quits the game and starts it again on the same data folder.</summary>
     protected static void Restart()
     {

@@ -163,18 +163,17 @@ public class GdprTests : EngineTest
         Assert.Contains("GAME/GDPR_SERVER_DESCRIPTION_YES", Program.ScreenText());
 
         Program.Press("UIGDPRConsentOptionsScreen.ServerToggleSlider", "0");
-        Program.Press("UIGDPRConsentOptionsScreen.OnServerToggleChanged", null);
         Assert.Equal(GDPRManager.ServerConnectState.DECLINED, Game.GDPRManager.GetServerConnectState());
         Assert.False(Game.Backend.HasLoggedInBefore());
         Assert.Equal("Fresh news", WaitForNews().txt);
         Assert.Contains("GAME/GDPR_SERVER_DESCRIPTION_NO", Program.ScreenText());
 
         Program.Press("UIGDPRConsentOptionsScreen.AdvertisingToggleSlider", "1");
-        Program.Press("UIGDPRConsentOptionsScreen.OnAdvertisingToggleChanged", null);
         Assert.Equal(GDPRManager.TargetedAdvertisingState.ACCEPTED, Game.GDPRManager.GetAdvertisingState());
         Assert.Contains("IronSource: consent True", Debug.Recent);
 
         Program.Press("UIGDPRConsentOptionsScreen.OnAgeConsentRejected", null);
+        Assert.DoesNotContain("serverToggleSlider", Program.ScreenText());
         Assert.Equal(GDPRManager.AgeState.BELOW_16, Game.GDPRManager.GetConsentAge());
         Assert.Equal(GDPRManager.ServerConnectState.DECLINED, Game.GDPRManager.GetServerConnectState());
 

@@ -46,6 +46,7 @@ public class LeaderboardsTests : EngineTest
     [Fact]
     public void SignInOpenTheSheetAndARunsScoreComesBackOnTheBoard()
     {
+        ReturningPlayer();
         StartGame();
         Assert.True(Game.GameServicesNative.IsLoggedIn());
         string charactersId = GameServicesDefines.GetPlatformLeaderboardId(GameServicesDefines.Leaderboards.TOTAL_CHARACTERS, GameServices.GameServicesProvider.GOOGLE_PLAY);
@@ -91,24 +92,27 @@ public class LeaderboardsTests : EngineTest
     }
 
     [Fact]
-    public void TheSheetsPreferenceIsKeptAcrossARestartAndTheSheetStillSignsIn()
+    public void TheSheetsSwitchSignsOutAndStaysOffAcrossARestartAndSignsInWhenOn()
     {
+        ReturningPlayer();
         StartGame();
-        Program.Run("press UITitle.OnShowGameServices");
+        Program.Run("press UITitle.GameServices");
         Program.Run("press UIGameServices.GameServiceToggle 0");
-        Program.Run("press UIGameServices.OnChangeGameService");
         Assert.Equal(GameServices.GameServicesPreference.DISABLED, Game.GameServicesNative.EnabledPreference);
+        Assert.False(Game.GameServicesNative.IsLoggedIn());
+        EngineLoop.Run(2f);
+        Assert.Contains("gameServiceToggle = 0", Program.ScreenText());
 
-        PlayGameServices.signOut();
         Restart();
         Assert.Equal(GameServices.GameServicesPreference.DISABLED, Game.GameServicesNative.EnabledPreference);
         Assert.DoesNotContain("PlayGameServices.authenticate", Debug.Recent);
         Assert.False(Game.GameServicesNative.IsLoggedIn());
 
-        Program.Run("press UITitle.OnShowGameServices");
-        Program.Run("press UIGameServices.ShowLeaderboards");
+        Program.Run("press UITitle.GameServices");
+        Program.Run("press UIGameServices.GameServiceToggle 1");
         EngineLoop.Run(0.5f);
         Assert.True(Game.GameServicesNative.IsLoggedIn());
+        Assert.Equal(GameServices.GameServicesPreference.ENABLED, Game.GameServicesNative.EnabledPreference);
     }
 
     [Fact]

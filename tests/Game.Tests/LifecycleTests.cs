@@ -67,26 +67,26 @@ public class LifecycleTests : EngineTest
         Assert.DoesNotContain("title: B", Program.ScreenText());
 
         Program.Run("press UIDialog.Button0");
-        EngineLoop.Run(1f);
+        EngineLoop.Run(1.5f);
         Assert.Equal(new[] { "A BUTTON_0" }, answers);
         Assert.Contains("title: B", Program.ScreenText());
         Assert.Contains("button1Text: GAME/NO", Program.ScreenText());
 
         Program.Run("press UIDialog.Button1");
-        EngineLoop.Run(1f);
+        EngineLoop.Run(1.5f);
         Assert.Equal(new[] { "A BUTTON_0", "B BUTTON_1" }, answers);
         Assert.Contains("title: GAME/GDPR_CONFIRM_AGE", Program.ScreenText());
         Assert.True(DialogScreen("featureConsentScreen").activeSelf);
 
         Program.Run("press UIGDPRConsentPrompts.OnAgeConsentPromptRejected");
         Program.Run("press UIDialog.Dismiss");
-        EngineLoop.Run(1f);
+        EngineLoop.Run(1.5f);
         Assert.False(DialogScreen("featureConsentScreen").activeSelf);
         Assert.Contains("body: GAME/GDPR_AGE_CONSENT_REJECTED", Program.ScreenText());
         Assert.Equal(GDPRManager.AgeState.BELOW_16, Game.GDPRManager.GetConsentAge());
 
         Program.Run("press UIDialog.Button0");
-        EngineLoop.Run(1f);
+        EngineLoop.Run(1.5f);
         Assert.False(Game.UI.Dialog.IsShowingDialog());
     }
 
@@ -108,11 +108,12 @@ public class LifecycleTests : EngineTest
         Game.Camera.SetupPassageOffset(GameCamera.OffsetType.LEFT, false);
         Game.UI.Dialog.ShowDialogOk("NEXT", "body", null);
         Assert.Equal(GameCamera.OffsetType.NORMAL, Game.Camera.CurrentOffsetType);
-        Program.Run("press UIDialog.Button0");
         EngineLoop.Run(1f);
+        Program.Run("press UIDialog.Button0");
+        EngineLoop.Run(1.5f);
         Assert.Contains("title: NEXT", Program.ScreenText());
         Program.Run("press UIDialog.Button0");
-        EngineLoop.Run(1f);
+        EngineLoop.Run(1.5f);
         Assert.False(Game.UI.Dialog.IsShowingDialog());
         Assert.Equal(GameCamera.OffsetType.LEFT, Game.Camera.CurrentOffsetType);
     }

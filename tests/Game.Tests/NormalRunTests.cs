@@ -76,4 +76,21 @@ public class NormalRunTests : EngineTest
         Assert.False(MasterAudio.IsPaused);
         Assert.True(Game.State.IsPlaying);
     }
+
+    [Fact]
+    public void DeanSwipedThroughHisCodeTurnsIntoHisEasterEggForm()
+    {
+        ReturningPlayer();
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\",\"dean\"]}");
+        PlayerPrefs.SetString(GameSave.KeyString.SELECTED_CHAR.ToString(), "dean");
+        StartGame();
+        Assert.Equal("dean", Game.Player.Template.Id);
+        foreach (string direction in new[] { "left", "right", "left" })
+        {
+            Program.Run("swipe " + direction);
+        }
+        int rollovers = MasterAudio.Played.Count(p => p.Name == "characterRollover");
+        Program.Run("swipe right");
+        Assert.Equal(rollovers + 1, MasterAudio.Played.Count(p => p.Name == "characterRollover"));
+    }
 }

@@ -17,16 +17,10 @@ public class OptionsTests : EngineTest
 
     static void Start()
     {
+        ReturningPlayer();
         Scene.Load();
         Program.Boot();
         EngineLoop.Run(2f);
-    }
-
-    static void Restart()
-    {
-        Program.Run("quit");
-        EngineLoop.Reset();
-        Start();
     }
 
     static void OpenOptions()
@@ -89,8 +83,20 @@ public class OptionsTests : EngineTest
     public void NotificationsSwitchedOnAreSavedAndRegisteredAndOffUnregisters()
     {
         Start();
-        // The player answered no to the title's notification request.
-        Program.Press("UITitle.OnNotificationRequestDialogContinue", "BUTTON_1");
+        // The title asks for notifications after the second lucky sling; the player answers no.
+        Game.Stats.SetStat("luckySessions", 1, true);
+        Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.SEEN_PACHINKO);
+        Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.DONE_CUSTOMIZE);
+        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
+        {
+            Program.Run("tap");
+            EngineLoop.Run(1.5f);
+        }
+        Program.Press("UIResults.OnContinue", null);
+        EngineLoop.Run(3f);
+        Assert.Contains("body: GAME/NOTIFICATION_REQ_MSG", Program.ScreenText());
+        EngineLoop.Run(1f);
+        Program.Press("UIDialog.Button1", null);
         Assert.NotEqual(GameSave.NotificationState.ACCEPTED, Game.Save.GetNotificationState());
         OpenOptions();
         Program.Press("UIOptions.NotificationsToggle", "1");
@@ -197,7 +203,7 @@ public class OptionsTests : EngineTest
             Game.Instance.News.ApplyNewsUpdate(News(++seq, 1, "en", "Big news", url));
             EngineLoop.Run(2f);
             Assert.True(Game.UI.Dialog.IsShowingDialog());
-            Program.Press("UIDialog.OnClick", "BUTTON_0");
+            Program.Press("UIDialog.Button0", null);
             EngineLoop.Run(1f);
             Assert.Equal(seq, Game.Save.GetIntValue(GameSave.KeyInt.NEWS_SEQ));
         }

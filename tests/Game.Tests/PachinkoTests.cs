@@ -6,6 +6,7 @@ public class PachinkoTests : EngineTest
 {
     static void StartGame()
     {
+        ReturningPlayer();
         Random.InitState(7);
         Scene.Load();
         Program.Boot();

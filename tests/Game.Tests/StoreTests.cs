@@ -53,6 +53,7 @@ public class StoreTests : EngineTest
             + "{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_1 + "\",\"title\":\"2500 coins\",\"price\":\"1.99\",\"priceAmountMicros\":1990000},"
             + "{\"productId\":\"" + OfferDefines.PRODUCT_ID_EARTH_CHARACTER + "\",\"title\":\"Earth\",\"price\":\"2.99\",\"priceAmountMicros\":2990000}]}");
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", path);
+        ReturningPlayer();
         UnityEngine.Random.InitState(3);
         Scene.Load();
         Program.Boot();
@@ -80,7 +81,7 @@ public class StoreTests : EngineTest
 
     static void OpenShop()
     {
-        Program.Press("UI.ShowPurchases", "true");
+        Program.Press("UITitle.Purchases", null);
         EngineLoop.Run(3f);
     }
 
