@@ -185,7 +185,8 @@ public class GameCamera : MonoBehaviour
 
         if (IsRunClimbing())
         {
-            m_minHeight = Mathf.Max(m_minHeight, m_basePosition.y);
+            // From where the camera is heading, so after a reset it may still come down to its target.
+            m_minHeight = Mathf.Max(m_minHeight, desired.y);
         }
 
         m_nudgeZoom.UpdateNudge(deltaTime);

@@ -238,6 +238,11 @@ public class GameStateNormalGame : GameStateBase
 		base.OnStateSettled();
 		this.SpawnPlayer();
 		Game.UI.Title.OnTitleSettled();
+		if (Game.LiveEvents.IsFrenzyActive() && !this.m_seenFrenzyIntro)
+		{
+			this.m_seenFrenzyIntro = true;
+			Game.UI.Title.DoFrenzyIntro();
+		}
 	}
 	/// <summary>
 	/// Order matters here. The revive node is taken from where the character died, before any

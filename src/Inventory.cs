@@ -78,6 +78,7 @@ public class Inventory : MonoBehaviour
     private int m_sessionCoins = 0;
     private float m_syncTimer = 0f;
     private bool m_wasPlaying = false;
+    private bool m_normalRun = false;
     private bool m_versionUpdated = false;
     private bool m_inited = false;
 
@@ -1103,6 +1104,7 @@ public class Inventory : MonoBehaviour
     private void OnRunStarted()
     {
         ResetSessionCoins();
+        m_normalRun = Game.State.NormalMode && !Game.State.PrizeWheelMode;
         if (Game.State.NormalMode && IsBonusActive(GameBonus.HEAD_START) && !IsInfiniteBoost())
         {
             AddBonus(GameBonus.HEAD_START, -1);
@@ -1112,7 +1114,7 @@ public class Inventory : MonoBehaviour
 
     private void OnRunEnded()
     {
-        if (Game.State.NormalMode && !Game.State.PrizeWheelMode)
+        if (m_normalRun)
         {
             TeltaVanAnalytics.EndNormalGame(Game.State.Score != null ? Game.State.Score.Distance : 0, m_sessionCoins);
         }

@@ -252,6 +252,11 @@ public class LiveEventManager
         return m_current != null && m_current.IsLiveAt(NowUtc());
     }
 
+    public TimeSpan GetTimeTillEventEnds()
+    {
+        return IsEventLive() && m_current.end > 0 ? Utils.GetDateTimeFromJSMillis(m_current.end) - NowUtc() : TimeSpan.Zero;
+    }
+
     public bool IsModifierActive(EventDefinition.EventModifierType modifier)
     {
         float value;

@@ -306,7 +306,7 @@ public class OfferManager : MonoBehaviour
 
     public int PachinkoCost
     {
-        get { return m_pachinkoCost; }
+        get { return HasFreePachinko ? 0 : m_pachinkoCost; }
     }
 
     /// <summary>
@@ -707,6 +707,11 @@ public class OfferManager : MonoBehaviour
             return false;
         }
         return NowUtc() >= Utils.GetDateTimeFromJSMillis(m_state.nextLuckySling);
+    }
+
+    public TimeSpan GetTimeTillLuckySling()
+    {
+        return m_inited ? Utils.GetDateTimeFromJSMillis(m_state.nextLuckySling) - NowUtc() : TimeSpan.Zero;
     }
 
     /// <summary>

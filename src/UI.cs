@@ -220,7 +220,8 @@ public class UI : MonoBehaviour
         m_inMenus = false;
         Game.State.SetCustomMode(false);
 
-        bool luckySling = Game.HasGameInitialised && Game.Offers.IsPrizeWheelTime() && !Game.LiveEvents.IsFrenzyActive();
+        // Character select keeps the lucky sling's title it was opened from.
+        bool luckySling = Game.HasGameInitialised && ((fromCharacterSelect && Game.State.PrizeWheelMode) || Game.Offers.IsPrizeWheelTime()) && !Game.LiveEvents.IsFrenzyActive();
 
         Game.State.SwitchState(GameStateNormalGame.ID);
         if (luckySling)

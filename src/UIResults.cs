@@ -120,6 +120,8 @@ public class UIResults : UIScreen
         {
             Hide();
             Sound.Play(SoundDefines.REVIVE_PRESS);
+            Game.Inventory.AwardNonCharacterPrize(NonCharacterPrizes.AUTO_REVIVE, -1);
+            TeltaVanAnalytics.ConsumableUsed(GameBonus.AUTO_REVIVE, 1);
             Game.State.GetState<GameStateNormalGame>().BonusRevivePlayer();
         }
     }

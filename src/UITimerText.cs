@@ -61,11 +61,11 @@ public class UITimerText : MonoBehaviour
     /// </summary>
     protected virtual TimeSpan GetTimeRemaining()
     {
-        if (m_timerType == TIMER_TYPE.EVENTS && Game.LiveEvents.IsFrenzyActive())
+        if (m_timerType == TIMER_TYPE.EVENTS)
         {
-            return Game.LiveEvents.GetTimeTillFrenzyEnds();
+            return Game.LiveEvents.IsFrenzyActive() ? Game.LiveEvents.GetTimeTillFrenzyEnds() : Game.LiveEvents.GetTimeTillEventEnds();
         }
-        return TimeSpan.Zero;
+        return Game.Offers.GetTimeTillLuckySling();
     }
 
     private void Refresh()

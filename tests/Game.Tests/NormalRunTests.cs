@@ -93,4 +93,22 @@ public class NormalRunTests : EngineTest
         Program.Run("swipe right");
         Assert.Equal(rollovers + 1, MasterAudio.Played.Count(p => p.Name == "characterRollover"));
     }
+
+    [Fact]
+    public void TheLuckySlingsTitleIsKeptAfterCharacterSelect()
+    {
+        ReturningPlayer();
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\",\"dean\"]}");
+        StartGame();
+        // A normal title would show a prompt, the customize intro.
+        Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.SEEN_PACHINKO);
+        EngineLoop.Run(2f);
+        Assert.True(Game.State.PrizeWheelMode);
+        Program.Run("press UITitle.OnClickedCharacterSelect");
+        EngineLoop.Run(2f);
+        Program.Run("press UICharacterSelect.OnBack");
+        EngineLoop.Run(3f);
+        Assert.True(Game.State.PrizeWheelMode);
+        Assert.False(Game.UI.Dialog.IsShowingDialog());
+    }
 }

@@ -33,6 +33,7 @@ public class PachinkoTests : EngineTest
         Assert.True(Game.Offers.HasFreePachinko);
 
         Drop(0.45f);
+        Assert.DoesNotContain(Debug.Recent, l => l.StartsWith("GameAnalytics: Resource Sink"));
         CharacterTemplate won = Game.Offers.RecentPrizeUnlock as CharacterTemplate;
         Assert.NotNull(won);
         Assert.True(Game.Inventory.IsCharacterUnlocked(won.Id, true));
@@ -70,7 +71,9 @@ public class PachinkoTests : EngineTest
         Program.Press("UIPurchases.OnBack", null);
         EngineLoop.Run(1f);
         Game.Inventory.AddCoins(Game.Offers.PachinkoCost, ServerCurrency.TRANSACTION_SOURCE_PURCHASE);
+        int cost = Game.Offers.PachinkoCost;
         Drop(0.2f);
+        Assert.Contains(Debug.Recent, l => l.StartsWith("GameAnalytics: Resource Sink") && l.Contains(" " + cost + " "));
         Assert.Equal(coins + 25, Game.Inventory.TotalCoins);
         Assert.Equal(25, Game.Inventory.SessionCoins);
         Assert.Equal(2, (int)Game.Stats.GetStatPersistent("pachinkoSessions"));
@@ -86,6 +89,22 @@ public class PachinkoTests : EngineTest
         Assert.Contains(MasterAudio.Played, p => p.Name == SoundDefines.PACHINKO_NOPRIZE);
         Assert.Contains("GameAnalytics: Design pachinkoPrizeNotWon", Debug.Recent);
         Assert.Equal(1, (int)Game.Stats.GetStatPersistent("pachinkoSessions"));
+    }
+
+    [Fact]
+    public void LeavingTheMachineMidDropEndsNoNormalRun()
+    {
+        // No lucky sling is due, so the title it returns to is the normal game's.
+        PlayerPrefs.SetString("offers", "{\"nextLuckySling\":4102444800000}");
+        StartGame();
+        Program.Press("UIPachinko.OnPlay", null);
+        EngineLoop.Run(0.3f);
+        Program.Run("tap");
+        Assert.True(Game.State.IsPlaying);
+        Program.Press("UIPachinko.OnBack", null);
+        EngineLoop.Run(3f);
+        Assert.Contains("[UITitle]", Program.ScreenText());
+        Assert.DoesNotContain(Debug.Recent, l => l.StartsWith("GameAnalytics: Progression Complete normalMode"));
     }
 
     [Fact]
