@@ -395,6 +395,11 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
             TryCatch();
             CheckDeath();
         }
+        else if (m_forceOnScreen)
+        {
+            // A render box's character catches its box's node.
+            TryCatch();
+        }
     }
 
     /// <summary>
@@ -471,7 +476,7 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
         for (int i = 0; i < GrabNode.s_activeNodes.Count; i++)
         {
             GrabNode node = GrabNode.s_activeNodes[i];
-            if (node == m_ignoreNode || !node.CanBeCaught || !node.gameObject.activeInHierarchy)
+            if (node == m_ignoreNode || !node.CanBeCaughtBy(this) || !node.gameObject.activeInHierarchy)
             {
                 continue;
             }
@@ -488,7 +493,7 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
             Vector2 velocity = Rigidbody.velocity;
             Attach(nearest);
             Sound.Play(SoundDefines.UI_BUTTON_POP);
-            if (!Game.State.CurrentState.OnNodeAttach(this, nearest))
+            if (IsPlayer && !Game.State.CurrentState.OnNodeAttach(this, nearest))
             {
                 // Refused: carry on flying as if the node were not there.
                 if (m_node == nearest)

@@ -284,6 +284,10 @@ public class DailyChallengeManager
             rollover = true;
         }
         Save();
+        if (Game.UI.NotNull() && Game.UI.Title.IsShowing())
+        {
+            Game.UI.Title.SetupChallengeLight();
+        }
 
         if (rollover)
         {

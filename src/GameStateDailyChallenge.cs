@@ -195,12 +195,11 @@ public class GameStateDailyChallenge : GameStateBase
     }
 
     /// <summary>
-    /// The challenge is live, this version of the game can play it, it has lives left and is not
-    /// yet done today.
+    /// The challenge is live, this version of the game can play it and it has lives left.
     /// </summary>
     private static bool CanPlay()
     {
         DailyChallengeManager challenge = Game.DailyChallengeManager;
-        return challenge.IsModeEnabled() && challenge.IsModeReady() && challenge.IsValidVersion() && challenge.NumberOfLives > 0 && !challenge.IsCompleted();
+        return challenge.IsModeEnabled() && challenge.IsModeReady() && challenge.IsValidVersion() && challenge.NumberOfLives > 0;
     }
 }

@@ -33,11 +33,12 @@ public class GrabNode : EntityTemplated<GrabNodeTemplate>
     }
 
     /// <summary>
-    /// Render-mode nodes only decorate render scenes, and a held node can't be caught again.
+    /// Render-mode nodes hold only the character of their render scene, and a held node can't be
+    /// caught again.
     /// </summary>
-    internal bool CanBeCaught
+    internal bool CanBeCaughtBy(CharacterBase character)
     {
-        get { return IsSpawned && !m_renderMode && m_grabber == null; }
+        return IsSpawned && m_renderMode != character.IsPlayer && m_grabber == null;
     }
 
     public override bool InitTemplate()

@@ -60,6 +60,8 @@ public class ChallengeTests : EngineTest
     public void AFinishedRunIsTimedSubmittedAndWinsTheStar()
     {
         StartGame();
+        // The challenge fetched while the title shows lights its challenge button.
+        Assert.Contains("challengeIndicatorSprite: <challengeIndicatorOn>", Program.ScreenText());
         ToChallengeBoard();
         Assert.Contains("challengeName: Test Climb", Program.ScreenText());
         Assert.Contains("name: GAME/WORLD_AVERAGE", Program.ScreenText());
@@ -73,6 +75,14 @@ public class ChallengeTests : EngineTest
         Assert.Contains("stars: 1", Program.ScreenText());
         Assert.Contains("bestTime: " + UILeaderboard.FormatTime(time), Program.ScreenText());
         Assert.Equal(3, Game.DailyChallengeManager.NumberOfLives);
+
+        // Done today, it can still be played, and a better time is a new best.
+        PlayRun(0.7f);
+        int better = CharacterDefines.DecodeScore(Game.DailyChallengeManager.GetBestScore());
+        Assert.True(better < time);
+        Assert.True(Game.DailyChallengeManager.WasLastSubmittedScoreNewBest);
+        Assert.Contains("score: " + UILeaderboard.FormatTime(better), Program.ScreenText());
+        Assert.Equal(1, Game.Save.GetIntValue(GameSave.KeyInt.DAILY_TOTAL_STARS));
     }
 
     [Fact]

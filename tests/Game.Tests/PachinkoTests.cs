@@ -165,6 +165,9 @@ public class PachinkoTests : EngineTest
         SingleKongRender box = Game.UI.SingleKongRender;
         Assert.NotNull(box.Character);
         Assert.Equal(((CharacterTemplate)Game.Offers.RecentPrizeUnlock).Id, box.Character.Template.Id);
+        EngineLoop.Run(12f);
+        Assert.True(box.Character.IsAttached);
+        Assert.True(Vector2.Distance(box.Character.Position, box.m_nodePos.position) < 3f);
 
         box.Drop("noSuchCharacter", HatDefines.HatId.NONE, true);
         Assert.Null(box.Character);
