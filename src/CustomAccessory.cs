@@ -9,6 +9,15 @@ public class CustomAccessory
 {
     [SerializeField] private string m_id;
 
+    public CustomAccessory()
+    {
+    }
+
+    public CustomAccessory(string id)
+    {
+        m_id = id;
+    }
+
     public string Id
     {
         get { return m_id; }

@@ -31,7 +31,11 @@ public class CustomCharacterManager : MonoBehaviour
     /// <summary>
     /// Every accessory there is; those marked starting come with the first custom character.
     /// </summary>
-    [SerializeField] private List<CustomAccessory> m_accessories = new List<CustomAccessory>();
+    [SerializeField] private List<CustomAccessory> m_accessories = new List<CustomAccessory>
+    {
+        // A plain placeholder for the accessories the content would hold.
+        new CustomAccessory("acc.placeholder1")
+    };
     [SerializeField] private List<string> m_startingAccessories = new List<string>();
 
     private SaveState m_state = null;

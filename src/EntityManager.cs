@@ -89,6 +89,10 @@ public class EntityManager : MonoBehaviour
         new CharacterContent(CharacterDefines.CHARACTER_TEMPLATE_CUSTOM_2, "CHAR/CUSTOM_2", CharacterTemplate.OccurenceType.CUSTOM),
         new CharacterContent(CharacterDefines.CHARACTER_TEMPLATE_CUSTOM_3, "CHAR/CUSTOM_3", CharacterTemplate.OccurenceType.CUSTOM),
         new CharacterContent("customDummy", "", CharacterTemplate.OccurenceType.CUSTOM, false, true),
+        // Plain placeholders for the ordinary characters the prize machine gives, after the others so
+        // the packed scores' character indices stay as they are.
+        new CharacterContent("placeholder1", "CHAR/PLACEHOLDER_1", CharacterTemplate.OccurenceType.NORMAL),
+        new CharacterContent("placeholder2", "CHAR/PLACEHOLDER_2", CharacterTemplate.OccurenceType.NORMAL),
     };
 
     [SerializeField] private List<NodeContent> m_nodeContent = new List<NodeContent>

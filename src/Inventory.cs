@@ -291,7 +291,7 @@ public class Inventory : MonoBehaviour
         for (int i = 0; i < m_templates.Count; i++)
         {
             CharacterTemplate t = m_templates[i];
-            if (t.NotNull() && t.IsPlayable && t.Occurence != CharacterTemplate.OccurenceType.PREMIUM && IsCharacterUnlocked(t.Id, true))
+            if (t.NotNull() && t.IsPlayable && !t.IsCustom && t.Occurence != CharacterTemplate.OccurenceType.PREMIUM && IsCharacterUnlocked(t.Id, true))
             {
                 count++;
             }

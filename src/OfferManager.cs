@@ -435,6 +435,22 @@ public class OfferManager : MonoBehaviour
         {
             TriggerNewPrizes();
         }
+
+        if (NeedsAdvertisingConsent())
+        {
+            Game.UI.Dialog.ShowAdvertisingConsentScreen("GAME/GDPR_ADVERTISING_TITLE", null, null, null, null);
+        }
+    }
+
+    /// <summary>
+    /// An EU player above 16 is asked once about targeted advertising, when no dialog shows.
+    /// </summary>
+    private bool NeedsAdvertisingConsent()
+    {
+        return !m_state.adConsentAnswered && Game.GDPRManager.IsUserInEU()
+            && Game.GDPRManager.GetConsentAge() == GDPRManager.AgeState.ABOVE_16
+            && Game.GDPRManager.GetAdvertisingState() == GDPRManager.TargetedAdvertisingState.UNREQUESTED
+            && !Game.UI.Dialog.IsShowingDialog();
     }
 
     public void OnLeavingApp()

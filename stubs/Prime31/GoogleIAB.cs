@@ -32,7 +32,10 @@ namespace Prime31
             foreach (string sku in skus)
             {
                 GoogleSkuInfo info;
-                products.Add(catalogue.TryGetValue(sku, out info) ? info : new GoogleSkuInfo(sku, sku, string.Empty, 0, string.Empty));
+                if (catalogue.TryGetValue(sku, out info))
+                {
+                    products.Add(info);
+                }
             }
             List<GooglePurchase> purchases = new List<GooglePurchase>(s_owned);
             EngineLoop.Post(() => GoogleIABManager.RaiseQueryInventorySucceeded(purchases, products));

@@ -45,6 +45,10 @@ public class AccountTests : EngineTest
         EngineLoop.Run(1f);
         Program.Run("press UIGDPRConsentOptionsScreen.OnAgeConsentAccepted");
         EngineLoop.Run(1f);
+        // Then the advertising prompt, once.
+        Program.Run("press UIGDPRConsentPrompts.OnAdvertisingPromptAccepted");
+        Program.Run("press UIDialog.Dismiss");
+        EngineLoop.Run(1f);
     }
 
     static void Restart()

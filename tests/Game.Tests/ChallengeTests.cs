@@ -7,13 +7,13 @@ using Xunit;
 
 public class ChallengeTests : EngineTest
 {
-    static readonly string[] OWNED = { "monkey", "dean", "matt", "starfish", "custom0" };
+    static readonly string[] OWNED = { "monkey", "dean", "matt", "placeholder1", "placeholder2" };
 
     /// <summary>
     /// A player owning five ordinary characters, with today's challenge in title data and the lives
     /// left today in the save; boots to the title, where the first login fetches the challenge.
     /// </summary>
-    void StartGame(int lives = 3, int version = 1)
+    void StartGame(int lives = 3, int version = 1, string[] owned = null)
     {
         DateTime day = DateTime.UtcNow.Date;
         long start = new DateTimeOffset(day).ToUnixTimeMilliseconds();
@@ -23,7 +23,7 @@ public class ChallengeTests : EngineTest
         string titleData = Path.Combine(DataDir, "title-data.json");
         File.WriteAllText(titleData, JsonSerializer.Serialize(new Dictionary<string, string> { { "dailyChallenge", today }, { "dailyChallengeNext", next } }));
         Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", titleData);
-        string inventory = JsonSerializer.Serialize(new { characters = OWNED, themes = new[] { "themeWildWest" } });
+        string inventory = JsonSerializer.Serialize(new { characters = owned ?? OWNED, themes = new[] { "themeWildWest" } });
         string events = JsonSerializer.Serialize(new { m_events = new[] { "firstStartup", "mainTutorial", "doneCustomize" } });
         string challenge = JsonSerializer.Serialize(new { challengeId = "dc-test", lives });
         File.WriteAllText(Path.Combine(DataDir, "prefs.json"), JsonSerializer.Serialize(new Dictionary<string, string> { { "inventory", inventory }, { "FIRST_TIME_EVENTS", events }, { "dailyChallenge", challenge } }));
@@ -123,5 +123,15 @@ public class ChallengeTests : EngineTest
         Assert.Contains(Debug.Recent, l => l.StartsWith("Application.OpenURL: "));
         EngineLoop.Run(2f);
         Assert.Contains("errorText: GAME/DAILY_LB_ERROR_VERSION", Program.ScreenText());
+    }
+
+    [Fact]
+    public void TheChallengeNeedsFiveOrdinaryCharactersAndTheCustomPackDoesNotCount()
+    {
+        StartGame(3, 1, new[] { "monkey", "dean", "matt", "placeholder1", "custom0", "custom1", "custom2", "custom3" });
+        Assert.False(Game.DailyChallengeManager.IsModeEnabled());
+        Assert.Contains("challengeIndicatorSprite: <challengeIndicatorOff>", Program.ScreenText());
+        Game.Inventory.UnlockCharacter("placeholder2", false, 1);
+        Assert.True(Game.DailyChallengeManager.IsModeEnabled());
     }
 }

@@ -94,6 +94,7 @@ public class GdprTests : EngineTest
         Assert.True(DialogShows("GAME/GDPR_SERVER_CONNECTED_TITLE"));
         Program.Press("UIDialog.Dismiss", null);
         EngineLoop.Run(2f);
+        PressPrompt("OnAdvertisingPromptAccepted");
         Assert.True(PlayARunLogsAnalytics());
 
         Restart();
@@ -127,20 +128,24 @@ public class GdprTests : EngineTest
     }
 
     [Fact]
-    public void TheAdvertisingPromptSetsTheAdConsentAndTellsTheOffers()
+    public void AnEuPlayerAboveSixteenIsAskedAboutAdvertisingOnceAndTheAnswerIsKept()
     {
         StartPlayer("EUR");
+        PressPrompt("OnAgeConsentPromptAccepted");
         Program.Press("UIDialog.Dismiss", null);
-        EngineLoop.Run(2f);
-        foreach (bool accept in new[] { true, false })
-        {
-            int from = Debug.Recent.Count;
-            Game.UI.Dialog.ShowAdvertisingConsentScreen("GAME/GDPR_ADVERTISING_TITLE", null, null, null, null);
-            PressPrompt(accept ? "OnAdvertisingPromptAccepted" : "OnAdvertisingPromptRejected");
-            Assert.Equal(accept ? GDPRManager.TargetedAdvertisingState.ACCEPTED : GDPRManager.TargetedAdvertisingState.DECLINED, Game.GDPRManager.GetAdvertisingState());
-            Assert.Contains("IronSource: consent " + accept, Debug.Recent.Skip(from));
-            Assert.Contains("OfferManager: advertising consent " + (accept ? "accepted" : "declined"), Debug.Recent.Skip(from));
-        }
+        EngineLoop.Run(3f);
+        Assert.True(DialogShows("GAME/GDPR_ADVERTISING_TITLE"));
+
+        int from = Debug.Recent.Count;
+        PressPrompt("OnAdvertisingPromptRejected");
+        Assert.Equal(GDPRManager.TargetedAdvertisingState.DECLINED, Game.GDPRManager.GetAdvertisingState());
+        Assert.Contains("IronSource: consent False", Debug.Recent.Skip(from));
+        Assert.Contains("OfferManager: advertising consent declined", Debug.Recent.Skip(from));
+        Assert.False(Game.UI.Dialog.IsShowingDialog());
+
+        Restart();
+        Assert.Equal(GDPRManager.TargetedAdvertisingState.DECLINED, Game.GDPRManager.GetAdvertisingState());
+        Assert.False(DialogShows("GAME/GDPR_ADVERTISING_TITLE"));
     }
 
     [Fact]

@@ -111,4 +111,79 @@ public class NormalRunTests : EngineTest
         Assert.True(Game.State.PrizeWheelMode);
         Assert.False(Game.UI.Dialog.IsShowingDialog());
     }
+
+    [Fact]
+    public void TheTitlesHatCyclePutsOnAnOwnedHat()
+    {
+        ReturningPlayer();
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"hats\":[\"hat.monkey.PLACEHOLDER_2\"]}");
+        StartGame();
+        Program.Run("press UITitle.HatCycle");
+        Assert.Equal(HatDefines.HatId.PLACEHOLDER_2, Game.Inventory.GetEquippedHat("monkey"));
+        Program.Run("press UITitle.HatCycle");
+        Assert.Equal(HatDefines.HatId.NONE, Game.Inventory.GetEquippedHat("monkey"));
+    }
+
+    [Fact]
+    public void TheTitlesCountdownRunsToTheNextLuckySlingOrToTheLiveEventsEnd()
+    {
+        ReturningPlayer();
+        long now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        PlayerPrefs.SetString("offers", "{\"nextLuckySling\":" + (now + 2 * 3600000L + 30000L) + "}");
+        StartGame();
+        EngineLoop.Run(2f);
+        Assert.Contains("timerText: GAME/LUCKY_SLING", Program.ScreenText());
+        Assert.Contains("text: 02:00:", Program.ScreenText());
+
+        Program.Run("quit");
+        string liveEvent = "{\"id\":\"e1\",\"title\":\"Event\",\"start\":" + (now - 1000L) + ",\"end\":" + (now + (2 * 24 + 3) * 3600000L + 30000L) + "}";
+        PlayerPrefs.SetString("liveEvents", "{\"currentJson\":\"" + liveEvent.Replace("\"", "\\\"") + "\"}");
+        PlayerPrefs.Save();
+        EngineLoop.Reset();
+        StartGame();
+        EngineLoop.Run(2f);
+        Assert.Contains("timerText: GAME/LIVE_EVENT_ENDS", Program.ScreenText());
+        Assert.Contains("text: 2d 03h 00m", Program.ScreenText());
+    }
+
+    [Fact]
+    public void AFrenzyCountsInOnTheTitleRevivesItsDeathsAndEndsAfterItsTime()
+    {
+        ReturningPlayer();
+        long now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        string frenzy = "{\"id\":\"f1\",\"title\":\"Frenzy\",\"start\":" + (now - 1000L) + ",\"end\":" + (now + 86400000L) + ",\"frenzyType\":\"COINS\",\"frenzyDuration\":20}";
+        PlayerPrefs.SetString("liveEvents", "{\"currentJson\":\"" + frenzy.Replace("\"", "\\\"") + "\"}");
+        StartGame();
+        Assert.Contains("frenzyCountdown: GAME/READY", Program.ScreenText());
+        EngineLoop.Run(1f);
+        Assert.Contains("frenzyCountdown: GAME/SET", Program.ScreenText());
+        EngineLoop.Run(1f);
+        Assert.Contains("frenzyCountdown: GAME/GO", Program.ScreenText());
+        EngineLoop.Run(1f);
+
+        float start = Time.timeSinceLevelLoad;
+        PlayUntilDeath();
+        Assert.True(Game.LiveEvents.IsFrenzyOver());
+        Assert.True(Time.timeSinceLevelLoad - start > 20f);
+        Assert.Contains(MasterAudio.Played, p => p.Name == "uiRevive");
+    }
+
+    [Fact]
+    public void AnAutoReviveIsSpentOnceAndTheRevivedPlayerPlaysOn()
+    {
+        ReturningPlayer();
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"bonuses\":[0,1]}");
+        StartGame();
+        PlayUntilDeath();
+        EngineLoop.Run(4f);
+        Assert.True(Game.State.IsPlaying);
+        Assert.Equal(0, Game.Inventory.GetBonusCount(GameBonus.AUTO_REVIVE));
+        // The camera has come down to frame the revive node, rather than staying where the run had climbed.
+        Assert.True(Game.Player.IsAttached);
+        Assert.InRange(Game.Camera.Position.y - Game.Player.Position.y, 0f, 5f);
+
+        PlayUntilDeath();
+        EngineLoop.Run(4f);
+        Assert.Single(EngineLoop.FindAll<UIResults>());
+    }
 }

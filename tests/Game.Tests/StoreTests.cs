@@ -44,12 +44,13 @@ public class StoreTests : EngineTest
         }
     }
 
-    void Start(string currency)
+    /// <summary>A catalogue in the currency, without the store's first product when firstProduct is false.</summary>
+    void Start(string currency, bool firstProduct = true)
     {
         string path = Path.Combine(DataDir, "catalog.json");
         Directory.CreateDirectory(DataDir);
         File.WriteAllText(path, "{\"priceCurrencyCode\":\"" + currency + "\",\"products\":["
-            + "{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\",\"title\":\"1000 coins\",\"price\":\"0.99\",\"priceAmountMicros\":990000},"
+            + (firstProduct ? "{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\",\"title\":\"1000 coins\",\"price\":\"0.99\",\"priceAmountMicros\":990000}," : "")
             + "{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_1 + "\",\"title\":\"2500 coins\",\"price\":\"1.99\",\"priceAmountMicros\":1990000},"
             + "{\"productId\":\"" + OfferDefines.PRODUCT_ID_EARTH_CHARACTER + "\",\"title\":\"Earth\",\"price\":\"2.99\",\"priceAmountMicros\":2990000}]}");
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", path);
@@ -109,6 +110,14 @@ public class StoreTests : EngineTest
         Assert.Equal(1, Game.Inventory.GetBonusCount(GameBonus.AUTO_REVIVE));
         OpenShop();
         Assert.Contains("smallSpecialCost: GAME/SHOP_PURCHASED", Program.ScreenText());
+    }
+
+    [Fact]
+    public void TheCurrencyOfACatalogueWithoutTheFirstProductStillTellsAnEuPlayer()
+    {
+        Start("EUR", false);
+        Assert.True(Game.StoreManager.IsReady());
+        Assert.True(Game.GDPRManager.IsUserInEU());
     }
 
     [Fact]
@@ -196,23 +205,29 @@ public class StoreTests : EngineTest
     }
 
     [Fact]
-    public void AfterTheCustomizeTutorialTheRareSpecialIsACharacterBoughtForCoins()
+    public void AfterTheCustomizeTutorialTheSpecialsAreACharacterAndAHatOrAccessoryBoughtForCoins()
     {
         Start("USD");
         Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.DONE_CUSTOMIZE);
         Specials.ForceRollover();
-        // No hats or accessories exist, so the large slot has nothing to offer.
-        Assert.False(Specials.GetSlot(SlotType.DAILY_LARGE).HasItem());
+        string large = Specials.GetSlot(SlotType.DAILY_LARGE).ItemId;
+        Assert.True(large.StartsWith("hat.") || large.StartsWith("acc."));
         string character = Specials.GetSlot(SlotType.DAILY_RARE).ItemId;
         Assert.False(Game.Inventory.GetCharacterById(character).IsRare);
 
-        Game.Inventory.AddCoins(1200, ServerCurrency.TRANSACTION_SOURCE_PURCHASE);
+        Game.Inventory.AddCoins(2200, ServerCurrency.TRANSACTION_SOURCE_PURCHASE);
         OpenShop();
         Program.Press("UIStoreSpecials.OnRareSpecialPurchase", null);
         EngineLoop.Run(2f);
-        Assert.Equal(200, Game.Inventory.TotalCoins);
+        Assert.Equal(1200, Game.Inventory.TotalCoins);
         Assert.True(Game.Inventory.IsCharacterUnlocked(character, true));
         Assert.Equal(character, Game.Instance.GetSelectedCharacter());
+
+        OpenShop();
+        Program.Press("UIStoreSpecials.OnLargeSpecialPurchase", null);
+        EngineLoop.Run(2f);
+        Assert.True(Game.Inventory.IsItemOwned(large));
+        Assert.Equal(large.StartsWith("hat.") ? 700 : 200, Game.Inventory.TotalCoins);
         Assert.Empty(EngineLoop.Errors);
     }
 
