@@ -36,6 +36,11 @@ public static class Scene
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
         UI ui = Resources.Load<UI>("ui");
+        // The title counts coins up over half a second to two, by how many.
+        foreach (string tally in new[] { "m_coinTallyProps", "m_coinPurchaseTiming" })
+        {
+            ((CoinTallyProps)Get(ui, tally)).m_coinTallyTiming = new RangeNormaliser(0f, 100f, 0.5f, 2f);
+        }
         SetUpRenders(ui);
         UIPurchases purchases = (UIPurchases)Get(ui, "m_purchases");
         Set(Get(purchases, "m_kongMeBundle"), "m_offerId", OfferDefines.CUSTOM_CHARACTERS_BASE_PACK);

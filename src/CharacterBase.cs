@@ -491,6 +491,8 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
         if (nearest.NotNull())
         {
             Vector2 velocity = Rigidbody.velocity;
+            // The node that starts the run holds no coin: the run's coins count from there.
+            bool wasPlaying = Game.State.IsPlaying;
             Attach(nearest);
             Sound.Play(SoundDefines.UI_BUTTON_POP);
             if (IsPlayer && !Game.State.CurrentState.OnNodeAttach(this, nearest))
@@ -503,6 +505,26 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
                 }
                 m_ignoreNode = nearest;
             }
+            else if (IsPlayer && wasPlaying && Game.State.InNormalGameState && Game.Level.TakeCoin(nearest))
+            {
+                CollectCoin(nearest.Position);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A run's coin; in the lucky sling it is the lucky sling's prize.
+    /// </summary>
+    private static void CollectCoin(Vector2 position)
+    {
+        if (Game.State.PrizeWheelMode)
+        {
+            Game.Inventory.AddCoins(1, ServerCurrency.TRANSACTION_SOURCE_LUCKY_SLING);
+            Game.Entities.SpawnParticle(ParticleDefines.LUCKY_SLING_COINS, position);
+        }
+        else
+        {
+            Game.Inventory.AddCoins(1, ServerCurrency.TRANSACTION_SOURCE_SESSION);
         }
     }
 
@@ -600,6 +622,8 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     /// </summary>
     public void OnStartingSling()
     {
+        // The coins of the run that starts, even one that ends before its first catch.
+        Game.Inventory.ResetSessionCoins();
         Game.Instance.OnCharacterTouch();
         Sound.Play(SoundDefines.PACHINKO_LAUNCH);
     }

@@ -1114,6 +1114,12 @@ public class Inventory : MonoBehaviour
 
     private void OnRunEnded()
     {
+        if (m_sessionCoins > 0 && Game.UI.NotNull())
+        {
+            // The title counts the run's coins up on the way back.
+            m_totalCoinsPrev = TotalCoins - m_sessionCoins;
+            Game.UI.Title.SetCountUpCoins();
+        }
         if (m_normalRun)
         {
             TeltaVanAnalytics.EndNormalGame(Game.State.Score != null ? Game.State.Score.Distance : 0, m_sessionCoins);

@@ -47,6 +47,7 @@ public class Level : MonoBehaviour
     private readonly List<GrabNode> m_nodes = new List<GrabNode>();
     private GrabNode m_finishNode;
     private float m_nextNodeY;
+    private float m_coinHeight;
     private float m_lastNodeX;
     private bool m_filling;
     private bool m_fillPaused;
@@ -337,6 +338,7 @@ public class Level : MonoBehaviour
 
     private void ResetFill(Vector2 from)
     {
+        m_coinHeight = from.y;
         m_nextNodeY = from.y + m_nodeSpacing;
         m_lastNodeX = from.x;
         m_filling = false;
@@ -353,6 +355,20 @@ public class Level : MonoBehaviour
             m_lastNodeX = x;
             m_nextNodeY += m_nodeSpacing;
         }
+    }
+
+    /// <summary>
+    /// Each node above the highest one caught so far holds a coin: true when catching this node
+    /// takes it.
+    /// </summary>
+    internal bool TakeCoin(GrabNode node)
+    {
+        if (node.Position.y <= m_coinHeight)
+        {
+            return false;
+        }
+        m_coinHeight = node.Position.y;
+        return true;
     }
 
     private GrabNode SpawnNode(Vector2 position)

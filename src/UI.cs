@@ -186,7 +186,8 @@ public class UI : MonoBehaviour
     #region Screens
 
     /// <summary>
-    /// Hides from, shows to, and then calls onComplete.
+    /// Hides from, calls onComplete, then shows to unless onComplete has shown it (the title, after
+    /// its heading-to-title set-up).
     /// </summary>
     public void SwitchScreen(UIScreen from, UIScreen to, Action onComplete = null)
     {
@@ -194,14 +195,14 @@ public class UI : MonoBehaviour
         {
             from.Hide();
         }
-        if (to.NotNull())
-        {
-            to.Show();
-        }
         PlayWhooshSound();
         if (onComplete != null)
         {
             onComplete();
+        }
+        if (to.NotNull() && !to.IsShowing())
+        {
+            to.Show();
         }
     }
 

@@ -27,7 +27,7 @@ public class NormalRunTests : EngineTest
     }
 
     [Fact]
-    public void ARunClimbsDiesShowsResultsAndKeepsTheBest()
+    public void ARunClimbsCollectsCoinsDiesShowsResultsAndKeepsTheBestAndTheCoins()
     {
         StartGame();
         Assert.True(Game.Player.IsOnStartNode());
@@ -41,23 +41,38 @@ public class NormalRunTests : EngineTest
         Assert.Contains("[UIInGame]", Program.ScreenText());
         Assert.True(Game.State.Score.Distance > 0);
 
+        // A coin for each node climbed to after the first, counted on the HUD.
+        Program.Run("tap");
+        EngineLoop.Run(1.5f);
+        int hudCoins = Game.Inventory.SessionCoins;
+        Assert.Contains("text: " + hudCoins, Program.ScreenText());
+        Assert.True(hudCoins > 0);
+        Assert.Equal(hudCoins, Game.Inventory.TotalCoins);
+
         int distance = PlayUntilDeath();
         Assert.Single(EngineLoop.FindAll<UIResults>());
         Assert.False(Game.State.IsPlaying);
         Assert.Contains("distance: " + distance, Program.ScreenText());
+        int coins = Game.Inventory.SessionCoins;
+        Assert.True(coins >= hudCoins);
+        Assert.Contains("coins: " + coins, Program.ScreenText());
+        Assert.Contains("GameAnalytics: Resource Source coins " + coins + " gameCoins gameCoinsEarned", Debug.Recent);
         Assert.Equal(distance, Game.Save.GetIntValue(GameSave.KeyInt.BEST_SCORE));
         Assert.Equal(distance, (int)Game.Stats.GetStatPersistent("totalDist"));
 
         Program.Press("UIResults.OnContinue", null);
+        Assert.DoesNotContain("text: " + coins, Program.ScreenText());
         EngineLoop.Run(3f);
         Assert.Contains("[UITitle]", Program.ScreenText());
         Assert.DoesNotContain("[UIResults]", Program.ScreenText());
+        Assert.Contains("text: " + coins, Program.ScreenText());
 
         Program.Run("quit");
         EngineLoop.Reset();
         Scene.Load();
         Program.Boot();
         Assert.Equal(distance, Game.Scoreboard.GetMyBest());
+        Assert.Equal(coins, Game.Inventory.TotalCoins);
     }
 
     [Fact]
