@@ -82,6 +82,7 @@ public class OptionsTests : EngineTest
     [Fact]
     public void NotificationsSwitchedOnAreSavedAndRegisteredAndOffUnregisters()
     {
+        UnityEngine.Random.InitState(7);
         Start();
         // The title asks for notifications after the second lucky sling; the player answers no.
         Game.Stats.SetStat("luckySessions", 1, true);
