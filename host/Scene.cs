@@ -35,6 +35,7 @@ public static class Scene
             Product(OfferDefines.THEME_BUNDLE_PRODUCT_ID, false, 4.99f),
             Product(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK, false, 2.99f),
         };
+        SetUpLevelPieces((EntityManager)Get(prefab, "m_entitiesPrefab"));
         UI ui = Resources.Load<UI>("ui");
         // The title counts coins up over half a second to two, by how many.
         foreach (string tally in new[] { "m_coinTallyProps", "m_coinPurchaseTiming" })
@@ -64,6 +65,59 @@ public static class Scene
         GiveDialogButtonsLabels(ui.Dialog);
         SetUpDialogScreens(ui.Dialog);
         return Object.Instantiate(prefab);
+    }
+
+    /// <summary>
+    /// The level pieces as their prefabs hold them: the player's collider, tagged Player; each
+    /// obstacle kind with a trigger on the Level layer; the turn table on a kinematic body, with its
+    /// four edges and, per table type, an arm that kills with its sound; debris with a sprite, body
+    /// and collider.
+    /// </summary>
+    static void SetUpLevelPieces(EntityManager entities)
+    {
+        int level = LayerMask.NameToLayer("Level");
+        CharacterBase character = (CharacterBase)Get(entities, "m_characterPrefab");
+        character.tag = "Player";
+        character.gameObject.AddComponent<CircleCollider2D>();
+
+        System.Type[] kinds = { typeof(ObstacleBasic), typeof(ObstacleDeathGun), typeof(ObstacleSquasher), typeof(LevelProjectile), typeof(ObstacleSaw), typeof(ChainChomp) };
+        LevelEntity[] obstacles = new LevelEntity[kinds.Length];
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            obstacles[i] = (LevelEntity)Prefabs.Build(kinds[i], kinds[i].Name);
+            obstacles[i].gameObject.layer = level;
+            obstacles[i].gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
+        }
+        Set(entities, "m_obstaclePrefabs", obstacles);
+
+        TurnTable table = (TurnTable)Get(entities, "m_turnTablePrefab");
+        table.GetComponent<Rigidbody2D>().isKinematic = true;
+        Transform turner = (Transform)Get(table, "m_turnerContainer");
+        GameObject[] edges = new GameObject[4];
+        for (int i = 0; i < edges.Length; i++)
+        {
+            edges[i] = new GameObject("edge" + i);
+            edges[i].transform.SetParent(turner, false);
+        }
+        Set(table, "m_edges", edges);
+        Collider2D[] arms = new Collider2D[System.Enum.GetValues(typeof(TurnTableTemplate.TableType)).Length];
+        for (int i = 0; i < arms.Length; i++)
+        {
+            GameObject arm = new GameObject("arm" + i);
+            arm.layer = level;
+            arm.transform.SetParent(turner, false);
+            arm.transform.localPosition = new Vector3(1.5f, 0f, 0f);
+            BoxCollider2D box = arm.AddComponent<BoxCollider2D>();
+            box.size = new Vector2(3f, 0.4f);
+            Set(arm.AddComponent<SoundOnKillPlayer>(), "m_soundDeath", "gameKillTurnTable");
+            arms[i] = box;
+        }
+        Set(table, "m_collisionByType", arms);
+
+        Gib gib = (Gib)Get(entities, "m_gibPrefab");
+        gib.gameObject.AddComponent<SpriteRenderer>();
+        gib.gameObject.AddComponent<Rigidbody2D>();
+        gib.gameObject.AddComponent<CircleCollider2D>().radius = 0.2f;
     }
 
     /// <summary>

@@ -28,6 +28,8 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     /// </summary>
     private const float SLING_SPEED = 10.5f;
     private const float DEATH_MARGIN = 1f;
+    private const int GIB_COUNT = 6;
+    private const float GIB_SPEED = 5f;
     private const float HEAD_START_SPEED = 24f;
     private const float HEAD_START_TIME = 1.5f;
     private const float ARRIVE_TIME = 0.35f;
@@ -548,6 +550,43 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     internal GameObject Killer
     {
         get { return m_killer; }
+    }
+
+    private void OnTriggerEnter2D(Collider2D other)
+    {
+        HitLevelPiece(other);
+    }
+
+    private void OnCollisionEnter2D(Collision2D collision)
+    {
+        HitLevelPiece(collision.collider);
+    }
+
+    /// <summary>
+    /// An obstacle, or a turn table's collision (tagged TurnTable), kills the player, who breaks
+    /// into debris.
+    /// </summary>
+    private void HitLevelPiece(Collider2D other)
+    {
+        if (!IsPlayer || m_dead || !IsSpawned || !(other.CompareTag("TurnTable") || other.GetComponentInParent<ObstacleBasic>().NotNull()))
+        {
+            return;
+        }
+        m_killer = other.gameObject;
+        Vector2 velocity = Velocity;
+        DetachFromNode();
+        int sent = 0;
+        for (int i = 0; i < GIB_COUNT; i++)
+        {
+            Gib gib = Game.Entities.Spawn(EntityManager.GIB, EntityManager.GIB_TEMPLATE, Position) as Gib;
+            if (gib.NotNull())
+            {
+                gib.Send(Quaternion.Euler(0f, 0f, 360f * i / GIB_COUNT) * Vector3.up * GIB_SPEED, velocity);
+                sent++;
+            }
+        }
+        Debug.Log("Player: killed by " + other.name + ", " + sent + " gibs sent");
+        Die();
     }
 
     private void Die()

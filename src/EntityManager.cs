@@ -13,6 +13,12 @@ public class EntityManager : MonoBehaviour
     public const string CHARACTER_CUSTOM = "characterCustom";
     public const string GRAB_NODE = "grabNode";
     public const string TRACK_CIRCULAR = "trackCircular";
+    public const string TURN_TABLE = "turnTable";
+    public const string GIB = "gib";
+    /// <summary>
+    /// An obstacle; its template id is the obstacle kind's class name.
+    /// </summary>
+    public const string OBSTACLE = "obstacle";
 
     [Serializable]
     private class CharacterContent
@@ -62,6 +68,8 @@ public class EntityManager : MonoBehaviour
     /// The plain node the level is built from.
     /// </summary>
     public const string NODE_TEMPLATE_LEVEL = "tplNode";
+    public const string TURN_TABLE_TEMPLATE = "tplTurnTable";
+    public const string GIB_TEMPLATE = "tplGib";
 
     [Header("Prefabs")]
     [SerializeField] private CharacterBase m_characterPrefab;
@@ -70,10 +78,18 @@ public class EntityManager : MonoBehaviour
     [SerializeField] private StartNode m_startNodePrefab;
     [SerializeField] private LevelDecorationCircle m_trackCircularPrefab;
     [SerializeField] private EntityParticle m_particlePrefab;
+    [SerializeField] private TurnTable m_turnTablePrefab;
+    [SerializeField] private Gib m_gibPrefab;
+    /// <summary>
+    /// One of each obstacle kind.
+    /// </summary>
+    [SerializeField] private LevelEntity[] m_obstaclePrefabs;
 
     [Header("Templates")]
     [SerializeField] private List<CharacterTemplate> m_characterTemplates;
     [SerializeField] private List<GrabNodeTemplate> m_nodeTemplates;
+    [SerializeField] private List<TurnTableTemplate> m_turnTableTemplates;
+    [SerializeField] private List<GibTemplate> m_gibTemplates;
 
     [Header("Content")]
     [SerializeField] private List<CharacterContent> m_characterContent = new List<CharacterContent>
@@ -174,6 +190,23 @@ public class EntityManager : MonoBehaviour
             }
         }
 
+        // A plain turn table swinging a quarter turn and back, and plain physics debris.
+        if (m_turnTableTemplates == null || m_turnTableTemplates.Count == 0)
+        {
+            TurnTableTemplate table = TemplateHolder().gameObject.AddComponent<TurnTableTemplate>();
+            table.SetId(TURN_TABLE_TEMPLATE);
+            table.m_moveType = TurnTableTemplate.MovementType.SWING;
+            table.m_tableType = TurnTableTemplate.TableType.QUARTER;
+            table.m_movements = new[] { new TurnerMovement { startAngle = 0f, endAngle = 90f } };
+            m_turnTableTemplates = new List<TurnTableTemplate> { table };
+        }
+        if (m_gibTemplates == null || m_gibTemplates.Count == 0)
+        {
+            GibTemplate gib = TemplateHolder().gameObject.AddComponent<GibTemplate>();
+            gib.SetId(GIB_TEMPLATE);
+            m_gibTemplates = new List<GibTemplate> { gib };
+        }
+
         Debug.Log("EntityManager: " + m_characterTemplates.Count + " character templates, " + m_nodeTemplates.Count + " node templates");
     }
 
@@ -251,6 +284,10 @@ public class EntityManager : MonoBehaviour
             }
             case GRAB_NODE:
                 return FindNodeTemplate(templateId);
+            case TURN_TABLE:
+                return m_turnTableTemplates.Find(t => t.Id == templateId);
+            case GIB:
+                return m_gibTemplates.Find(t => t.Id == templateId);
         }
         return null;
     }
@@ -292,12 +329,32 @@ public class EntityManager : MonoBehaviour
                 fallbackType = typeof(LevelDecorationCircle);
                 poolKey = TRACK_CIRCULAR;
                 break;
+            case TURN_TABLE:
+                prefab = m_turnTablePrefab;
+                fallbackType = typeof(TurnTable);
+                poolKey = TURN_TABLE;
+                break;
+            case GIB:
+                prefab = m_gibPrefab;
+                fallbackType = typeof(Gib);
+                poolKey = GIB;
+                break;
+            case OBSTACLE:
+                prefab = Array.Find(m_obstaclePrefabs ?? new LevelEntity[0], p => p.NotNull() && p.GetType().Name == templateId);
+                if (prefab.IsNull())
+                {
+                    Debug.LogWarning("EntityManager.Spawn: no obstacle " + templateId);
+                    return null;
+                }
+                fallbackType = prefab.GetType();
+                poolKey = templateId;
+                break;
             default:
                 Debug.LogWarning("EntityManager.Spawn: unknown entity type " + entityType);
                 return null;
         }
 
-        if (entityType != TRACK_CIRCULAR)
+        if (entityType != TRACK_CIRCULAR && entityType != OBSTACLE)
         {
             template = FindTemplate(entityType, templateId);
             if (template == null)
@@ -308,6 +365,10 @@ public class EntityManager : MonoBehaviour
         }
 
         EntityBase entity = TakeFromPool(poolKey, prefab, fallbackType, position, null);
+        if (entityType == OBSTACLE)
+        {
+            ((LevelEntity)entity).Init(prefab.gameObject, position, Quaternion.identity);
+        }
         if (!entity.SetupTemplate(template))
         {
             Debug.LogWarning("EntityManager.Spawn: " + entityType + " " + templateId + " failed to initialise");

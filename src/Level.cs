@@ -36,6 +36,12 @@ public class Level : MonoBehaviour
     /// How far below the bottom of the view nodes are culled.
     /// </summary>
     [SerializeField] private float m_cullBelow = 3f;
+    /// <summary>
+    /// Every this many nodes of a run, a turn table or an obstacle stands beside the gap below the
+    /// node, this far to the side of it.
+    /// </summary>
+    [SerializeField] private int m_pieceEvery = 3;
+    [SerializeField] private float m_pieceSide = 2f;
     [SerializeField] private int m_challengeLength = 12;
     [SerializeField] private Vector2 m_pachinkoOrigin = new Vector2(0f, -60f);
     [SerializeField] private float m_pachinkoStartHeight = 5f;
@@ -45,6 +51,9 @@ public class Level : MonoBehaviour
     private StartNode m_startNode;
     private Vector2 m_startNodeCurrentPos;
     private readonly List<GrabNode> m_nodes = new List<GrabNode>();
+    private readonly List<EntityBase> m_pieces = new List<EntityBase>();
+    private static readonly string[] s_obstacles = { nameof(ObstacleBasic), nameof(ObstacleDeathGun), nameof(ObstacleSquasher), nameof(LevelProjectile), nameof(ObstacleSaw), nameof(ChainChomp) };
+    private int m_filled;
     private GrabNode m_finishNode;
     private float m_nextNodeY;
     private float m_coinHeight;
@@ -201,6 +210,7 @@ public class Level : MonoBehaviour
             }
         }
         m_nodes.Clear();
+        ClearPieces();
         m_finishNode = null;
         if (m_prizeRack.NotNull())
         {
@@ -330,6 +340,7 @@ public class Level : MonoBehaviour
             }
         }
         m_nodes.RemoveAll(n => n.IsNull() || !n.IsSpawned);
+        ClearPieces();
         if (m_finishNode.IsNull() && Game.State.NormalMode)
         {
             ResetFill(m_startNodeCurrentPos);
@@ -339,6 +350,7 @@ public class Level : MonoBehaviour
     private void ResetFill(Vector2 from)
     {
         m_coinHeight = from.y;
+        m_filled = 0;
         m_nextNodeY = from.y + m_nodeSpacing;
         m_lastNodeX = from.x;
         m_filling = false;
@@ -352,6 +364,11 @@ public class Level : MonoBehaviour
         {
             float x = Mathf.Clamp(m_lastNodeX + Random.Range(-m_nodeStepX, m_nodeStepX), -m_levelHalfWidth, m_levelHalfWidth);
             SpawnNode(new Vector2(x, m_nextNodeY));
+            if (++m_filled % m_pieceEvery == 0)
+            {
+                float midX = (x + m_lastNodeX) * 0.5f;
+                SpawnPiece(new Vector2(midX + (midX > 0f ? -m_pieceSide : m_pieceSide), m_nextNodeY - m_nodeSpacing * 0.5f));
+            }
             m_lastNodeX = x;
             m_nextNodeY += m_nodeSpacing;
         }
@@ -380,6 +397,32 @@ public class Level : MonoBehaviour
             m_nodes.Add(node);
         }
         return node;
+    }
+
+    /// <summary>
+    /// A turn table or one of the obstacle kinds, picked at random.
+    /// </summary>
+    private void SpawnPiece(Vector2 position)
+    {
+        int kind = Random.Range(0, s_obstacles.Length + 1);
+        EntityBase piece = kind < s_obstacles.Length
+            ? Game.Entities.Spawn(EntityManager.OBSTACLE, s_obstacles[kind], position)
+            : Game.Entities.Spawn(EntityManager.TURN_TABLE, EntityManager.TURN_TABLE_TEMPLATE, position);
+        if (piece.NotNull())
+        {
+            m_pieces.RemoveAll(p => !p.IsSpawned);
+            m_pieces.Add(piece);
+            Debug.Log("Level: " + (kind < s_obstacles.Length ? s_obstacles[kind] : "TurnTable") + " at " + position);
+        }
+    }
+
+    private void ClearPieces()
+    {
+        for (int i = 0; i < m_pieces.Count; i++)
+        {
+            m_pieces[i].Despawn();
+        }
+        m_pieces.Clear();
     }
 
     private void Cull()

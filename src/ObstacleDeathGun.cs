@@ -1,16 +1,6 @@
 /// <summary>
 /// A flame gun obstacle; a death by it shows the flamer results layout.
 /// </summary>
-public class ObstacleDeathGun : LevelEntity
+public class ObstacleDeathGun : ObstacleBasic
 {
-    private void Update()
-    {
-        UpdateLevelEntity(MoveOption.NORMAL, false);
-    }
-
-    public override void OnRevive()
-    {
-        // Obstacles are cleared away when the player revives.
-        Despawn();
-    }
 }

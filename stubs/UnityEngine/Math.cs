@@ -582,6 +582,12 @@ namespace UnityEngine
             return mask;
         }
 
+        public static int NameToLayer(string layerName)
+        {
+            GetMask(layerName);
+            return s_layers.IndexOf(layerName);
+        }
+
         public static implicit operator int(LayerMask m) { return m.value; }
     }
 }

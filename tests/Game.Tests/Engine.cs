@@ -30,6 +30,19 @@ public abstract class EngineTest : IDisposable
         PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"" + HintDefines.MAIN_TUTORIAL + "\",\"" + HintDefines.FIRST_PRIZE_WHEEL + "\"]}");
     }
 
+    /// <summary>Taps until the run ends on the results; gives the furthest distance the run reached.</summary>
+    protected static int PlayUntilDeath()
+    {
+        int best = 0;
+        for (int i = 0; i < 300 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
+        {
+            Program.Run("tap");
+            EngineLoop.Run(1.5f);
+            best = Mathf.Max(best, Game.State.Score.Distance);
+        }
+        return best;
+    }
+
     /// <summary>Quits the game and starts it again on the same data folder.</summary>
     protected static void Restart()
     {

@@ -22,18 +22,6 @@ public class LeaderboardsTests : EngineTest
         EngineLoop.Run(3f);
     }
 
-    static int PlayUntilDeath()
-    {
-        Program.Run("tap");
-        EngineLoop.Run(1.5f);
-        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
-        {
-            Program.Run("tap");
-            EngineLoop.Run(1.5f);
-        }
-        return Game.Scoreboard.GetMyBest();
-    }
-
     static GameServices.LeaderboardBase LoadBoard(GameServices service, GameServicesDefines.Leaderboards id)
     {
         GameServices.LeaderboardBase board = service.CreateLeaderboard();
@@ -76,8 +64,8 @@ public class LeaderboardsTests : EngineTest
     public void ARunWalksTheFriendsScoresFromTheLowestAndKeepsTheTopOneBeaten()
     {
         PlayGameServices.TestAddScore(DISTANCE_ID, "far", "Far", 100000);
-        PlayGameServices.TestAddScore(DISTANCE_ID, "near", "Near", 5);
-        PlayGameServices.TestAddScore(DISTANCE_ID, "next", "Next", 12);
+        PlayGameServices.TestAddScore(DISTANCE_ID, "near", "Near", 2);
+        PlayGameServices.TestAddScore(DISTANCE_ID, "next", "Next", 3);
         StartGame();
         PlayUntilDeath();
         Program.Press("UIResults.OnContinue", null);

@@ -15,11 +15,7 @@ public class LifecycleTests : EngineTest
     /// <summary>Plays one run to its end and goes back to the title.</summary>
     static void PlayOneRun()
     {
-        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
-        {
-            Program.Run("tap");
-            EngineLoop.Run(1.5f);
-        }
+        PlayUntilDeath();
         Program.Press("UIResults.OnContinue", null);
         EngineLoop.Run(4f);
     }
@@ -94,11 +90,7 @@ public class LifecycleTests : EngineTest
     public void ADialogAskedForOnTheWayBackToTheTitleWaitsUntilItSettlesAndRestoresTheCamera()
     {
         StartGame();
-        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
-        {
-            Program.Run("tap");
-            EngineLoop.Run(1.5f);
-        }
+        PlayUntilDeath();
         Program.Press("UIResults.OnContinue", null);
         Game.UI.Dialog.ShowDialogOk("LATER", "body", null);
         Assert.False(Game.UI.Dialog.IsShowingDialog());

@@ -5,25 +5,12 @@ using Xunit;
 
 public class NormalRunTests : EngineTest
 {
-    static void StartGame()
+    static void StartGame(int seed = 7)
     {
-        Random.InitState(7);
+        Random.InitState(seed);
         Scene.Load();
         Program.Boot();
         EngineLoop.Run(2f);
-    }
-
-    /// <summary>Taps until the player falls out of view, or gives up after a number of taps.</summary>
-    static int PlayUntilDeath()
-    {
-        int best = 0;
-        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
-        {
-            Program.Run("tap");
-            EngineLoop.Run(1.5f);
-            best = Mathf.Max(best, Game.State.Score.Distance);
-        }
-        return best;
     }
 
     [Fact]
@@ -188,8 +175,14 @@ public class NormalRunTests : EngineTest
     {
         ReturningPlayer();
         PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"bonuses\":[0,1]}");
-        StartGame();
-        PlayUntilDeath();
+        // A level whose first death is a fall from high up, far above the revive node's old camera.
+        StartGame(11);
+        // The auto revive hides the results at once: play until the item is spent.
+        for (int i = 0; i < 300 && Game.Inventory.GetBonusCount(GameBonus.AUTO_REVIVE) > 0; i++)
+        {
+            Program.Run("tap");
+            EngineLoop.Run(1.5f);
+        }
         EngineLoop.Run(4f);
         Assert.True(Game.State.IsPlaying);
         Assert.Equal(0, Game.Inventory.GetBonusCount(GameBonus.AUTO_REVIVE));
@@ -200,5 +193,39 @@ public class NormalRunTests : EngineTest
         PlayUntilDeath();
         EngineLoop.Run(4f);
         Assert.Single(EngineLoop.FindAll<UIResults>());
+    }
+
+    [Fact]
+    public void AnObstacleKillsThePlayerWithItsLayoutSoundAndDebrisAndARevivesClearsIt()
+    {
+        ReturningPlayer();
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"bonuses\":[0,1]}");
+        StartGame();
+        Program.Run("tap");
+        EngineLoop.Run(1.5f);
+        Assert.True(Game.State.IsPlaying);
+
+        EntityBase saw = Game.Entities.Spawn(EntityManager.OBSTACLE, nameof(ObstacleSaw), Game.Player.Position);
+        EngineLoop.Run(0.5f);
+        Assert.Contains("Results: snapshot taken, layout SAW", Debug.Recent);
+        Assert.Contains(MasterAudio.Played, p => p.Name == "gameKillSaw");
+        Assert.NotEmpty(EngineLoop.FindAll<Gib>());
+
+        EngineLoop.Run(4f);
+        Assert.True(Game.State.IsPlaying);
+        Assert.False(saw.IsSpawned);
+    }
+
+    [Fact]
+    public void ATurnTableSwingsAQuarterTurnAndBack()
+    {
+        StartGame();
+        TurnTable table = (TurnTable)Game.Entities.Spawn(EntityManager.TURN_TABLE, EntityManager.TURN_TABLE_TEMPLATE, new Vector3(0f, 20f, 0f));
+        Transform turner = table.transform.Find("turnerContainer");
+        Assert.Equal(0f, turner.localEulerAngles.z, 1);
+        EngineLoop.Run(1.1f);
+        Assert.Equal(90f, turner.localEulerAngles.z, 1);
+        EngineLoop.Run(2f);
+        Assert.Equal(0f, turner.localEulerAngles.z, 1);
     }
 }

@@ -88,11 +88,7 @@ public class OptionsTests : EngineTest
         Game.Stats.SetStat("luckySessions", 1, true);
         Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.SEEN_PACHINKO);
         Game.Save.FirstTimeEvents.RegisterTutorialEvent(HintDefines.DONE_CUSTOMIZE);
-        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
-        {
-            Program.Run("tap");
-            EngineLoop.Run(1.5f);
-        }
+        PlayUntilDeath();
         Program.Press("UIResults.OnContinue", null);
         EngineLoop.Run(3f);
         Assert.Contains("body: GAME/NOTIFICATION_REQ_MSG", Program.ScreenText());
@@ -189,11 +185,7 @@ public class OptionsTests : EngineTest
         Game.Stats.AdjustStat("sessions", 5f);
         EngineLoop.Run(2f);
         // The lucky sling that is due first: a run that plays out, then back to the title.
-        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
-        {
-            Program.Run("tap");
-            EngineLoop.Run(1.5f);
-        }
+        PlayUntilDeath();
         Program.Press("UIResults.OnContinue", null);
         EngineLoop.Run(3f);
         Assert.True(Game.State.NormalMode);

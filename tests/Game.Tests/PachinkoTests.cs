@@ -115,12 +115,8 @@ public class PachinkoTests : EngineTest
         Program.Boot();
         EngineLoop.Run(2f);
         CharacterBase player = Game.Player;
-        for (int i = 0; i < 60 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
-        {
-            Program.Run("tap");
-            EngineLoop.Run(1.5f);
-        }
-        Assert.Contains("Results: snapshot taken, layout FALL", Debug.Recent);
+        PlayUntilDeath();
+        Assert.Contains(Debug.Recent, l => l.StartsWith("Results: snapshot taken, layout "));
         Assert.False(player.IsSpawned);
 
         Program.Press("UIResults.OnShare", null);
