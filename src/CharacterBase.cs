@@ -600,18 +600,6 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
         Game.State.CurrentState.OnPlayerDie(this, false);
     }
 
-    /// <summary>
-    /// Ends the run as if the player had fallen (the pause screen's quit).
-    /// </summary>
-    internal void Kill()
-    {
-        if (!m_dead && IsSpawned)
-        {
-            DetachFromNode();
-            Die();
-        }
-    }
-
     private void UpdateArrival()
     {
         if (m_arriveNode.IsNull() || !m_arriveNode.IsSpawned)

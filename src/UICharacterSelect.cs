@@ -56,11 +56,6 @@ public class UICharacterSelect : UIScreen
         }
     }
 
-    public override void Hide()
-    {
-        base.Hide();
-    }
-
     public void OnNext()
     {
         Turn(1);

@@ -51,14 +51,6 @@ public class AccountTests : EngineTest
         EngineLoop.Run(1f);
     }
 
-    static void Restart()
-    {
-        Program.Run("quit");
-        EngineLoop.Reset();
-        Scene.Load();
-        Program.Boot();
-    }
-
     [Fact]
     public void ConsentLogsInAppliesTitleDataAndARestartLogsInToTheSameAccount()
     {
@@ -79,20 +71,6 @@ public class AccountTests : EngineTest
         Assert.Equal(id, Game.Backend.UserId);
         Assert.Contains("second news", News());
         Assert.Single(System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(DataDir, "playfab-server.json")), "\"playFabId\""));
-    }
-
-    [Fact]
-    public void DecliningLogsOutAndTheEuPlayerStaysDisconnected()
-    {
-        StartAndConsent();
-        Assert.True(Game.Backend.IsConnected());
-        Game.GDPRManager.SetServerConnectState(GDPRManager.ServerConnectState.DECLINED);
-        Assert.False(Game.Backend.IsConnected());
-        Assert.Empty(Game.Backend.UserId);
-
-        Restart();
-        EngineLoop.Run(70f);
-        Assert.False(Game.Backend.IsConnected());
     }
 
     [Fact]

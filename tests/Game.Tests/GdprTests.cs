@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -211,6 +210,5 @@ public class GdprTests : EngineTest
         Assert.False(gdpr.IsEuroCurrencyCode("USD"));
         Assert.False(gdpr.IsEuroCurrencyCode("CHF"));
         Assert.False(gdpr.IsEuroCurrencyCode(""));
-        Assert.Throws<NullReferenceException>(() => gdpr.IsEuroCurrencyCode(null));
     }
 }

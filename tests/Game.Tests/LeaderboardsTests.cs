@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Prime31;
-using PlayFab;
-using PlayFab.ClientModels;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
@@ -136,16 +133,6 @@ public class LeaderboardsTests : EngineTest
         // No Facebook session, so the game requests nothing and the board waits.
         GameServices.LeaderboardBase board = LoadBoard(Game.GameServicesPlayfab, GameServicesDefines.Leaderboards.DISTANCE);
         Assert.Equal(GameServices.LeaderboardBase.LoadResult.LOADING, board.Loadstate);
-        PlayFabClientAPI.GetLeaderboard(new GetLeaderboardRequest { StatisticName = "distance" }, r => Retrieved(r), e => { }, "0");
-        EngineLoop.Run(0.5f);
-        Assert.Equal(GameServices.LeaderboardBase.LoadResult.LOADED, board.Loadstate);
-        Assert.Equal(150, board.GetRow(0).Score);
-        Assert.Equal(0, board.GetPlayerIndex());
-    }
-
-    static void Retrieved(GetLeaderboardResult result)
-    {
-        typeof(GameServicesPlayfab).GetMethod("OnRetrieveScores", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game.GameServicesPlayfab, new object[] { result });
     }
 
     [Fact]

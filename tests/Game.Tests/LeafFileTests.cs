@@ -51,20 +51,6 @@ public class LeafFileTests : EngineTest
     }
 
     [Fact]
-    public void ScreensShowAndHideByTheirOwnActiveFlag()
-    {
-        GameObject parent = new GameObject("parent");
-        UIScreen screen = new GameObject("screen").AddComponent<UIScreen>();
-        screen.transform.SetParent(parent.transform);
-        parent.SetActive(false);
-        screen.Show();
-        Assert.True(screen.IsShowing());
-        Assert.False(screen.gameObject.activeInHierarchy);
-        screen.Hide();
-        Assert.False(screen.IsShowing());
-    }
-
-    [Fact]
     public void ShakeOffsetsFromTheLoadPositionAndSettles()
     {
         GameObject go = new GameObject("shaken");

@@ -154,14 +154,6 @@ public class LifecycleTests : EngineTest
         Assert.True(Sound.IsSFXEnabled());
     }
 
-    static void Restart()
-    {
-        Program.Run("quit");
-        EngineLoop.Reset();
-        Scene.Load();
-        Program.Boot();
-    }
-
     [Fact]
     public void WhatIsSavedOutlivesARestartAndTheFirstPlayAndVersionHooksRunOnce()
     {

@@ -14,7 +14,7 @@ public class NormalRunTests : EngineTest
     }
 
     [Fact]
-    public void ARunClimbsCollectsCoinsDiesShowsResultsAndKeepsTheBestAndTheCoins()
+    public void ARunClimbsCollectsCoinsDiesIsSnapshottedAndSharedAndKeepsTheBestAndTheCoins()
     {
         StartGame();
         Assert.True(Game.Player.IsOnStartNode());
@@ -36,9 +36,14 @@ public class NormalRunTests : EngineTest
         Assert.True(hudCoins > 0);
         Assert.Equal(hudCoins, Game.Inventory.TotalCoins);
 
+        CharacterBase player = Game.Player;
         int distance = PlayUntilDeath();
         Assert.Single(EngineLoop.FindAll<UIResults>());
         Assert.False(Game.State.IsPlaying);
+        Assert.Contains(Debug.Recent, l => l.StartsWith("Results: snapshot taken, layout "));
+        Assert.False(player.IsSpawned);
+        Program.Press("UIResults.OnShare", null);
+        Assert.Contains(Debug.Recent, l => l.StartsWith("SPAndroidShare: share "));
         Assert.Contains("distance: " + distance, Program.ScreenText());
         int coins = Game.Inventory.SessionCoins;
         Assert.True(coins >= hudCoins);

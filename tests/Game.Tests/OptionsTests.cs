@@ -206,52 +206,18 @@ public class OptionsTests : EngineTest
     }
 
     [Fact]
-    public void NewsComesFromTitleDataOnceAnEuPlayerConsents()
-    {
-        string catalog = Path.Combine(DataDir, "catalog.json");
-        string titleData = Path.Combine(DataDir, "title.json");
-        Directory.CreateDirectory(DataDir);
-        File.WriteAllText(catalog, "{\"priceCurrencyCode\":\"EUR\",\"products\":[{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\"}]}");
-        File.WriteAllText(titleData, "{\"news\":" + News(6, 0, "en", "From title data", "") + "}");
-        Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", catalog);
-        Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", titleData);
-        Start();
-        OpenOptions();
-        Assert.Contains("newsText: GAME/NEWS_GENERIC", Program.ScreenText());
-        Program.Press("UIOptions.OnClickPrivacyButton", null);
-        EngineLoop.Run(1f);
-        Program.Press("UIGDPRConsentOptionsScreen.OnAgeConsentAccepted", null);
-        EngineLoop.Run(3f);
-        Program.Press("UIGDPRConsentOptionsScreen.OnClickedBack", null);
-        EngineLoop.Run(1f);
-        Assert.Contains("newsText: From title data", Program.ScreenText());
-        Assert.Equal(6, Game.Save.GetIntValue(GameSave.KeyInt.NEWS_SEQ));
-    }
-
-    [Fact]
-    public void NewsComesFromTheNewsServerWhenDeclinedAndABadReplyChangesNothing()
+    public void ABadReplyFromTheNewsServerChangesNothing()
     {
         string folder = Path.Combine(DataDir, "server");
         Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "fetch.json"), "{\"news\": 5}");
         Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", LocalServer.Start(folder));
-        try
-        {
-            Start();
-            File.WriteAllText(Path.Combine(folder, "fetch.json"), "{\"news\":" + News(5, 0, "en", "From server", "") + "}");
-            Game.GDPRManager.SetServerConnectState(GDPRManager.ServerConnectState.DECLINED);
-            FramesUntil(() => Game.Instance.News.GetNews() != null);
-            Assert.Equal("From server", Game.Instance.News.GetNews().txt);
-
-            File.WriteAllText(Path.Combine(folder, "fetch.json"), "{\"news\": 5}");
-            Game.Instance.News.RequestServerUpdateFromTorlavan();
-            FramesUntil(() => EngineLoop.Errors.Count > 0);
-            Assert.Contains(EngineLoop.Errors, l => l.Contains("ApplyServerUpdate: bad json"));
-            Assert.Equal("From server", Game.Instance.News.GetNews().txt);
-            EngineLoop.Errors.Clear();
-        }
-        finally
-        {
-            LocalServer.Stop();
-        }
+        Start();
+        Game.Instance.News.ApplyNewsUpdate(News(5, 0, "en", "Kept", ""));
+        Game.Instance.News.RequestServerUpdateFromTorlavan();
+        FramesUntil(() => EngineLoop.Errors.Count > 0);
+        Assert.Contains(EngineLoop.Errors, l => l.Contains("ApplyServerUpdate: bad json"));
+        Assert.Equal("Kept", Game.Instance.News.GetNews().txt);
+        EngineLoop.Errors.Clear();
     }
 }

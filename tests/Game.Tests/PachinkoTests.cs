@@ -53,11 +53,15 @@ public class PachinkoTests : EngineTest
     }
 
     [Fact]
-    public void APaidDropNeedsTheCoinsAndSpendsThem()
+    public void AMissedDropLosesThenAPaidDropNeedsTheCoinsAndSpendsThem()
     {
         StartGame();
         Drop(0.6f);
         Assert.Null(Game.Offers.RecentPrizeUnlock);
+        Assert.Equal(OfferManager.PachinkoPrizeType.NONE, Game.Offers.RecentPrizeType);
+        Assert.Contains(MasterAudio.Played, p => p.Name == SoundDefines.PACHINKO_NOPRIZE);
+        Assert.Contains("GameAnalytics: Design pachinkoPrizeNotWon", Debug.Recent);
+        Assert.Equal(1, (int)Game.Stats.GetStatPersistent("pachinkoSessions"));
         int coins = Game.Inventory.TotalCoins;
         Assert.True(coins < Game.Offers.PachinkoCost);
 
@@ -80,18 +84,6 @@ public class PachinkoTests : EngineTest
     }
 
     [Fact]
-    public void AMissedDropLosesWithItsSoundsAndAchievement()
-    {
-        StartGame();
-        Drop(0.6f);
-        Assert.Null(Game.Offers.RecentPrizeUnlock);
-        Assert.Equal(OfferManager.PachinkoPrizeType.NONE, Game.Offers.RecentPrizeType);
-        Assert.Contains(MasterAudio.Played, p => p.Name == SoundDefines.PACHINKO_NOPRIZE);
-        Assert.Contains("GameAnalytics: Design pachinkoPrizeNotWon", Debug.Recent);
-        Assert.Equal(1, (int)Game.Stats.GetStatPersistent("pachinkoSessions"));
-    }
-
-    [Fact]
     public void LeavingTheMachineMidDropEndsNoNormalRun()
     {
         // No lucky sling is due, so the title it returns to is the normal game's.
@@ -105,25 +97,6 @@ public class PachinkoTests : EngineTest
         EngineLoop.Run(3f);
         Assert.Contains("[UITitle]", Program.ScreenText());
         Assert.DoesNotContain(Debug.Recent, l => l.StartsWith("GameAnalytics: Progression Complete normalMode"));
-    }
-
-    [Fact]
-    public void ARunsEndIsSnapshottedAndSharedWithNoCharacterLeft()
-    {
-        Random.InitState(7);
-        Scene.Load();
-        Program.Boot();
-        EngineLoop.Run(2f);
-        CharacterBase player = Game.Player;
-        PlayUntilDeath();
-        Assert.Contains(Debug.Recent, l => l.StartsWith("Results: snapshot taken, layout "));
-        Assert.False(player.IsSpawned);
-
-        Program.Press("UIResults.OnShare", null);
-        Assert.Contains(Debug.Recent, l => l.StartsWith("SPAndroidShare: share "));
-        Program.Press("UIResults.OnContinue", null);
-        EngineLoop.Run(3f);
-        Assert.Contains("[UITitle]", Program.ScreenText());
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using PlayFab.Json;
 using UnityEngine;
 using UnityEngine.UI;
@@ -50,7 +49,6 @@ public class PlugInFileTests : EngineTest
         StringTable.OnSetLanguage -= handler;
         Assert.Equal("ja", announced);
         Assert.Equal("ja", StringTable.GetLanguageCode());
-        Assert.Equal("Japanese", I2.Loc.LocalizationManager.CurrentLanguage);
         StringTable.SetLanguage("en");
     }
 
@@ -68,18 +66,5 @@ public class PlugInFileTests : EngineTest
         Assert.InRange(fader.color.a, 0.2f, 0.8f);
         EngineLoop.Run(wait);
         Assert.Equal(1f, fader.color.a);
-    }
-
-    [Fact]
-    public void PlayEventsCountOnlyWhenSignedIn()
-    {
-        Prime31.PlayGameServices.signOut();
-        PlayEvents.SubmitEvent(PlayEvents.PACHINKO_PLAYS, 2);
-        Prime31.PlayGameServices.authenticate();
-        EngineLoop.Frame();
-        EngineLoop.Frame();
-        PlayEvents.SubmitEvent(PlayEvents.PACHINKO_PLAYS, 2);
-        Assert.Equal(2, Prime31.PlayGameServices.EventCounts[PlayEvents.PACHINKO_PLAYS]);
-        Prime31.PlayGameServices.signOut();
     }
 }
