@@ -75,11 +75,6 @@ public class IronSourcePlacement
         m_placementName = placementName;
     }
 
-    public string getPlacementName()
-    {
-        return m_placementName;
-    }
-
     // No reward catalogue: the reward is named after its placement, one of it.
     public string getRewardName()
     {

@@ -32,7 +32,6 @@ public abstract class JSONObjectBase<T> where T : JSONObjectBase<T>, new()
 
     public bool IsNull { get { return m_kind == Kind.NULL; } }
     public bool IsObject { get { return m_kind == Kind.OBJECT; } }
-    public bool IsArray { get { return m_kind == Kind.ARRAY; } }
     public bool IsString { get { return m_kind == Kind.STRING; } }
     public bool IsNumber { get { return m_kind == Kind.NUMBER; } }
 
@@ -162,11 +161,6 @@ public abstract class JSONObjectBase<T> where T : JSONObjectBase<T>, new()
     public T this[string key]
     {
         get { return GetField(key); }
-    }
-
-    public bool HasField(string name)
-    {
-        return IsObject && keys.Contains(name);
     }
 
     /// <summary>The field's value, or null when there is no such field.</summary>

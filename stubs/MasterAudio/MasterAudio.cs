@@ -34,11 +34,6 @@ namespace DarkTonic.MasterAudio
             get { return s_played; }
         }
 
-        public static PlayedSound LastPlayed
-        {
-            get { return s_played.Count > 0 ? s_played[s_played.Count - 1] : null; }
-        }
-
         public static bool IsEverythingMuted
         {
             get { return s_everythingMuted; }
@@ -53,16 +48,6 @@ namespace DarkTonic.MasterAudio
         public static float MasterVolumeLevel
         {
             get { return 1f; }
-        }
-
-        public static bool IsBusMuted(string busName)
-        {
-            return s_mutedBuses.Contains(busName);
-        }
-
-        public static float GetBusVolume(string busName)
-        {
-            return s_busVolumes.TryGetValue(busName, out float volume) ? volume : 1f;
         }
 
         // A new instance starts as a fresh scene's would: nothing muted, paused or played.

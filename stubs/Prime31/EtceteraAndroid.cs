@@ -10,9 +10,6 @@ namespace Prime31
         static readonly List<AndroidNotificationConfiguration> s_notifications = new List<AndroidNotificationConfiguration>();
         static readonly HashSet<string> s_granted = new HashSet<string>();
 
-        /// <summary>The notifications scheduled and not cancelled, oldest first.</summary>
-        public static IReadOnlyList<AndroidNotificationConfiguration> ScheduledNotifications { get; } = s_notifications.AsReadOnly();
-
         // ETCETERA_ALERT_BUTTON names the button the user presses: "positive" (default), "negative" or "cancel".
         static string AlertAnswer()
         {

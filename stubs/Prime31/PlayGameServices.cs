@@ -31,8 +31,6 @@ namespace Prime31
         /// <summary>The local player's best score per leaderboard id.</summary>
         public static IReadOnlyDictionary<string, long> BestScores { get; } = new ReadOnlyDictionary<string, long>(s_bestScores);
 
-        public static IReadOnlyList<string> UnlockedAchievements { get; } = s_achievements.AsReadOnly();
-
         /// <summary>The steps added per event id.</summary>
         public static IReadOnlyDictionary<string, int> EventCounts { get; } = new ReadOnlyDictionary<string, int>(s_eventCounts);
 

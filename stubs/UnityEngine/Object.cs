@@ -91,10 +91,6 @@ namespace UnityEngine
             EngineLoop.DestroyNow(obj);
         }
 
-        public static void DontDestroyOnLoad(Object obj)
-        {
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Prefabs.Clone(original, null);
@@ -430,15 +426,6 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            EngineLoop.StopCoroutine(routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.StopCoroutines(this);
-        }
 
         public void Invoke(string methodName, float time)
         {
@@ -449,11 +436,6 @@ namespace UnityEngine
         {
             yield return new WaitForSeconds(time);
             EngineLoop.SendMessage(this, methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 
@@ -469,10 +451,6 @@ namespace UnityEngine
         {
             m_seconds = seconds;
         }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
     }
 
     public sealed class Coroutine : YieldInstruction

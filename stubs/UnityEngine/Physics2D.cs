@@ -35,19 +35,6 @@ namespace UnityEngine
             set { transform.eulerAngles = new Vector3(0f, 0f, value); }
         }
 
-        public void AddForce(Vector2 force)
-        {
-            if (!isKinematic && mass > 0f)
-            {
-                velocity += force / mass * Time.fixedDeltaTime;
-            }
-        }
-
-        public void MovePosition(Vector2 position)
-        {
-            this.position = position;
-        }
-
         internal void Integrate(float dt)
         {
             if (isKinematic || !simulated)

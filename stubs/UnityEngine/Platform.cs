@@ -16,16 +16,12 @@ namespace UnityEngine
         static float s_deltaTime;
         static float s_unscaledDeltaTime;
         static float s_timeScale = 1f;
-        static int s_frameCount;
 
         public static float time { get { return s_time; } }
         public static float timeSinceLevelLoad { get { return s_time; } }
-        public static float unscaledTime { get { return s_unscaledTime; } }
         public static float realtimeSinceStartup { get { return s_unscaledTime; } }
         public static float deltaTime { get { return s_deltaTime; } }
         public static float unscaledDeltaTime { get { return s_unscaledDeltaTime; } }
-        public static float smoothDeltaTime { get { return s_deltaTime; } }
-        public static int frameCount { get { return s_frameCount; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
         public static float timeScale
@@ -36,7 +32,6 @@ namespace UnityEngine
 
         internal static void Advance(float dt)
         {
-            s_frameCount++;
             s_unscaledDeltaTime = dt;
             s_deltaTime = dt * s_timeScale;
             s_unscaledTime += dt;
@@ -47,7 +42,6 @@ namespace UnityEngine
         {
             s_time = s_unscaledTime = s_deltaTime = s_unscaledDeltaTime = 0f;
             s_timeScale = 1f;
-            s_frameCount = 0;
             fixedDeltaTime = 0.02f;
         }
     }
@@ -63,11 +57,6 @@ namespace UnityEngine
     {
         Android = 11,
         IPhonePlayer = 8
-    }
-
-    public enum SystemLanguage
-    {
-        English = 10
     }
 
     public class Application
@@ -97,9 +86,7 @@ namespace UnityEngine
         }
 
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static int targetFrameRate { get; set; } = -1;
 
         public static void Quit()
@@ -118,22 +105,6 @@ namespace UnityEngine
     {
         None = 0,
         Escape = 27
-    }
-
-    public enum TouchPhase
-    {
-        Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
-    }
-
-    public struct Touch
-    {
-        public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
-        public int fingerId { get; set; }
     }
 
     /// <summary>Touch and keys are set by the start (host/) or a test; one finger, mirrored on mouse button 0.</summary>
@@ -158,27 +129,9 @@ namespace UnityEngine
             s_position = position;
         }
 
-        public static void SetKey(KeyCode key, bool down)
-        {
-            if (down)
-            {
-                s_keys.Add(key);
-            }
-            else
-            {
-                s_keys.Remove(key);
-            }
-        }
-
         public static int touchCount
         {
             get { return s_down || s_prevDown ? 1 : 0; }
-        }
-
-        public static Touch GetTouch(int index)
-        {
-            TouchPhase phase = s_down ? (s_prevDown ? TouchPhase.Stationary : TouchPhase.Began) : TouchPhase.Ended;
-            return new Touch { position = s_position, phase = phase, fingerId = 0 };
         }
 
         public static Vector3 mousePosition
@@ -196,19 +149,9 @@ namespace UnityEngine
             return button == 0 && s_down && !s_prevDown;
         }
 
-        public static bool GetMouseButtonUp(int button)
-        {
-            return button == 0 && !s_down && s_prevDown;
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
             return s_keys.Contains(key) && !s_prevKeys.Contains(key);
-        }
-
-        public static bool GetKey(KeyCode key)
-        {
-            return s_keys.Contains(key);
         }
 
         internal static void EndFrame()
@@ -230,14 +173,12 @@ namespace UnityEngine
     {
         public static int width { get { return 1080; } }
         public static int height { get { return 1920; } }
-        public static float dpi { get { return 420f; } }
     }
 
     public sealed class SystemInfo
     {
         public static string deviceModel { get { return "Stand-in Device"; } }
         public static string operatingSystem { get { return "Android OS"; } }
-        public static string deviceUniqueIdentifier { get { return "standin-device"; } }
     }
 
     public class Debug
@@ -265,7 +206,6 @@ namespace UnityEngine
 
         public static void Log(object message) { Write(message == null ? "Null" : message.ToString()); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning: " + message); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
 
@@ -281,7 +221,6 @@ namespace UnityEngine
 
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { LogError(exception.ToString()); }
-        public static bool isDebugBuild { get { return false; } }
     }
 
     /// <summary>Saved in prefs.json under Application.persistentDataPath; written on Save and at quit.</summary>
@@ -334,7 +273,6 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
 
         public static int GetInt(string key, int defaultValue = 0)
@@ -342,19 +280,9 @@ namespace UnityEngine
             return TryGet(key, out object v) && v is int i ? i : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return TryGet(key, out object v) ? (v is float f ? f : v is int i ? i : defaultValue) : defaultValue;
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             return TryGet(key, out object v) && v is string s ? s : defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return TryGet(key, out object v);
         }
 
         public static void DeleteKey(string key)
@@ -362,13 +290,6 @@ namespace UnityEngine
             Load();
             s_pending.Remove(key);
             s_values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            Load();
-            s_pending.Clear();
-            s_values.Clear();
         }
 
         public static void Save()
@@ -473,11 +394,6 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute
-    {
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -486,24 +402,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class ContextMenu : Attribute
-    {
-        public ContextMenu(string itemName)
-        {
         }
     }
 }

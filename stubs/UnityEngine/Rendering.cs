@@ -241,10 +241,6 @@ namespace UnityEngine
         }
     }
 
-    public class Shader : Object
-    {
-    }
-
     public class Material : Object
     {
         public Material()
@@ -260,14 +256,6 @@ namespace UnityEngine
 
         public Texture mainTexture { get; set; }
         public Color color { get; set; } = Color.white;
-
-        public void SetFloat(string propertyName, float value)
-        {
-        }
-
-        public void SetColor(string propertyName, Color value)
-        {
-        }
     }
 
     public sealed class Camera : Behaviour
@@ -275,7 +263,6 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; } = true;
         public RenderTexture targetTexture { get; set; }
-        public Color backgroundColor { get; set; }
 
         public static Camera main
         {
@@ -286,30 +273,24 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingOrder { get; set; }
     }
 
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingOrder { get; set; }
-        public Material material { get; set; } = new Material();
-        public Material sharedMaterial { get { return material; } set { material = value; } }
     }
 
     public sealed class SpriteRenderer : Renderer
     {
         public Color color { get; set; } = Color.white;
         public Sprite sprite { get; set; }
-        public bool flipX { get; set; }
     }
 
     public sealed class SpriteMask : Renderer

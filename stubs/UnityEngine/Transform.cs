@@ -33,11 +33,6 @@ namespace UnityEngine
             return m_children[index];
         }
 
-        public int GetSiblingIndex()
-        {
-            return m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (m_parent == null)
@@ -68,18 +63,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.m_parent)
-            {
-                if (t == other)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         public void SetParent(Transform newParent)
@@ -198,15 +181,6 @@ namespace UnityEngine
             return new Vector3(Div(p.x, m_localScale.x), Div(p.y, m_localScale.y), Div(p.z, m_localScale.z));
         }
 
-        public void Translate(Vector3 translation)
-        {
-            m_localPosition += translation;
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            m_localRotation = m_localRotation * Quaternion.Euler(eulers);
-        }
 
         public IEnumerator GetEnumerator()
         {
@@ -224,6 +198,5 @@ namespace UnityEngine
 
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
     }
 }
