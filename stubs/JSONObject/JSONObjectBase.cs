@@ -32,7 +32,6 @@ public abstract class JSONObjectBase<T> where T : JSONObjectBase<T>, new()
 
     public bool IsNull { get { return m_kind == Kind.NULL; } }
     public bool IsObject { get { return m_kind == Kind.OBJECT; } }
-    public bool IsString { get { return m_kind == Kind.STRING; } }
     public bool IsNumber { get { return m_kind == Kind.NUMBER; } }
 
     /// <summary>Parses json; text that is not JSON gives a null object. useWrapper (a depth limit, -2 = none, as every caller passes) is not applied.</summary>
@@ -182,39 +181,6 @@ public abstract class JSONObjectBase<T> where T : JSONObjectBase<T>, new()
             return false;
         }
         field = (int)value.i;
-        return true;
-    }
-
-    public bool GetField(ref float field, string name)
-    {
-        T value = GetField(name);
-        if (value == null || !value.IsNumber)
-        {
-            return false;
-        }
-        field = value.n;
-        return true;
-    }
-
-    public bool GetField(ref string field, string name)
-    {
-        T value = GetField(name);
-        if (value == null || !value.IsString)
-        {
-            return false;
-        }
-        field = value.str;
-        return true;
-    }
-
-    public bool GetField(ref bool field, string name)
-    {
-        T value = GetField(name);
-        if (value == null || value.m_kind != Kind.BOOL)
-        {
-            return false;
-        }
-        field = value.b;
         return true;
     }
 

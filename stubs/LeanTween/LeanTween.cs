@@ -195,11 +195,6 @@ public class LeanTween : MonoBehaviour
         return Add(tween);
     }
 
-    public static LTDescr move(GameObject gameObject, Vector3 to, float time)
-    {
-        return Tween(LTDescr.Kind.Position, gameObject, -1, to, time);
-    }
-
     public static LTDescr move(GameObject gameObject, Vector2 to, float time)
     {
         return Tween(LTDescr.Kind.Position2D, gameObject, -1, to, time);

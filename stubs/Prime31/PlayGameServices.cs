@@ -1,4 +1,4 @@
-// Stand-in for Prime31's Google Play Games plug-in (PlayGameServices): plain stand-in keeping sign-in, best scores, achievements and event counts for the device (the data folder).
+// Stand-in for Prime31's Google Play Games plug-in (PlayGameServices): plain stand-in keeping sign-in, best scores, achievements and event counts in memory for the run, per device (data folder).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -60,18 +60,6 @@ namespace UnityEngine
             s_objects.Add(go);
         }
 
-        internal static GameObject FindGameObject(string name)
-        {
-            foreach (GameObject go in s_objects)
-            {
-                if (!go.m_destroyed && go.name == name && go.activeInHierarchy)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
         internal static Object FindObjectOfType(Type type)
         {
             foreach (GameObject go in s_objects)

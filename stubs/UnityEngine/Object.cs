@@ -310,11 +310,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-
-        public static GameObject Find(string name)
-        {
-            return EngineLoop.FindGameObject(name);
-        }
     }
 
     public class Component : Object
@@ -361,11 +356,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return m_gameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return m_gameObject.GetComponent(type);
         }
 
         public T[] GetComponents<T>()
@@ -425,18 +415,6 @@ namespace UnityEngine
         {
             return EngineLoop.StartCoroutine(this, routine);
         }
-
-
-        public void Invoke(string methodName, float time)
-        {
-            EngineLoop.StartCoroutine(this, InvokeLater(methodName, time));
-        }
-
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            EngineLoop.SendMessage(this, methodName);
-        }
     }
 
     public class YieldInstruction
@@ -464,11 +442,6 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone
-        {
-            get { return true; }
-        }
-
         public float progress
         {
             get { return 1f; }

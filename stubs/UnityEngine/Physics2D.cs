@@ -126,11 +126,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-
-        public GameObject gameObject
-        {
-            get { return collider != null ? collider.gameObject : null; }
-        }
     }
 
     public struct RaycastHit2D
@@ -138,11 +133,6 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public float distance { get; internal set; }
         public Vector2 point { get; internal set; }
-
-        public static implicit operator bool(RaycastHit2D hit)
-        {
-            return hit.collider != null;
-        }
     }
 
     public class Physics2D

@@ -172,7 +172,6 @@ namespace UnityEngine
     public sealed class Screen
     {
         public static int width { get { return 1080; } }
-        public static int height { get { return 1920; } }
     }
 
     public sealed class SystemInfo
@@ -205,9 +204,7 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(message == null ? "Null" : message.ToString()); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Write("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
 
         public static void LogError(object message)
         {

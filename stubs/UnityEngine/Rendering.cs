@@ -62,11 +62,6 @@ namespace UnityEngine
             colors.CopyTo(m_pixels, 0);
         }
 
-        public Color[] GetPixels()
-        {
-            return (Color[])m_pixels.Clone();
-        }
-
         public void ReadPixels(Rect source, int destX, int destY)
         {
             RenderTexture rt = RenderTexture.active;
@@ -190,12 +185,6 @@ namespace UnityEngine
                 return Color.clear;
             }
             return m_pixels[y * width + x];
-        }
-
-        public bool Create()
-        {
-            m_pixels = new Color[width * height];
-            return true;
         }
 
         public void Release()
