@@ -340,7 +340,7 @@ public class EntityManager : MonoBehaviour
                 poolKey = GIB;
                 break;
             case OBSTACLE:
-                prefab = Array.Find(m_obstaclePrefabs ?? new LevelEntity[0], p => p.NotNull() && p.GetType().Name == templateId);
+                prefab = Array.Find(m_obstaclePrefabs, p => p.NotNull() && p.GetType().Name == templateId);
                 if (prefab.IsNull())
                 {
                     Debug.LogWarning("EntityManager.Spawn: no obstacle " + templateId);

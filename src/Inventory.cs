@@ -209,8 +209,9 @@ public class Inventory : MonoBehaviour
     }
 
     /// <summary>
-    /// Watches the runs: a run that starts resets the session coins and uses up a head start when
-    /// one is switched on; coins changed locally are settled with the server every few seconds.
+    /// Watches the runs: a run that starts uses up a head start when one is switched on (its session
+    /// coins start from zero when the player slings off, CharacterBase.OnStartingSling); coins
+    /// changed locally are settled with the server every few seconds.
     /// </summary>
     public void UpdateInventory()
     {
@@ -1103,7 +1104,6 @@ public class Inventory : MonoBehaviour
 
     private void OnRunStarted()
     {
-        ResetSessionCoins();
         m_normalRun = Game.State.NormalMode && !Game.State.PrizeWheelMode;
         if (Game.State.NormalMode && IsBonusActive(GameBonus.HEAD_START) && !IsInfiniteBoost())
         {

@@ -645,7 +645,6 @@ public class OfferManager : MonoBehaviour
     /// </summary>
     public void OnPachinkoStart()
     {
-        Game.Inventory.ResetSessionCoins();
         if (m_state.freePachinkos > 0)
         {
             m_state.freePachinkos--;
