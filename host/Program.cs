@@ -160,66 +160,74 @@ public static class Program
 
     /// <summary>
     /// As a finger would on the active component of that type under the ui: fires the onClick of its
-    /// Button field, drags its Slider field to the argument, or calls its public handler with at most
-    /// the one argument (through the button the scene wires to it, if any). Refuses a button that is
-    /// not interactable or not active.
+    /// Button field, drags its Slider field to the argument, or presses the button that the scene
+    /// wires to its handler (with that argument, for a button per value). Refuses a handler that no
+    /// control calls, and a control that is hidden, not interactable (itself or its CanvasGroup) or
+    /// behind the dialog.
     /// </summary>
     public static void Press(string target, string arg)
     {
         int dot = target.LastIndexOf('.');
         string member = target.Substring(dot + 1);
-        Component component = OnScreen(target.Substring(0, dot));
-        for (Type t = component.GetType(); t != null; t = t.BaseType)
+        List<Component> components = OnScreen(target.Substring(0, dot));
+        for (Type t = components[0].GetType(); t != null; t = t.BaseType)
         {
             const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             FieldInfo field = t.GetField(member, ALL) ?? t.GetField("m_" + char.ToLower(member[0]) + member.Substring(1), ALL);
-            if (field != null && field.GetValue(component) is Button button)
+            if (field != null && field.GetValue(components[0]) is Button button)
             {
                 Touch(target, button);
                 button.onClick.Invoke();
                 return;
             }
-            if (field != null && arg != null && field.GetValue(component) is Slider slider)
+            if (field != null && arg != null && field.GetValue(components[0]) is Slider slider)
             {
                 Touch(target, slider);
                 slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
                 return;
             }
         }
-        MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == (arg == null ? 0 : 1));
-        if (method == null)
+        List<Button> wired = components.SelectMany(c => Scene.WiredButtons(c, arg == null ? member : member + " " + arg)).ToList();
+        if (wired.Count == 0)
         {
-            throw new InvalidOperationException("can't press " + target + ": no button, slider or public handler of that name");
+            throw new InvalidOperationException("can't press " + target + ": no control on the screen calls it");
         }
-        Button wired = Scene.WiredButton(component, member);
-        if (wired != null)
-        {
-            Touch(target, wired);
-        }
-        method.Invoke(component, arg == null ? new object[0] : new[] { Parse(arg, method.GetParameters()[0].ParameterType) });
+        Button shown = wired.FirstOrDefault(b => b.gameObject.activeInHierarchy && b.interactable) ?? wired.FirstOrDefault(b => b.gameObject.activeInHierarchy) ?? wired[0];
+        Touch(target, shown);
+        shown.onClick.Invoke();
     }
 
-    /// <summary>The active component of the type under the ui, which a finger can reach.</summary>
-    static Component OnScreen(string typeName)
+    /// <summary>The active components of the type under the ui, which a finger can reach.</summary>
+    static List<Component> OnScreen(string typeName)
     {
         Type type = typeof(Game).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName);
         if (type == null)
         {
             throw new ArgumentException("no type " + typeName);
         }
-        Component component = EngineLoop.FindAll<Component>().FirstOrDefault(c => type.IsInstanceOfType(c) && c.GetComponentInParent<UI>() != null);
-        if (component == null)
+        List<Component> components = EngineLoop.FindAll<Component>().Where(c => type.IsInstanceOfType(c) && c.GetComponentInParent<UI>() != null).ToList();
+        if (components.Count == 0)
         {
             throw new InvalidOperationException("no " + typeName + " on the screen");
         }
-        return component;
+        return components;
     }
 
     static void Touch(string target, Selectable control)
     {
-        if (!control.gameObject.activeInHierarchy || !control.interactable)
+        string refusal = !control.gameObject.activeInHierarchy ? "not shown" : !control.interactable ? "not interactable" : null;
+        for (Transform t = control.transform; t != null && refusal == null; t = t.parent)
         {
-            throw new InvalidOperationException("can't press " + target + ": " + (control.interactable ? "not shown" : "not interactable"));
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
+            refusal = group != null && !group.interactable ? "not interactable" : null;
+        }
+        if (refusal == null && Game.UI.Dialog.IsShowingDialog() && control.GetComponentInParent<UIDialog>() == null)
+        {
+            refusal = "behind the dialog";
+        }
+        if (refusal != null)
+        {
+            throw new InvalidOperationException("can't press " + target + ": " + refusal);
         }
     }
 
@@ -245,7 +253,7 @@ public static class Program
     /// <summary>Begin, move and end drag events to the component, over dx, dy screen pixels.</summary>
     static void Drag(string typeName, float dx, float dy)
     {
-        Component component = OnScreen(typeName);
+        Component component = OnScreen(typeName)[0];
         Vector2 start = Input.mousePosition;
         Vector2 step = new Vector2(dx, dy) / DRAG_STEPS;
         ((UnityEngine.EventSystems.IBeginDragHandler)component).OnBeginDrag(new UnityEngine.EventSystems.PointerEventData { position = start });
@@ -256,14 +264,5 @@ public static class Program
         }
         ((UnityEngine.EventSystems.IEndDragHandler)component).OnEndDrag(new UnityEngine.EventSystems.PointerEventData { position = start + step * DRAG_STEPS });
         EngineLoop.Frame();
-    }
-
-    static object Parse(string arg, Type type)
-    {
-        if (type.IsEnum)
-        {
-            return Enum.Parse(type, arg);
-        }
-        return type == typeof(string) ? arg : Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
     }
 }

@@ -11,7 +11,7 @@ public static class Scene
 {
     const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-    static readonly Dictionary<(Component, string), Button> s_wired = new Dictionary<(Component, string), Button>();
+    static readonly Dictionary<(Component, string), List<Button>> s_wired = new Dictionary<(Component, string), List<Button>>();
 
     public static Game Load()
     {
@@ -61,6 +61,10 @@ public static class Scene
             }
             Set(challenge, "m_lives", lives);
         }
+        // The hat cycle sits in its holder, the revive count in the revive logo.
+        UITitle title = (UITitle)Get(ui, "m_title");
+        ((Component)Get(title, "m_hatCycle")).transform.SetParent(((GameObject)Get(title, "m_hatButtonHolder")).transform, false);
+        ((Component)Get(title, "m_reviveCount")).transform.SetParent(((GameObject)Get(title, "m_logoRevive")).transform, false);
         GiveWidgetsHolders(ui);
         GiveDialogButtonsLabels(ui.Dialog);
         SetUpDialogScreens(ui.Dialog);
@@ -261,46 +265,138 @@ public static class Scene
 
     /// <summary>
     /// Once the boot has built the UI: the buttons and sliders call their handlers, as the UI prefab
-    /// wires them.
+    /// wires them. A button with no field of its own sits on the screen, or on the panel named.
     /// </summary>
     public static void WireUI()
     {
         s_wired.Clear();
-        UIOptions options = Game.UI.Options;
-        ((Slider)Get(options, "m_musicToggle")).onValueChanged.AddListener(v => options.OnChangeMusic());
-        ((Slider)Get(options, "m_sfxToggle")).onValueChanged.AddListener(v => options.OnChangeSFX());
-        ((Slider)Get(options, "m_replaysToggle")).onValueChanged.AddListener(v => options.OnChangeReplaysOption());
-        ((Slider)Get(options, "m_notificationsToggle")).onValueChanged.AddListener(v => options.OnChangeNotifications());
         UITitle title = Game.UI.Title;
         Wire(title, "m_options", title.OnOptions);
         Wire(title, "m_prizes", title.OnPachinko);
         Wire(title, "m_characters", title.OnClickedCharacterSelect);
-        Wire(title, "m_purchases", () => Game.UI.ShowPurchases(false, Game.UI.Title));
+        Wire(title, "m_purchases", () => Game.UI.ShowPurchases(false, Game.UI.Title), "ShowPurchases");
         Wire(title, "m_hatCycle", title.OnClickedHatCycle);
         Wire(title, "m_gameServices", title.OnShowGameServices);
         Wire(title, "m_eventButton", title.OnShowEvent);
-        UIGameServices sheet = (UIGameServices)Get(title, "m_gameServicesScreen");
-        ((Slider)Get(sheet, "m_gameServiceToggle")).onValueChanged.AddListener(v => sheet.OnChangeGameService());
+        Wire(title, "m_challengeButton", title.OnChallengeMode);
+        Slide(title, "m_headStartToggle", title.OnChangeHeadStart);
+
+        UIOptions options = Game.UI.Options;
+        Slide(options, "m_musicToggle", options.OnChangeMusic);
+        Slide(options, "m_sfxToggle", options.OnChangeSFX);
+        Slide(options, "m_replaysToggle", options.OnChangeReplaysOption);
+        Slide(options, "m_notificationsToggle", options.OnChangeNotifications);
+        Wire(options, "m_newsButtonContainer", options.OnClickedNews);
+        Wire(options, "m_restorePurchasesButton", options.OnClickedRestorePurchases);
+        Wire(options, "m_facebookPanel", options.OnFacebookButton);
+        foreach (UnityEngine.Events.UnityAction handler in new UnityEngine.Events.UnityAction[] { options.OnBack, options.OnReminders, options.OnClickCredits, options.OnClickLanguageSelect, options.OnClickPrivacyButton, options.OnClickSupport, options.LeaveFeedback, options.OnRestoreAccountsButton })
+        {
+            Wire(options, null, handler);
+        }
+        UILanguageSelect languages = Game.UI.LanguageSelect;
+        foreach (string code in new[] { LanguageCodes.ENGLISH, LanguageCodes.JAPANESE, LanguageCodes.CHINESE_S, LanguageCodes.CHINESE_T, "fa" })
+        {
+            Wire(languages, null, () => languages.SetLanguage(code), "SetLanguage " + code);
+        }
+        Wire(languages, null, languages.OnClickedBack);
         UIGDPRConsentOptionsScreen consent = Game.UI.ConsentScreen;
-        ((Slider)Get(consent, "m_serverToggleSlider")).onValueChanged.AddListener(v => consent.OnServerToggleChanged());
-        ((Slider)Get(consent, "m_advertisingToggleSlider")).onValueChanged.AddListener(v => consent.OnAdvertisingToggleChanged());
+        Slide(consent, "m_serverToggleSlider", consent.OnServerToggleChanged);
+        Slide(consent, "m_advertisingToggleSlider", consent.OnAdvertisingToggleChanged);
+        Wire(consent, null, consent.OnAgeConsentAccepted);
+        Wire(consent, null, consent.OnAgeConsentRejected);
+        Wire(consent, null, consent.OnClickedBack);
+
+        // Each answer on the dialog's consent screens closes the dialog.
+        UIDialog dialog = Game.UI.Dialog;
+        UIGDPRConsentPrompts age = ((GameObject)Get(dialog, "m_featureConsentScreen")).GetComponent<UIGDPRConsentPrompts>();
+        UIGDPRConsentPrompts ads = ((GameObject)Get(dialog, "m_advertisingConsentScreen")).GetComponent<UIGDPRConsentPrompts>();
+        foreach (UnityEngine.Events.UnityAction answer in new UnityEngine.Events.UnityAction[] { age.OnAgeConsentPromptAccepted, age.OnAgeConsentPromptRejected, ads.OnAdvertisingPromptAccepted, ads.OnAdvertisingPromptRejected })
+        {
+            Wire((Component)answer.Target, null, () => { answer(); dialog.Dismiss(); }, answer.Method.Name);
+        }
+
+        UIGameServices sheet = (UIGameServices)Get(title, "m_gameServicesScreen");
+        Slide(sheet, "m_gameServiceToggle", sheet.OnChangeGameService);
+        Wire(sheet, "m_googlePlayLeaderboards", sheet.ShowLeaderboards);
+        Wire(sheet, "m_googlePlayAchievements", sheet.ShowAchievements);
+        Wire(sheet, null, sheet.Dismiss);
+
         UIKongMEBundleBuy bundle = (UIKongMEBundleBuy)Get(Game.UI.Purchases, "m_kongMeBundle");
         Wire(bundle, "m_kongMeBundleButton", bundle.Buy);
+        Wire(Game.UI.Purchases, null, Game.UI.Purchases.OnBack);
+        UIStoreSpecials specials = (UIStoreSpecials)Get(Game.UI.Purchases, "m_storeSpecials");
+        Wire(specials, "m_smallSpecialButton", specials.OnSmallSpecialPurchase);
+        Wire(specials, "m_smallSpecialPaidButton", specials.OnSmallPaidPurchase);
+        Wire(specials, "m_largeSpecialButton", specials.OnLargeSpecialPurchase);
+        Wire(specials, "m_rareSpecialButton", specials.OnRareSpecialPurchase);
+
+        UIPachinko pachinko = Game.UI.Pachinko;
+        Wire(pachinko, "m_playPanel", pachinko.OnPlay);
+        Wire(pachinko, "m_resultsPanel", pachinko.OnPlayAgain);
+        Wire(pachinko, null, pachinko.OnBack);
+        UICharacterSelect characters = Game.UI.CharacterSelect;
+        Wire(characters, "m_selectButton", characters.OnSelect);
+        Wire(characters, "m_customizeButton", characters.OnCustomize);
+        Wire(characters, null, characters.OnNext);
+        Wire(characters, null, characters.OnPrevious);
+        Wire(characters, null, characters.OnBack);
+        Wire(Game.UI.Customize, null, Game.UI.Customize.OnBack);
+
+        UIInGame inGame = Game.UI.InGame;
+        Wire(inGame, "m_pauseButton", inGame.OnPause);
+        UIPause pause = (UIPause)Get(Game.UI, "m_pause");
+        Wire(pause, null, pause.OnResume);
+        UIResults results = (UIResults)Get(Game.UI, "m_results");
+        Wire(results, "m_shareButton", results.OnShare);
+        Wire(results, null, results.OnContinue);
+
+        UIChallenge challenge = Game.UI.ChallengeTitle;
+        Wire(challenge, "m_retryCoinsButton", challenge.OnRetryCoins);
+        Wire(challenge, "m_retryAdButton", challenge.OnRetryAd);
+        Wire(challenge, "m_backButton", challenge.OnBack);
+        UILeaderboard board = challenge.Leaderboard;
+        Wire(board, "m_generalInfoButton", board.OnPressShowGeneralInfo);
+        Wire(board, "m_tutorialInfo", board.OnPressShowGeneralInfo);
+        Wire(board, "m_generalInfo", board.OnPressCloseGeneralInfo);
+        Wire(board, "m_worldInfo", board.OnPressCloseWorldInfo);
+        Wire(board, "m_playerProfile", board.OnPressCloseProfile);
+        Wire(board, "m_error", board.OnPressCloseError);
+        Wire(board, "m_loginInfo", board.OnPressLogin);
+        Wire(board, "m_serverConnectRequiredInfo", board.OnPressServerConnect);
+        Wire(board, "m_facebookLogin", board.OnPressFacebookConnect);
     }
 
-    /// <summary>The button of the screen's field that the prefab wires to the handler.</summary>
-    static void Wire(Component screen, string field, UnityEngine.Events.UnityAction handler)
+    /// <summary>
+    /// The screen's button field, or a new button on the screen or on its panel field, calls the
+    /// handler; presses find it by the handler's name.
+    /// </summary>
+    static void Wire(Component screen, string field, UnityEngine.Events.UnityAction handler, string name = null)
     {
-        Button button = (Button)Get(screen, field);
+        object place = field == null ? screen : Get(screen, field);
+        Button button = place as Button;
+        if (button == null)
+        {
+            button = new GameObject(name ?? handler.Method.Name).AddComponent<Button>();
+            button.transform.SetParent(place is GameObject panel ? panel.transform : ((Component)place).transform, false);
+        }
         button.onClick.AddListener(handler);
-        s_wired[(screen, handler.Method.Name)] = button;
+        if (!s_wired.TryGetValue((screen, name ?? handler.Method.Name), out List<Button> buttons))
+        {
+            s_wired[(screen, name ?? handler.Method.Name)] = buttons = new List<Button>();
+        }
+        buttons.Add(button);
     }
 
-    /// <summary>The button wired to the screen's handler, or null when the scene wires none to it.</summary>
-    public static Button WiredButton(Component screen, string handler)
+    /// <summary>The screen's slider field calls the handler when its value changes.</summary>
+    static void Slide(Component screen, string field, UnityEngine.Events.UnityAction handler)
     {
-        s_wired.TryGetValue((screen, handler), out Button button);
-        return button;
+        ((Slider)Get(screen, field)).onValueChanged.AddListener(v => handler());
+    }
+
+    /// <summary>The buttons wired to the screen's handler; none when the scene wires none to it.</summary>
+    public static List<Button> WiredButtons(Component screen, string handler)
+    {
+        return s_wired.TryGetValue((screen, handler), out List<Button> buttons) ? buttons : new List<Button>();
     }
 
     /// <summary>The title's game-services screen in the ui prefab is the sheet UIGameServices.</summary>

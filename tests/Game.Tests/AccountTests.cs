@@ -47,7 +47,6 @@ public class AccountTests : EngineTest
         EngineLoop.Run(1f);
         // Then the advertising prompt, once.
         Program.Run("press UIGDPRConsentPrompts.OnAdvertisingPromptAccepted");
-        Program.Run("press UIDialog.Dismiss");
         EngineLoop.Run(1f);
     }
 

@@ -10,7 +10,7 @@ public class ChallengeTests : EngineTest
     static readonly string[] OWNED = { "monkey", "dean", "matt", "placeholder1", "placeholder2" };
 
     /// <summary>
-    /// A player owning five ordinary characters, with today's challenge in title data and the lives
+    /// A returning player owning five ordinary characters, with today's challenge in title data and the lives
     /// left today in the save; boots to the title, where the first login fetches the challenge.
     /// </summary>
     void StartGame(int lives = 3, int version = 1, string[] owned = null)
@@ -26,7 +26,7 @@ public class ChallengeTests : EngineTest
         string inventory = JsonSerializer.Serialize(new { characters = owned ?? OWNED, themes = new[] { "themeWildWest" } });
         string events = JsonSerializer.Serialize(new { m_events = new[] { "firstStartup", "mainTutorial", "doneCustomize" } });
         string challenge = JsonSerializer.Serialize(new { challengeId = "dc-test", lives });
-        File.WriteAllText(Path.Combine(DataDir, "prefs.json"), JsonSerializer.Serialize(new Dictionary<string, string> { { "inventory", inventory }, { "FIRST_TIME_EVENTS", events }, { "dailyChallenge", challenge } }));
+        File.WriteAllText(Path.Combine(DataDir, "prefs.json"), JsonSerializer.Serialize(new Dictionary<string, string> { { "inventory", inventory }, { "FIRST_TIME_EVENTS", events }, { "dailyChallenge", challenge }, { "STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":1}" } }));
 
         UnityEngine.Random.InitState(3);
         Scene.Load();
@@ -88,7 +88,8 @@ public class ChallengeTests : EngineTest
     [Fact]
     public void ARetryCostsTwentyFiveCoinsAndIsRefusedWhenShort()
     {
-        StartGame(0);
+        // The coin retry shows when an ad is ready only to a player owning every ordinary character.
+        StartGame(0, 1, new[] { "monkey", "dean", "matt", "magicOrb", "earth", "starfish", "placeholder1", "placeholder2" });
         ToChallengeBoard();
         Assert.Equal(0, Game.DailyChallengeManager.NumberOfLives);
         Assert.Contains("livesText: GAME/CHALLENGE_REFILL", Program.ScreenText());
@@ -99,7 +100,9 @@ public class ChallengeTests : EngineTest
         Assert.Contains(EngineLoop.FindAll<UIScreen>(), s => s is UIPurchases);
 
         Game.Inventory.AddCoins(30, ServerCurrency.TRANSACTION_SOURCE_PURCHASE);
-        Game.UI.ChallengeTitle.OnRetryCoins();
+        Program.Press("UIPurchases.OnBack", null);
+        EngineLoop.Run(2f);
+        Program.Press("UIChallenge.OnRetryCoins", null);
         Assert.Equal(5, Game.Inventory.TotalCoins);
         Assert.Equal(0, Game.DailyChallengeManager.NumberOfLives);
         EngineLoop.Run(5f);

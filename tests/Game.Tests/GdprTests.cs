@@ -21,14 +21,15 @@ public class GdprTests : EngineTest
     /// <summary>
     /// A player past the no-login period (four runs, the four non-premium characters) whose store
     /// prices are in the given currency; an EU player was detected as such by an earlier start.
+    /// The age prompt comes after the fourth session.
     /// </summary>
-    void StartPlayer(string currency)
+    void StartPlayer(string currency, int sessions = 4)
     {
         string catalog = Path.Combine(DataDir, "catalog.json");
         File.WriteAllText(catalog, "{\"priceCurrencyCode\":\"" + currency + "\",\"products\":[{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\",\"price\":\"0.99\",\"priceAmountMicros\":990000}]}");
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", catalog);
         PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\",\"dean\",\"matt\",\"starfish\"]}");
-        PlayerPrefs.SetString("STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":4}");
+        PlayerPrefs.SetString("STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":" + sessions + "}");
         PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"firstStartup\"]}");
         if (currency == "EUR")
         {
@@ -53,7 +54,6 @@ public class GdprTests : EngineTest
     static void PressPrompt(string handler)
     {
         Program.Press("UIGDPRConsentPrompts." + handler, null);
-        Program.Press("UIDialog.Dismiss", null);
         EngineLoop.Run(3f);
     }
 
@@ -91,7 +91,7 @@ public class GdprTests : EngineTest
         Assert.True(Game.Backend.HasLoggedInBefore());
         Assert.Contains(ANALYTICS_STARTED, Debug.Recent);
         Assert.True(DialogShows("GAME/GDPR_SERVER_CONNECTED_TITLE"));
-        Program.Press("UIDialog.Dismiss", null);
+        Program.Press("UIDialog.Button0", null);
         EngineLoop.Run(2f);
         PressPrompt("OnAdvertisingPromptAccepted");
         Assert.True(PlayARunLogsAnalytics());
@@ -116,7 +116,7 @@ public class GdprTests : EngineTest
         Assert.False(Game.DailyChallengeManager.IsModeReady());
         Assert.Equal("Fresh news", WaitForNews().txt);
         Assert.True(DialogShows("GAME/GDPR_AGE_CONSENT_REJECTED"));
-        Program.Press("UIDialog.Dismiss", null);
+        Program.Press("UIDialog.Button0", null);
         EngineLoop.Run(2f);
         Assert.False(PlayARunLogsAnalytics());
 
@@ -131,7 +131,7 @@ public class GdprTests : EngineTest
     {
         StartPlayer("EUR");
         PressPrompt("OnAgeConsentPromptAccepted");
-        Program.Press("UIDialog.Dismiss", null);
+        Program.Press("UIDialog.Button0", null);
         EngineLoop.Run(3f);
         Assert.True(DialogShows("GAME/GDPR_ADVERTISING_TITLE"));
 
@@ -150,9 +150,7 @@ public class GdprTests : EngineTest
     [Fact]
     public void AnEuPlayersPrivacyScreenAsksTheAgeThenItsTogglesChangeTheStates()
     {
-        StartPlayer("EUR");
-        Program.Press("UIDialog.Dismiss", null);
-        EngineLoop.Run(2f);
+        StartPlayer("EUR", 2);
         Program.Press("UITitle.OnOptions", null);
         EngineLoop.Run(2f);
         Program.Press("UIOptions.OnClickPrivacyButton", null);
@@ -165,6 +163,7 @@ public class GdprTests : EngineTest
         Assert.Equal(GDPRManager.ServerConnectState.ACCEPTED, Game.GDPRManager.GetServerConnectState());
         Assert.True(Game.Backend.HasLoggedInBefore());
         Assert.Contains("GAME/GDPR_SERVER_DESCRIPTION_YES", Program.ScreenText());
+        PressPrompt("OnAdvertisingPromptRejected");
 
         Program.Press("UIGDPRConsentOptionsScreen.ServerToggleSlider", "0");
         Assert.Equal(GDPRManager.ServerConnectState.DECLINED, Game.GDPRManager.GetServerConnectState());

@@ -75,7 +75,6 @@ public class LifecycleTests : EngineTest
         Assert.True(DialogScreen("featureConsentScreen").activeSelf);
 
         Program.Run("press UIGDPRConsentPrompts.OnAgeConsentPromptRejected");
-        Program.Run("press UIDialog.Dismiss");
         EngineLoop.Run(1.5f);
         Assert.False(DialogScreen("featureConsentScreen").activeSelf);
         Assert.Contains("body: GAME/GDPR_AGE_CONSENT_REJECTED", Program.ScreenText());

@@ -95,6 +95,7 @@ public class OptionsTests : EngineTest
         EngineLoop.Run(1f);
         Program.Press("UIDialog.Button1", null);
         Assert.NotEqual(GameSave.NotificationState.ACCEPTED, Game.Save.GetNotificationState());
+        EngineLoop.Run(1f);
         OpenOptions();
         Program.Press("UIOptions.NotificationsToggle", "1");
         EngineLoop.Run(0.5f);

@@ -33,22 +33,28 @@ public class StartTests : EngineTest
         Program.Boot();
         EngineLoop.Run(2f);
         Assert.Contains("no OfferManager on the screen", Assert.Throws<InvalidOperationException>(() => Program.Run("press OfferManager.OnProductRestored customCharacters")).Message);
-        Assert.Throws<InvalidOperationException>(() => Program.Run("press OfferManager.WinPrize earth"));
-        Assert.Throws<InvalidOperationException>(() => Program.Run("press UIDialog.OnClick BUTTON_0"));
         Assert.False(Game.Inventory.IsItemOwned(OfferDefines.CUSTOM_CHARACTERS_BASE_PACK));
-        Assert.False(Game.Inventory.IsCharacterUnlocked("earth", true));
+        // A public method that no button calls.
+        Assert.Contains("no control", Assert.Throws<InvalidOperationException>(() => Program.Run("press UITitle.DoFrenzyIntro")).Message);
+        Assert.DoesNotContain("GAME/READY", Program.ScreenText());
 
-        // The first session locks the title's buttons, and the handlers they are wired to.
+        // The first session locks the title's buttons, and the challenge button's group.
         Assert.Contains("not interactable", Assert.Throws<InvalidOperationException>(() => Program.Run("press UITitle.Purchases")).Message);
-        Assert.Throws<InvalidOperationException>(() => Program.Run("press UITitle.OnPachinko"));
+        Assert.Contains("not interactable", Assert.Throws<InvalidOperationException>(() => Program.Run("press UITitle.OnChallengeMode")).Message);
         Assert.DoesNotContain("[UIPurchases]", Program.ScreenText());
+        Assert.Equal("IN_GAME", Game.State.CurrentStateID);
 
-        // A dialog's buttons answer once it has slid in.
-        Game.UI.Dialog.ShowDialogOk("A", "body", null);
-        Assert.Throws<InvalidOperationException>(() => Program.Run("press UIDialog.Button0"));
-        EngineLoop.Run(1f);
-        Program.Run("press UIDialog.Button0");
-        EngineLoop.Run(1f);
-        Assert.False(Game.UI.Dialog.IsShowingDialog());
+        // A returning player who has seen the prize machine is asked about customising: the dialog
+        // covers the title.
+        Program.Run("quit");
+        EngineLoop.Reset();
+        PlayerPrefs.SetString("STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":1}");
+        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"firstStartup\",\"" + HintDefines.MAIN_TUTORIAL + "\",\"" + HintDefines.FIRST_PRIZE_WHEEL + "\",\"" + HintDefines.SEEN_PACHINKO + "\"]}");
+        Scene.Load();
+        Program.Boot();
+        EngineLoop.Run(3f);
+        Assert.Contains("GAME/CUSTOMIZE_INTRO_HINT_TITLE", Program.ScreenText());
+        Assert.Contains("behind the dialog", Assert.Throws<InvalidOperationException>(() => Program.Run("press UITitle.OnOptions")).Message);
+        Assert.DoesNotContain("[UIOptions]", Program.ScreenText());
     }
 }

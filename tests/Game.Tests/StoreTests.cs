@@ -100,7 +100,7 @@ public class StoreTests : EngineTest
         Assert.Contains("smallSpecialCost: GAME/FREE", Program.ScreenText());
         Assert.Equal("offerRevive", Specials.GetSlot(SlotType.DAILY_SMALL).ItemId);
         Program.Press("UIStoreSpecials.OnSmallSpecialPurchase", null);
-        Program.Press("UIStoreSpecials.OnSmallSpecialPurchase", null);
+        Assert.Contains("not interactable", Assert.Throws<InvalidOperationException>(() => Program.Press("UIStoreSpecials.OnSmallSpecialPurchase", null)).Message);
         EngineLoop.Run(2f);
         Assert.Equal(1, Game.Inventory.GetBonusCount(GameBonus.AUTO_REVIVE));
         Assert.True(Specials.IsOfferClaimed(SlotType.DAILY_SMALL));
