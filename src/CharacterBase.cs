@@ -649,8 +649,8 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     /// </summary>
     public void OnStartingSling()
     {
-        // The coins of the run that starts, even one that ends before its first catch.
-        Game.Inventory.ResetSessionCoins();
+        // The run starts, even one that ends before its first catch.
+        Game.State.OnRunStarted();
         Game.Instance.OnCharacterTouch();
         Sound.Play(SoundDefines.PACHINKO_LAUNCH);
     }
@@ -668,6 +668,7 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     /// </summary>
     public void DoBonusHeadStart()
     {
+        Game.Inventory.OnHeadStartLaunched();
         DetachFromNode();
         m_headStart = true;
         m_headStartTimer = 0f;

@@ -115,6 +115,7 @@ public class GameStateDailyChallenge : GameStateBase
     {
         bool wasPlaying = m_state == SessionState.PLAYING;
         m_state = SessionState.DEAD;
+        m_parent.OnRunEnded();
         Game.Camera.SetTarget(null, false, null, false);
         if (wasPlaying)
         {
@@ -131,6 +132,7 @@ public class GameStateDailyChallenge : GameStateBase
     private void ChallengeComplete(CharacterBase player)
     {
         m_state = SessionState.SUCCESS;
+        m_parent.OnRunEnded();
         m_score.Submit();
         Replays.StopRecording(false);
         Debug.Log("Daily challenge complete in " + m_score.Time + " ms");

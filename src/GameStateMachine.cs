@@ -70,6 +70,20 @@ public class GameStateMachine : MonoBehaviour
         get { return m_currentState != null ? m_currentState : m_normalGame; }
     }
 
+    /// <summary>A run starts when the player slings off the start node; a revive carries on its run.</summary>
+    internal void OnRunStarted()
+    {
+        Game.Inventory.OnRunStarted();
+        Game.Offers.OnRunStarted();
+    }
+
+    /// <summary>A run ends at its results: a normal run's after any revive, a drop's, a challenge life's.</summary>
+    internal void OnRunEnded()
+    {
+        Game.Inventory.OnRunEnded();
+        Game.Offers.OnRunEnded();
+    }
+
     public bool IsPlaying
     {
         get { return m_currentState != null && m_currentState.State == GameStateBase.SessionState.PLAYING; }

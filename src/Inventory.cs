@@ -77,7 +77,6 @@ public class Inventory : MonoBehaviour
     private int m_totalCoinsPrev = 0;
     private int m_sessionCoins = 0;
     private float m_syncTimer = 0f;
-    private bool m_wasPlaying = false;
     private bool m_normalRun = false;
     private bool m_versionUpdated = false;
     private bool m_inited = false;
@@ -209,9 +208,7 @@ public class Inventory : MonoBehaviour
     }
 
     /// <summary>
-    /// Watches the runs: a run that starts uses up a head start when one is switched on (its session
-    /// coins start from zero when the player slings off, CharacterBase.OnStartingSling); coins
-    /// changed locally are settled with the server every few seconds.
+    /// Coins changed locally are settled with the server every few seconds.
     /// </summary>
     public void UpdateInventory()
     {
@@ -219,17 +216,6 @@ public class Inventory : MonoBehaviour
         {
             return;
         }
-
-        bool playing = Game.State.NotNull() && Game.State.IsPlaying;
-        if (playing && !m_wasPlaying)
-        {
-            OnRunStarted();
-        }
-        else if (!playing && m_wasPlaying)
-        {
-            OnRunEnded();
-        }
-        m_wasPlaying = playing;
 
         if (m_syncTimer > 0f)
         {
@@ -831,9 +817,27 @@ public class Inventory : MonoBehaviour
         }
     }
 
-    internal void ResetSessionCoins()
+    /// <summary>
+    /// A run starts when the player slings off (CharacterBase.OnStartingSling): its coins start from
+    /// zero.
+    /// </summary>
+    internal void OnRunStarted()
     {
         m_sessionCoins = 0;
+        m_normalRun = Game.State.NormalMode && !Game.State.PrizeWheelMode;
+    }
+
+    /// <summary>
+    /// A head start launches the run: a normal run uses one up, unless a live event makes them
+    /// endless.
+    /// </summary>
+    internal void OnHeadStartLaunched()
+    {
+        if (Game.State.NormalMode && !IsInfiniteBoost())
+        {
+            AddBonus(GameBonus.HEAD_START, -1);
+            TeltaVanAnalytics.ConsumableUsed(GameBonus.HEAD_START, 1);
+        }
     }
 
     /// <summary>
@@ -1102,17 +1106,8 @@ public class Inventory : MonoBehaviour
         }
     }
 
-    private void OnRunStarted()
-    {
-        m_normalRun = Game.State.NormalMode && !Game.State.PrizeWheelMode;
-        if (Game.State.NormalMode && IsBonusActive(GameBonus.HEAD_START) && !IsInfiniteBoost())
-        {
-            AddBonus(GameBonus.HEAD_START, -1);
-            TeltaVanAnalytics.ConsumableUsed(GameBonus.HEAD_START, 1);
-        }
-    }
-
-    private void OnRunEnded()
+    /// <summary>A run ends at its results, after any revive (UIResults), or a drop's or a challenge life's end.</summary>
+    internal void OnRunEnded()
     {
         if (m_sessionCoins > 0 && Game.UI.NotNull())
         {

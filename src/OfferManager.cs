@@ -271,8 +271,6 @@ public class OfferManager : MonoBehaviour
     private readonly List<OfferBase> m_themeOffers = new List<OfferBase>();
     private bool m_inited = false;
     private bool m_subscribedToStore = false;
-    private bool m_wasInLuckySling = false;
-    private bool m_wasPlaying = false;
     private float m_updateTimer = 0f;
     private int m_friendsBeatenThisRun = 0;
 
@@ -415,8 +413,6 @@ public class OfferManager : MonoBehaviour
         {
             return;
         }
-
-        UpdateLuckySling();
 
         m_updateTimer -= Time.unscaledDeltaTime;
         if (m_updateTimer > 0f)
@@ -944,39 +940,35 @@ public class OfferManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A lucky sling starts when a run starts in lucky-sling mode: the next one is due an interval
-    /// later, and it earns a free play of the prize machine.
+    /// A run starts when the player slings off (CharacterBase.OnStartingSling); one in lucky-sling
+    /// mode is a lucky sling: the next one is due an interval later, and it earns a free play of the
+    /// prize machine.
     /// </summary>
-    private void UpdateLuckySling()
+    internal void OnRunStarted()
     {
-        if (Game.State.IsNull())
+        m_friendsBeatenThisRun = 0;
+        if (!m_inited || !Game.State.PrizeWheelMode)
         {
             return;
         }
-        bool inLuckySling = Game.State.PrizeWheelMode && Game.State.IsPlaying;
-        if (inLuckySling && !m_wasInLuckySling)
+        m_state.nextLuckySling = Utils.GetJSMillisFromDateTime(NowUtc().AddHours(GetLuckySlingIntervalHours()));
+        m_state.freePachinkos = 1;
+        WriteState();
+        Game.Stats.AdjustStat(StatDefines.LUCKY_SLINGS_PLAYED, 1f, true);
+        if (Game.Backend.NotNull())
         {
-            m_state.nextLuckySling = Utils.GetJSMillisFromDateTime(NowUtc().AddHours(GetLuckySlingIntervalHours()));
-            m_state.freePachinkos = 1;
-            WriteState();
-            Game.Stats.AdjustStat(StatDefines.LUCKY_SLINGS_PLAYED, 1f, true);
-            if (Game.Backend.NotNull())
-            {
-                Game.Backend.ReportLuckySling((int)Game.Stats.GetStatPersistent(StatDefines.LUCKY_SLINGS_PLAYED));
-            }
-            TeltaVanAnalytics.StartLuckySling();
+            Game.Backend.ReportLuckySling((int)Game.Stats.GetStatPersistent(StatDefines.LUCKY_SLINGS_PLAYED));
         }
-        else if (!inLuckySling && m_wasInLuckySling)
+        TeltaVanAnalytics.StartLuckySling();
+    }
+
+    /// <summary>A run ends at its results, after any revive (UIResults).</summary>
+    internal void OnRunEnded()
+    {
+        if (Game.State.PrizeWheelMode)
         {
             TeltaVanAnalytics.EndLuckySling(Game.Inventory.SessionCoins);
         }
-        m_wasInLuckySling = inLuckySling;
-
-        if (Game.State.IsPlaying && !m_wasPlaying)
-        {
-            m_friendsBeatenThisRun = 0;
-        }
-        m_wasPlaying = Game.State.IsPlaying;
     }
 
     private float GetLuckySlingIntervalHours()

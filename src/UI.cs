@@ -398,6 +398,7 @@ public class UI : MonoBehaviour
 
     public void ShowPachinkoResults()
     {
+        Game.State.OnRunEnded();
         m_pachinko.ShowResults();
     }
 

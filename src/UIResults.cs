@@ -42,6 +42,10 @@ public class UIResults : UIScreen
         {
             LeanTween.delayedCall(m_autoReviveDelay, AutoRevive);
         }
+        else
+        {
+            Game.State.OnRunEnded();
+        }
     }
 
     public override void Hide()

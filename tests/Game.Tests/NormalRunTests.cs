@@ -175,13 +175,24 @@ public class NormalRunTests : EngineTest
         Assert.Contains(MasterAudio.Played, p => p.Name == "uiRevive");
     }
 
-    [Fact]
-    public void AnAutoReviveIsSpentOnceAndTheRevivedPlayerPlaysOn()
+    /// <summary>
+    /// A revive carries on its run: the lucky sling or the normal run with its head start is
+    /// counted, spent and reported once.
+    /// </summary>
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AnAutoReviveIsSpentOnceAndTheRevivedPlayerPlaysOnInTheSameRun(bool luckySling)
     {
         ReturningPlayer();
-        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"bonuses\":[0,1]}");
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"bonuses\":[2,1]}");
+        if (!luckySling)
+        {
+            PlayerPrefs.SetString("offers", "{\"nextLuckySling\":4102444800000}");
+        }
         // A level whose first death is a fall from high up, far above the revive node's old camera.
         StartGame(11);
+        Assert.Equal(luckySling, Game.State.PrizeWheelMode);
         // The auto revive hides the results at once: play until the item is spent.
         for (int i = 0; i < 300 && Game.Inventory.GetBonusCount(GameBonus.AUTO_REVIVE) > 0; i++)
         {
@@ -198,6 +209,9 @@ public class NormalRunTests : EngineTest
         PlayUntilDeath();
         EngineLoop.Run(4f);
         Assert.Single(EngineLoop.FindAll<UIResults>());
+        Assert.Equal(luckySling ? 2 : 1, Game.Inventory.GetBonusCount(GameBonus.HEAD_START));
+        Assert.Equal(luckySling ? 1 : 0, Game.Stats.GetStatPersistent(StatDefines.LUCKY_SLINGS_PLAYED));
+        Assert.Single(Debug.Recent, l => l.StartsWith("GameAnalytics: Progression Complete"));
     }
 
     [Fact]
