@@ -134,7 +134,7 @@ public static class Program
 
     /// <summary>
     /// The active screens and dialog, the text of their active Text and TextMeshPro children, the sprites of their
-    /// active Images and their sliders' values.
+    /// active Images and their sliders' values; then the player's character and its shown sprites.
     /// </summary>
     public static string ScreenText()
     {
@@ -153,6 +153,14 @@ public static class Program
             foreach (Slider slider in screen.GetComponentsInChildren<Slider>())
             {
                 sb.Append("    ").Append(slider.name).Append(" = ").AppendLine(slider.value.ToString(CultureInfo.InvariantCulture));
+            }
+        }
+        if (Game.Player != null && Game.Player.IsSpawned)
+        {
+            sb.Append("[Player] ").AppendLine(Game.Player.Template.Id);
+            foreach (SpriteRenderer part in Game.Player.GetComponentsInChildren<SpriteRenderer>().Where(r => r.enabled))
+            {
+                sb.Append("    ").Append(part.name).AppendLine(part.sprite != null && part.sprite.name.Length > 0 ? ": <" + part.sprite.name + ">" : "");
             }
         }
         return sb.ToString();

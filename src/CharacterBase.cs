@@ -38,11 +38,6 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     /// </summary>
     private const float SWIPE_PIXELS = 100f;
 
-    /// <summary>
-    /// The hat each character was last given through EquipNextHat, by template id.
-    /// </summary>
-    private static readonly Dictionary<string, HatDefines.HatId> s_localHats = new Dictionary<string, HatDefines.HatId>();
-
     private Rigidbody2D m_rigidbody;
     private GrabNode m_node;
     private GrabNode m_ignoreNode;
@@ -358,10 +353,7 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
             return;
         }
 
-        if (IsPlayer)
-        {
-            TrackSwipe();
-        }
+        bool tapped = IsPlayer && TrackSwipe();
 
         if (m_arriving)
         {
@@ -379,7 +371,7 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
         {
             m_swingTime += Time.deltaTime;
             UpdateSwing(Time.deltaTime);
-            if (Input.GetMouseButtonDown(0) && CanSling())
+            if (tapped && CanSling())
             {
                 Sling();
             }
@@ -405,9 +397,10 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     }
 
     /// <summary>
-    /// Swipes feed the easter-egg codes, one direction per swipe.
+    /// Swipes feed the easter-egg codes, one direction per swipe; a touch let go without swiping is
+    /// a tap.
     /// </summary>
-    private void TrackSwipe()
+    private bool TrackSwipe()
     {
         if (Input.GetMouseButtonDown(0))
         {
@@ -431,8 +424,11 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
                 }
                 bool advance;
                 Game.Instance.TestCode(this, direction, out advance);
+                return false;
             }
+            return true;
         }
+        return false;
     }
 
     private void UpdateSwing(float deltaTime)
@@ -821,16 +817,11 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
     }
 
     /// <summary>
-    /// Puts on the hat this character last wore here.
+    /// Puts on the hat the inventory has equipped for this character.
     /// </summary>
     public void SetUpHatForLocal()
     {
-        HatDefines.HatId hat;
-        if (Template == null || !s_localHats.TryGetValue(Template.Id, out hat))
-        {
-            hat = HatDefines.HatId.NONE;
-        }
-        EquipHat(hat);
+        EquipHat(Template == null ? HatDefines.HatId.NONE : Game.Inventory.GetEquippedHat(Template.Id));
     }
 
     /// <summary>
@@ -851,7 +842,6 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
             }
         }
         EquipHat(next);
-        s_localHats[Template.Id] = next;
         Game.Inventory.SetHatEquipped(Template, next);
     }
 

@@ -60,6 +60,7 @@ public class CharacterTemplate : EntityTemplateBase
     internal Sprite EasterEggSprite
     {
         get { return m_easterEggSprite; }
+        set { m_easterEggSprite = value; }
     }
 
     /// <summary>

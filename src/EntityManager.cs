@@ -175,6 +175,12 @@ public class EntityManager : MonoBehaviour
             {
                 CharacterTemplate template = TemplateHolder().gameObject.AddComponent<CharacterTemplate>();
                 template.Setup(content.m_id, content.m_displayName, content.m_occurence, content.m_characterSet, content.m_playable, content.m_customDummy);
+                if (content.m_id == CharacterDefines.DEAN || content.m_id == CharacterDefines.MATT)
+                {
+                    // The easter-egg form their codes turn them into (Game.TestCode): blank placeholder art.
+                    Texture2D art = new Texture2D(1, 1) { name = content.m_id + "EasterEgg" };
+                    template.EasterEggSprite = Sprite.Create(art, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+                }
                 m_characterTemplates.Add(template);
             }
         }

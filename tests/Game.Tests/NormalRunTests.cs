@@ -96,9 +96,12 @@ public class NormalRunTests : EngineTest
         {
             Program.Run("swipe " + direction);
         }
+        // A swipe is no tap: the player hangs on its node until the code is complete.
+        Assert.True(Game.Player.IsAttached);
         int rollovers = MasterAudio.Played.Count(p => p.Name == "characterRollover");
         Program.Run("swipe right");
         Assert.Equal(rollovers + 1, MasterAudio.Played.Count(p => p.Name == "characterRollover"));
+        Assert.Contains("[Player] dean\n    body: <deanEasterEgg>", Program.ScreenText());
     }
 
     [Fact]
@@ -120,15 +123,17 @@ public class NormalRunTests : EngineTest
     }
 
     [Fact]
-    public void TheTitlesHatCyclePutsOnAnOwnedHat()
+    public void TheCharacterWearsTheHatTheInventoryHasEquippedAndTheHatCycleTakesItOff()
     {
         ReturningPlayer();
-        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"hats\":[\"hat.monkey.PLACEHOLDER_2\"]}");
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"hats\":[\"hat.monkey.PLACEHOLDER_2\"],\"equippedHats\":[\"monkey.PLACEHOLDER_2\"]}");
         StartGame();
-        Program.Run("press UITitle.HatCycle");
-        Assert.Equal(HatDefines.HatId.PLACEHOLDER_2, Game.Inventory.GetEquippedHat("monkey"));
+        Assert.Contains("[Player] monkey\n    body\n    hat\n", Program.ScreenText());
         Program.Run("press UITitle.HatCycle");
         Assert.Equal(HatDefines.HatId.NONE, Game.Inventory.GetEquippedHat("monkey"));
+        Assert.DoesNotContain("    hat\n", Program.ScreenText());
+        Program.Run("press UITitle.HatCycle");
+        Assert.Equal(HatDefines.HatId.PLACEHOLDER_2, Game.Inventory.GetEquippedHat("monkey"));
     }
 
     [Fact]

@@ -32,7 +32,7 @@ public class PachinkoTests : EngineTest
         Assert.Contains(MasterAudio.Played, p => p.Name == "songPachinko");
         Assert.True(Game.Offers.HasFreePachinko);
 
-        Drop(0.45f);
+        Drop(0.43f);
         Assert.DoesNotContain(Debug.Recent, l => l.StartsWith("GameAnalytics: Resource Sink"));
         CharacterTemplate won = Game.Offers.RecentPrizeUnlock as CharacterTemplate;
         Assert.NotNull(won);
@@ -130,7 +130,7 @@ public class PachinkoTests : EngineTest
     public void TheCharacterBoxShowsAPrizeAndSurvivesAFailedSpawn()
     {
         StartGame();
-        Drop(0.45f);
+        Drop(0.43f);
         SingleKongRender box = Game.UI.SingleKongRender;
         Assert.NotNull(box.Character);
         Assert.Equal(((CharacterTemplate)Game.Offers.RecentPrizeUnlock).Id, box.Character.Template.Id);

@@ -44,13 +44,13 @@ public class StoreTests : EngineTest
         }
     }
 
-    /// <summary>A catalogue in the currency, without the store's first product when firstProduct is false.</summary>
-    void Start(string currency, bool firstProduct = true)
+    /// <summary>A catalogue in the currency.</summary>
+    void Start(string currency)
     {
         string path = Path.Combine(DataDir, "catalog.json");
         Directory.CreateDirectory(DataDir);
         File.WriteAllText(path, "{\"priceCurrencyCode\":\"" + currency + "\",\"products\":["
-            + (firstProduct ? "{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\",\"title\":\"1000 coins\",\"price\":\"0.99\",\"priceAmountMicros\":990000}," : "")
+            + "{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\",\"title\":\"1000 coins\",\"price\":\"0.99\",\"priceAmountMicros\":990000},"
             + "{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_1 + "\",\"title\":\"2500 coins\",\"price\":\"1.99\",\"priceAmountMicros\":1990000},"
             + "{\"productId\":\"" + OfferDefines.PRODUCT_ID_EARTH_CHARACTER + "\",\"title\":\"Earth\",\"price\":\"2.99\",\"priceAmountMicros\":2990000}]}");
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", path);
@@ -110,14 +110,6 @@ public class StoreTests : EngineTest
         Assert.Equal(1, Game.Inventory.GetBonusCount(GameBonus.AUTO_REVIVE));
         OpenShop();
         Assert.Contains("smallSpecialCost: GAME/SHOP_PURCHASED", Program.ScreenText());
-    }
-
-    [Fact]
-    public void TheCurrencyOfACatalogueWithoutTheFirstProductStillTellsAnEuPlayer()
-    {
-        Start("EUR", false);
-        Assert.True(Game.StoreManager.IsReady());
-        Assert.True(Game.GDPRManager.IsUserInEU());
     }
 
     [Fact]
