@@ -80,6 +80,11 @@ public class GameStateNormalGame : GameStateBase
             // count starts over at zero.
             m_liveEventRespawnTracker = 0;
         }
+		// A frenzy that arrives while the title waits (title data after the first login) starts too.
+		if (this.IsSettledOnTitleScreen())
+		{
+			this.StartFrenzyIfDue();
+		}
 	}
 	/// <summary>
 	/// True only while waiting on the title screen with the player attached and no menu open.
@@ -106,6 +111,16 @@ public class GameStateNormalGame : GameStateBase
 			int i = Score.Distance / 75;
 			Game.MusicManager.SwitchLevel(i);
 			Game.Level.UpdateLevel();
+		}
+		else if (this.m_state == GameStateBase.SessionState.DEAD && this.m_seenFrenzyIntro && Game.LiveEvents.IsFrenzyOver())
+		{
+			// The frenzy has ended: the next one has its intro, and a run whose player was left
+			// despawned in its last seconds (still on the in-game screen) gets its results.
+			this.m_seenFrenzyIntro = false;
+			if (Game.UI.InGame.IsShowing())
+			{
+				Game.UI.ShowResults();
+			}
 		}
 	}
 	public override void UpdateStateFixed()
@@ -238,6 +253,10 @@ public class GameStateNormalGame : GameStateBase
 		base.OnStateSettled();
 		this.SpawnPlayer();
 		Game.UI.Title.OnTitleSettled();
+		this.StartFrenzyIfDue();
+	}
+	private void StartFrenzyIfDue()
+	{
 		if (Game.LiveEvents.IsFrenzyActive() && !this.m_seenFrenzyIntro)
 		{
 			this.m_seenFrenzyIntro = true;

@@ -158,26 +158,66 @@ public class NormalRunTests : EngineTest
         Assert.Contains("text: 2d 03h 00m", Program.ScreenText());
     }
 
-    [Fact]
-    public void AFrenzyCountsInOnTheTitleRevivesItsDeathsAndEndsAfterItsTime()
+    /// <summary>A live frenzy event of 20 s rounds.</summary>
+    static string Frenzy()
     {
-        ReturningPlayer();
         long now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        string frenzy = "{\"id\":\"f1\",\"title\":\"Frenzy\",\"start\":" + (now - 1000L) + ",\"end\":" + (now + 86400000L) + ",\"frenzyType\":\"COINS\",\"frenzyDuration\":20}";
-        PlayerPrefs.SetString("liveEvents", "{\"currentJson\":\"" + frenzy.Replace("\"", "\\\"") + "\"}");
-        StartGame();
+        return "{\"id\":\"f1\",\"title\":\"Frenzy\",\"start\":" + (now - 1000L) + ",\"end\":" + (now + 86400000L) + ",\"frenzyType\":\"COINS\",\"frenzyDuration\":20}";
+    }
+
+    static void AssertFrenzyCountsIn()
+    {
         Assert.Contains("frenzyCountdown: GAME/READY", Program.ScreenText());
         EngineLoop.Run(1f);
         Assert.Contains("frenzyCountdown: GAME/SET", Program.ScreenText());
         EngineLoop.Run(1f);
         Assert.Contains("frenzyCountdown: GAME/GO", Program.ScreenText());
         EngineLoop.Run(1f);
+    }
 
+    [Fact]
+    public void AFrenzyCountsInOnTheTitleRevivesItsDeathsEndsAfterItsTimeAndTheNextCountsInAgain()
+    {
+        ReturningPlayer();
+        PlayerPrefs.SetString("liveEvents", "{\"currentJson\":\"" + Frenzy().Replace("\"", "\\\"") + "\"}");
+        StartGame(1);
+        AssertFrenzyCountsIn();
+
+        // Slings every 0.6 s: a death in the round's last 2 s is not revived, and the round's end
+        // brings the results.
         float start = Time.timeSinceLevelLoad;
-        PlayUntilDeath();
+        for (int i = 0; i < 100 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
+        {
+            Program.Run("tap");
+            EngineLoop.Run(0.6f);
+        }
         Assert.True(Game.LiveEvents.IsFrenzyOver());
         Assert.True(Time.timeSinceLevelLoad - start > 20f);
         Assert.Contains(MasterAudio.Played, p => p.Name == "uiRevive");
+        Assert.Single(EngineLoop.FindAll<UIResults>());
+
+        Program.Press("UIResults.OnContinue", null);
+        EngineLoop.Run(2.5f);
+        AssertFrenzyCountsIn();
+    }
+
+    [Fact]
+    public void AFrenzyInTheFirstLoginsTitleDataCountsInOnTheWaitingTitle()
+    {
+        ReturningPlayer();
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\",\"dean\",\"matt\",\"starfish\"]}");
+        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"firstStartup\",\"" + HintDefines.MAIN_TUTORIAL + "\",\"" + HintDefines.FIRST_PRIZE_WHEEL + "\",\"" + HintDefines.SEEN_PACHINKO + "\",\"" + HintDefines.DONE_CUSTOMIZE + "\"]}");
+        string titleData = System.IO.Path.Combine(DataDir, "title.json");
+        System.IO.Directory.CreateDirectory(DataDir);
+        System.IO.File.WriteAllText(titleData, "{\"liveEvent\":\"" + Frenzy().Replace("\"", "\\\"") + "\"}");
+        System.Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", titleData);
+        StartGame();
+        for (int i = 0; i < 600 && !Program.ScreenText().Contains("frenzyCountdown"); i++)
+        {
+            EngineLoop.Frame();
+        }
+        Assert.True(Game.Backend.HasLoggedInBefore());
+        AssertFrenzyCountsIn();
     }
 
     /// <summary>
