@@ -340,7 +340,10 @@ public static class Scene
         Wire(characters, null, characters.OnNext);
         Wire(characters, null, characters.OnPrevious);
         Wire(characters, null, characters.OnBack);
-        Wire(Game.UI.Customize, null, Game.UI.Customize.OnBack);
+        UICustomize customize = Game.UI.Customize;
+        Wire(customize, null, customize.OnBack);
+        Wire(customize, null, customize.OnShowRecordingPanel);
+        Wire(customize, "m_recordingPanel", customize.OnHideRecordingPanel);
 
         UIInGame inGame = Game.UI.InGame;
         Wire(inGame, "m_pauseButton", inGame.OnPause);
