@@ -178,17 +178,18 @@ public static class Program
         int dot = target.LastIndexOf('.');
         string member = target.Substring(dot + 1);
         List<Component> components = OnScreen(target.Substring(0, dot));
-        for (Type t = components[0].GetType(); t != null; t = t.BaseType)
+        Component component = components[0];
+        for (Type t = component.GetType(); t != null; t = t.BaseType)
         {
             const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
             FieldInfo field = t.GetField(member, ALL) ?? t.GetField("m_" + char.ToLower(member[0]) + member.Substring(1), ALL);
-            if (field != null && field.GetValue(components[0]) is Button button)
+            if (field != null && field.GetValue(component) is Button button)
             {
                 Touch(target, button);
                 button.onClick.Invoke();
                 return;
             }
-            if (field != null && arg != null && field.GetValue(components[0]) is Slider slider)
+            if (field != null && arg != null && field.GetValue(component) is Slider slider)
             {
                 Touch(target, slider);
                 slider.value = float.Parse(arg, CultureInfo.InvariantCulture);

@@ -375,17 +375,18 @@ public static class Scene
     /// </summary>
     static void Wire(Component screen, string field, UnityEngine.Events.UnityAction handler, string name = null)
     {
+        name = name ?? handler.Method.Name;
         object place = field == null ? screen : Get(screen, field);
         Button button = place as Button;
         if (button == null)
         {
-            button = new GameObject(name ?? handler.Method.Name).AddComponent<Button>();
+            button = new GameObject(name).AddComponent<Button>();
             button.transform.SetParent(place is GameObject panel ? panel.transform : ((Component)place).transform, false);
         }
         button.onClick.AddListener(handler);
-        if (!s_wired.TryGetValue((screen, name ?? handler.Method.Name), out List<Button> buttons))
+        if (!s_wired.TryGetValue((screen, name), out List<Button> buttons))
         {
-            s_wired[(screen, name ?? handler.Method.Name)] = buttons = new List<Button>();
+            s_wired[(screen, name)] = buttons = new List<Button>();
         }
         buttons.Add(button);
     }

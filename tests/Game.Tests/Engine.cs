@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -22,12 +23,13 @@ public abstract class EngineTest : IDisposable
 
     /// <summary>
     /// A player who has played a run before: the title's buttons are not locked as on a first session
-    /// the main tutorial and the first lucky sling are done.
+    /// the main tutorial and the first lucky sling are done, and the further events given.
     /// </summary>
-    protected static void ReturningPlayer()
+    protected static void ReturningPlayer(params string[] events)
     {
         PlayerPrefs.SetString("STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":1}");
-        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"" + HintDefines.MAIN_TUTORIAL + "\",\"" + HintDefines.FIRST_PRIZE_WHEEL + "\"]}");
+        string[] done = new[] { HintDefines.MAIN_TUTORIAL, HintDefines.FIRST_PRIZE_WHEEL }.Concat(events).ToArray();
+        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"" + string.Join("\",\"", done) + "\"]}");
     }
 
     /// <summary>Taps until the run ends on the results; gives the furthest distance the run reached.</summary>

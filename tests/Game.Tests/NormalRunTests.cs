@@ -204,9 +204,8 @@ public class NormalRunTests : EngineTest
     [Fact]
     public void AFrenzyInTheFirstLoginsTitleDataCountsInOnTheWaitingTitle()
     {
-        ReturningPlayer();
+        ReturningPlayer("firstStartup", HintDefines.SEEN_PACHINKO, HintDefines.DONE_CUSTOMIZE);
         PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\",\"dean\",\"matt\",\"starfish\"]}");
-        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"firstStartup\",\"" + HintDefines.MAIN_TUTORIAL + "\",\"" + HintDefines.FIRST_PRIZE_WHEEL + "\",\"" + HintDefines.SEEN_PACHINKO + "\",\"" + HintDefines.DONE_CUSTOMIZE + "\"]}");
         string titleData = System.IO.Path.Combine(DataDir, "title.json");
         System.IO.Directory.CreateDirectory(DataDir);
         System.IO.File.WriteAllText(titleData, "{\"liveEvent\":\"" + Frenzy().Replace("\"", "\\\"") + "\"}");

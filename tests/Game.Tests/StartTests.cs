@@ -48,8 +48,7 @@ public class StartTests : EngineTest
         // covers the title.
         Program.Run("quit");
         EngineLoop.Reset();
-        PlayerPrefs.SetString("STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":1}");
-        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"firstStartup\",\"" + HintDefines.MAIN_TUTORIAL + "\",\"" + HintDefines.FIRST_PRIZE_WHEEL + "\",\"" + HintDefines.SEEN_PACHINKO + "\"]}");
+        ReturningPlayer("firstStartup", HintDefines.SEEN_PACHINKO);
         Scene.Load();
         Program.Boot();
         EngineLoop.Run(3f);
