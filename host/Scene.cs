@@ -61,10 +61,16 @@ public static class Scene
             }
             Set(challenge, "m_lives", lives);
         }
-        // The hat cycle sits in its holder, the revive count in the revive logo.
+        // The hat cycle sits in its holder, the revive and head start counts in their logos, a
+        // leaderboard's loading text in its loading panel.
         UITitle title = (UITitle)Get(ui, "m_title");
         ((Component)Get(title, "m_hatCycle")).transform.SetParent(((GameObject)Get(title, "m_hatButtonHolder")).transform, false);
         ((Component)Get(title, "m_reviveCount")).transform.SetParent(((GameObject)Get(title, "m_logoRevive")).transform, false);
+        ((Component)Get(title, "m_superSlingCount")).transform.SetParent(((GameObject)Get(title, "m_logoSuperSling")).transform, false);
+        foreach (UILeaderboard board in ui.GetComponentsInChildren<UILeaderboard>(true))
+        {
+            ((Component)Get(board, "m_loadingText")).transform.SetParent((Transform)Get(board, "m_loading"), false);
+        }
         GiveWidgetsHolders(ui);
         GiveDialogButtonsLabels(ui.Dialog);
         SetUpDialogScreens(ui.Dialog);

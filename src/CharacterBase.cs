@@ -143,6 +143,7 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
         m_headStart = false;
         m_arriving = false;
         m_onArrived = null;
+        m_swiping = false;
         m_hidden = false;
         m_armsDisabled = false;
         m_forceOnScreen = false;
@@ -560,11 +561,11 @@ public class CharacterBase : EntityTemplated<CharacterTemplate>
 
     /// <summary>
     /// An obstacle, or a turn table's collision (tagged TurnTable), kills the player, who breaks
-    /// into debris.
+    /// into debris; not while a head start rockets it past the level.
     /// </summary>
     private void HitLevelPiece(Collider2D other)
     {
-        if (!IsPlayer || m_dead || !IsSpawned || !(other.CompareTag("TurnTable") || other.GetComponentInParent<ObstacleBasic>().NotNull()))
+        if (!IsPlayer || m_dead || !IsSpawned || m_headStart || !(other.CompareTag("TurnTable") || other.GetComponentInParent<ObstacleBasic>().NotNull()))
         {
             return;
         }

@@ -280,6 +280,45 @@ public class NormalRunTests : EngineTest
     }
 
     [Fact]
+    public void ATouchLetGoAfterTheDeathDoesNotSlingTheNextTitlesPlayer()
+    {
+        StartGame();
+        Program.Run("tap");
+        EngineLoop.Run(1.5f);
+        // The player dies under a held touch, which lifts on the results.
+        for (int i = 0; i < 50 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
+        {
+            Program.Run("hold 6");
+        }
+        EngineLoop.Run(2f);
+        Program.Press("UIResults.OnContinue", null);
+        EngineLoop.Run(3f);
+        Assert.Contains("[UITitle]", Program.ScreenText());
+        Assert.False(Game.State.IsPlaying);
+        Assert.True(Game.Player.IsOnStartNode());
+    }
+
+    [Fact]
+    public void AHeadStartRocketsPastLevelPiecesWhichKillAgainOnceItCarriesOnAsASling()
+    {
+        ReturningPlayer();
+        PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\"],\"bonuses\":[1,0]}");
+        PlayerPrefs.SetString("offers", "{\"nextLuckySling\":4102444800000}");
+        StartGame();
+        Program.Run("tap");
+        EngineLoop.Run(0.3f);
+        Assert.Equal(0, Game.Inventory.GetBonusCount(GameBonus.HEAD_START));
+        Game.Entities.Spawn(EntityManager.OBSTACLE, nameof(ObstacleSaw), Game.Player.Position);
+        EngineLoop.Run(0.2f);
+        Assert.Empty(EngineLoop.FindAll<Gib>());
+
+        EngineLoop.Run(1.2f);
+        Game.Entities.Spawn(EntityManager.OBSTACLE, nameof(ObstacleSaw), Game.Player.Position);
+        EngineLoop.Run(0.2f);
+        Assert.NotEmpty(EngineLoop.FindAll<Gib>());
+    }
+
+    [Fact]
     public void ATurnTableSwingsAQuarterTurnAndBack()
     {
         StartGame();
