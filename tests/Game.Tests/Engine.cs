@@ -32,13 +32,13 @@ public abstract class EngineTest : IDisposable
         PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"" + string.Join("\",\"", done) + "\"]}");
     }
 
-    /// <summary>Taps until the run ends on the results; gives the furthest distance the run reached.</summary>
-    protected static int PlayUntilDeath()
+    /// <summary>Taps (or gives the touch) until the run ends on the results; gives the furthest distance the run reached.</summary>
+    protected static int PlayUntilDeath(string touch = "tap")
     {
         int best = 0;
         for (int i = 0; i < 300 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
         {
-            Program.Run("tap");
+            Program.Run(touch);
             EngineLoop.Run(1.5f);
             best = Mathf.Max(best, Game.State.Score.Distance);
         }

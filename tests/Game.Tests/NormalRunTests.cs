@@ -286,11 +286,7 @@ public class NormalRunTests : EngineTest
         Program.Run("tap");
         EngineLoop.Run(1.5f);
         // The player dies under a held touch, which lifts on the results.
-        for (int i = 0; i < 50 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
-        {
-            Program.Run("hold 6");
-        }
-        EngineLoop.Run(2f);
+        PlayUntilDeath("hold 6");
         Program.Press("UIResults.OnContinue", null);
         EngineLoop.Run(3f);
         Assert.Contains("[UITitle]", Program.ScreenText());
