@@ -61,16 +61,7 @@ public static class Scene
             }
             Set(challenge, "m_lives", lives);
         }
-        // The hat cycle sits in its holder, the revive and head start counts in their logos, a
-        // leaderboard's loading text in its loading panel.
-        UITitle title = (UITitle)Get(ui, "m_title");
-        ((Component)Get(title, "m_hatCycle")).transform.SetParent(((GameObject)Get(title, "m_hatButtonHolder")).transform, false);
-        ((Component)Get(title, "m_reviveCount")).transform.SetParent(((GameObject)Get(title, "m_logoRevive")).transform, false);
-        ((Component)Get(title, "m_superSlingCount")).transform.SetParent(((GameObject)Get(title, "m_logoSuperSling")).transform, false);
-        foreach (UILeaderboard board in ui.GetComponentsInChildren<UILeaderboard>(true))
-        {
-            ((Component)Get(board, "m_loadingText")).transform.SetParent((Transform)Get(board, "m_loading"), false);
-        }
+        PutPartsInPanels(ui);
         GiveWidgetsHolders(ui);
         GiveDialogButtonsLabels(ui.Dialog);
         SetUpDialogScreens(ui.Dialog);
@@ -172,6 +163,100 @@ public static class Scene
             }
             Set(results, "m_layouts", layouts);
         }
+    }
+
+    /// <summary>
+    /// Each screen's parts sit in the panel that the screen shows them with, as the ui prefab holds
+    /// them. A part whose own holder the code hides (the prizes and characters buttons, the
+    /// challenge's retry buttons) keeps that holder inside the panel.
+    /// </summary>
+    static void PutPartsInPanels(UI ui)
+    {
+        UITitle title = (UITitle)Get(ui, "m_title");
+        if (Part(title, "m_options").parent == Part(title, "m_buttons"))
+        {
+            return; // the ui prefab, built once, has them placed
+        }
+        Place(title, "m_hatButtonHolder", "m_hatCycle");
+        Place(title, "m_logoRevive", "m_reviveCount");
+        Place(title, "m_logoSuperSling", "m_superSlingCount");
+        Place(title, "m_charactersHolder", "m_characters", "m_characterGlow");
+        Place(title, "m_buttons", "m_options", "m_purchases", "m_charactersHolder", "m_charactersDisabled", "m_prizesDisabled");
+        Hold(title, "m_buttons", "prizesHolder", "m_prizes", "m_prizeGlow");
+        Place(title, "m_logoPrizeWheel", "m_logoPrizeWheelSprite");
+        Place(title, "m_frenzyHolder", "m_frenzyIcon", "m_frenzyIconShadow", "m_frenzyTitle", "m_frenzyCountdown", "m_frenzyTimer");
+        Place(title, "m_challengeIndicator", "m_challengeIndicatorSprite", "m_challengeText", "m_challengeEffects", "m_challengeButton");
+        Place(title, "m_nameGroup", "m_characterName");
+        foreach (UILeaderboard board in ui.GetComponentsInChildren<UILeaderboard>(true))
+        {
+            Place(board, "m_loading", "m_loadingText");
+            Place(board, "m_lockedInfo", "m_lockedRequirementText", "m_lockedRemainingText", "m_lock");
+            Place(board, "m_error", "m_errorText");
+        }
+        UIOptions options = (UIOptions)Get(ui, "m_options");
+        Place(options, "m_replaysToggleContainer", "m_replaysToggle");
+        Place(options, "m_notificationsButtonContainer", "m_notificationsToggle");
+        Place(options, "m_facebookPanel", "m_facebookButtonText", "m_facebookText", "m_facebookTick");
+        Part(options, "m_facebookText").gameObject.AddComponent<Text>();
+        UIPachinko pachinko = (UIPachinko)Get(ui, "m_pachinko");
+        Place(pachinko, "m_playPanel", "m_cost");
+        Place(pachinko, "m_resultsPanel", "m_wonPanel", "m_lostPanel", "m_coinsWon", "m_prizeName");
+        UIInGame inGame = (UIInGame)Get(ui, "m_inGame");
+        Place(inGame, "m_scorePanel", "m_score", "m_scoreBest");
+        Place(inGame, "m_liveEventCollectableObject", "m_collectableCount", "m_collectableIcon");
+        Place(inGame, "m_liveEventDistanceObject", "m_distanceCount", "m_distanceIcon");
+        UIChallenge challenge = (UIChallenge)Get(ui, "m_challengeTitle");
+        Place(challenge, "m_coinsHolder", "m_coins");
+        Place(challenge, "m_livesHolder", "m_lifeHolder", "m_livesText", "m_livesPulse");
+        Hold(challenge, "m_livesHolder", "retryCoinsHolder", "m_retryCoinsButton");
+        Hold(challenge, "m_livesHolder", "retryAdHolder", "m_retryAdButton", "m_videoIcon", "m_videoLoadingIcon");
+        Place(challenge, "m_darkness", "m_playerBlocker", "m_lowerDarkness");
+
+        // Each [Header] slot group of the specials sits in its slot object; the refresh timer's
+        // Localize sits on the timer's Text.
+        UIStoreSpecials specials = (UIStoreSpecials)Get(Get(ui, "m_purchases"), "m_storeSpecials");
+        string[] slots = { "m_smallSpecialObject", "m_smallPaidSpecialObject", "m_largeSpecialObject", "m_rareSpecialObject" };
+        int slot = -1;
+        foreach (FieldInfo field in typeof(UIStoreSpecials).GetFields())
+        {
+            slot += field.IsDefined(typeof(HeaderAttribute)) ? 1 : 0;
+            if (slot >= 0 && slot < slots.Length)
+            {
+                Place(specials, slots[slot], field.Name);
+            }
+        }
+        Object.DestroyImmediate(specials.m_specialsRefreshTimerLoc.gameObject);
+        specials.m_specialsRefreshTimerLoc = specials.m_specialsRefreshTimer.gameObject.AddComponent<I2.Loc.Localize>();
+
+        Place(ui.Dialog, "m_dialogImageTopGameObject", "m_dialogImageTop");
+        foreach (SingleKongRender render in ui.GetComponentsInChildren<SingleKongRender>(true))
+        {
+            Place(render, "m_logo", "m_logoSubtitle");
+        }
+    }
+
+    /// <summary>Moves the screen's parts (fields) into its panel (a field, or a holder).</summary>
+    static void Place(Component screen, object panel, params string[] parts)
+    {
+        Transform into = panel as Transform ?? Part(screen, (string)panel);
+        foreach (string part in parts)
+        {
+            Part(screen, part).SetParent(into, false);
+        }
+    }
+
+    /// <summary>Moves the screen's parts into a new holder of their own inside its panel.</summary>
+    static void Hold(Component screen, string panel, string name, params string[] parts)
+    {
+        Transform holder = new GameObject(name).transform;
+        holder.SetParent(Part(screen, panel), false);
+        Place(screen, holder, parts);
+    }
+
+    static Transform Part(Component screen, string field)
+    {
+        object part = Get(screen, field);
+        return part is GameObject go ? go.transform : ((Component)part).transform;
     }
 
     /// <summary>
@@ -308,8 +393,8 @@ public static class Scene
         UIGDPRConsentOptionsScreen consent = Game.UI.ConsentScreen;
         Slide(consent, "m_serverToggleSlider", consent.OnServerToggleChanged);
         Slide(consent, "m_advertisingToggleSlider", consent.OnAdvertisingToggleChanged);
-        Wire(consent, null, consent.OnAgeConsentAccepted);
-        Wire(consent, null, consent.OnAgeConsentRejected);
+        Wire(consent, "m_ageConsentObject", consent.OnAgeConsentAccepted);
+        Wire(consent, "m_ageConsentObject", consent.OnAgeConsentRejected);
         Wire(consent, null, consent.OnClickedBack);
 
         // Each answer on the dialog's consent screens closes the dialog.

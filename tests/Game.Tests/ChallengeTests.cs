@@ -64,6 +64,7 @@ public class ChallengeTests : EngineTest
         Assert.Contains("challengeIndicatorSprite: <challengeIndicatorOn>", Program.ScreenText());
         ToChallengeBoard();
         Assert.Contains("challengeName: Test Climb", Program.ScreenText());
+        Assert.DoesNotContain("lockedRequirementText", Program.ScreenText());
         Assert.Contains("name: GAME/WORLD_AVERAGE", Program.ScreenText());
 
         PlayRun(1f);

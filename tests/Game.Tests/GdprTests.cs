@@ -23,14 +23,14 @@ public class GdprTests : EngineTest
     /// prices are in the given currency; an EU player was detected as such by an earlier start.
     /// The age prompt comes after the fourth session.
     /// </summary>
-    void StartPlayer(string currency, int sessions = 4)
+    void StartPlayer(string currency, int sessions = 4, params string[] events)
     {
         string catalog = Path.Combine(DataDir, "catalog.json");
         File.WriteAllText(catalog, "{\"priceCurrencyCode\":\"" + currency + "\",\"products\":[{\"productId\":\"" + OfferDefines.COIN_PURCHASE_SPECIAL_0 + "\",\"price\":\"0.99\",\"priceAmountMicros\":990000}]}");
         Environment.SetEnvironmentVariable("GOOGLE_PLAY_CATALOG", catalog);
         PlayerPrefs.SetString("inventory", "{\"characters\":[\"monkey\",\"dean\",\"matt\",\"starfish\"]}");
         PlayerPrefs.SetString("STATS", "{\"" + StatDefines.SESSIONS_PLAYED + "\":" + sessions + "}");
-        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"firstStartup\"]}");
+        PlayerPrefs.SetString("FIRST_TIME_EVENTS", "{\"m_events\":[\"" + string.Join("\",\"", events.Prepend("firstStartup")) + "\"]}");
         if (currency == "EUR")
         {
             PlayerPrefs.SetInt("GDPR_EURO_USER", (int)GDPRManager.EuroUserState.YES);
@@ -150,13 +150,25 @@ public class GdprTests : EngineTest
     [Fact]
     public void AnEuPlayersPrivacyScreenAsksTheAgeThenItsTogglesChangeTheStates()
     {
-        StartPlayer("EUR", 2);
+        StartPlayer("EUR", 2, HintDefines.MAIN_TUTORIAL, HintDefines.FIRST_PRIZE_WHEEL);
         Program.Press("UITitle.OnOptions", null);
         EngineLoop.Run(2f);
         Program.Press("UIOptions.OnClickPrivacyButton", null);
         EngineLoop.Run(2f);
         Assert.Contains("[UIGDPRConsentOptionsScreen]", Program.ScreenText());
         Assert.DoesNotContain("GAME/GDPR_SERVER_DESCRIPTION", Program.ScreenText());
+
+        // Below sixteen: no toggles, and the age is asked again when the screen next opens.
+        Program.Press("UIGDPRConsentOptionsScreen.OnAgeConsentRejected", null);
+        Assert.DoesNotContain("serverToggleSlider", Program.ScreenText());
+        Assert.Equal(GDPRManager.AgeState.BELOW_16, Game.GDPRManager.GetConsentAge());
+        Assert.Equal(GDPRManager.ServerConnectState.DECLINED, Game.GDPRManager.GetServerConnectState());
+        Program.Press("UIGDPRConsentOptionsScreen.OnClickedBack", null);
+        EngineLoop.Run(2f);
+        Assert.Contains("[UIOptions]", Program.ScreenText());
+        Assert.DoesNotContain("[UIGDPRConsentOptionsScreen]", Program.ScreenText());
+        Program.Press("UIOptions.OnClickPrivacyButton", null);
+        EngineLoop.Run(2f);
 
         Program.Press("UIGDPRConsentOptionsScreen.OnAgeConsentAccepted", null);
         EngineLoop.Run(3f);
@@ -174,22 +186,12 @@ public class GdprTests : EngineTest
         Program.Press("UIGDPRConsentOptionsScreen.AdvertisingToggleSlider", "1");
         Assert.Equal(GDPRManager.TargetedAdvertisingState.ACCEPTED, Game.GDPRManager.GetAdvertisingState());
         Assert.Contains("IronSource: consent True", Debug.Recent);
-
-        Program.Press("UIGDPRConsentOptionsScreen.OnAgeConsentRejected", null);
-        Assert.DoesNotContain("serverToggleSlider", Program.ScreenText());
-        Assert.Equal(GDPRManager.AgeState.BELOW_16, Game.GDPRManager.GetConsentAge());
-        Assert.Equal(GDPRManager.ServerConnectState.DECLINED, Game.GDPRManager.GetServerConnectState());
-
-        Program.Press("UIGDPRConsentOptionsScreen.OnClickedBack", null);
-        EngineLoop.Run(2f);
-        Assert.Contains("[UIOptions]", Program.ScreenText());
-        Assert.DoesNotContain("[UIGDPRConsentOptionsScreen]", Program.ScreenText());
     }
 
     [Fact]
     public void OutsideTheEuThePrivacyButtonOpensThePolicyPage()
     {
-        StartPlayer("USD");
+        StartPlayer("USD", 4, HintDefines.MAIN_TUTORIAL, HintDefines.FIRST_PRIZE_WHEEL);
         Assert.False(Game.GDPRManager.IsUserInEU());
         Program.Press("UITitle.OnOptions", null);
         EngineLoop.Run(2f);

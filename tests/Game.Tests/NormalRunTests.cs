@@ -181,6 +181,7 @@ public class NormalRunTests : EngineTest
         ReturningPlayer();
         PlayerPrefs.SetString("liveEvents", "{\"currentJson\":\"" + Frenzy().Replace("\"", "\\\"") + "\"}");
         StartGame(1);
+        Assert.Contains("not shown", Assert.Throws<System.InvalidOperationException>(() => Program.Press("UITitle.OnOptions", null)).Message);
         AssertFrenzyCountsIn();
 
         // Slings every 0.6 s: a death in the round's last 2 s is not revived, and the round's end

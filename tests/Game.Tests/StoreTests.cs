@@ -98,6 +98,7 @@ public class StoreTests : EngineTest
 
         OpenShop();
         Assert.Contains("smallSpecialCost: GAME/FREE", Program.ScreenText());
+        Assert.Contains("specialsRefreshTimer: GAME/SHOP_SPECIALS_DESC_TIME", Program.ScreenText());
         Assert.Equal("offerRevive", Specials.GetSlot(SlotType.DAILY_SMALL).ItemId);
         Program.Press("UIStoreSpecials.OnSmallSpecialPurchase", null);
         Assert.Contains("not interactable", Assert.Throws<InvalidOperationException>(() => Program.Press("UIStoreSpecials.OnSmallSpecialPurchase", null)).Message);
