@@ -5,6 +5,7 @@ using PlayFab.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class BackendManager {
@@ -813,12 +814,11 @@ public class BackendManager {
 
 	private void FetchTitleData()
 	{
-		// Throttled to one fetch per 60 seconds of Time.timeSinceLevelLoad. The -1000 starting
-		// value lets the first call pass. Because that clock restarts on each level load, a new
-		// level can also let a fetch through early.
-		if (IsConnected() && !m_fetchingTitleData && Time.timeSinceLevelLoad - m_lastFetchTitleData > FETCH_TITLE_DATA_MIN_INTERVAL)
+		// Throttled to one fetch per 60 seconds of Time.time, which a level load does not restart.
+		// The -1000 starting value lets the first call pass.
+		if (IsConnected() && !m_fetchingTitleData && Time.time - m_lastFetchTitleData > FETCH_TITLE_DATA_MIN_INTERVAL)
 		{
-			m_lastFetchTitleData = Time.timeSinceLevelLoad;
+			m_lastFetchTitleData = Time.time;
 
 			ExecuteCloudScriptRequest request = new ExecuteCloudScriptRequest();
 			request.FunctionName = "FetchTitleData";
@@ -934,7 +934,7 @@ public class BackendManager {
 			{
 				JsonObject jsonResult = result.FunctionResult as JsonObject;
 
-				Game.Save.SetStringValue(GameSave.KeyString.LAST_TITLE_DATA_FETCH, "" + GetNow().ToString());
+				Game.Save.SetStringValue(GameSave.KeyString.LAST_TITLE_DATA_FETCH, "" + GetNow().ToString(CultureInfo.InvariantCulture));
 
 				if (jsonResult.TryGetValue(KEY_SERVER_TIMESTAMP, out object currentTimeObj))
 				{
@@ -1355,9 +1355,9 @@ public class BackendManager {
 		string latestFetchData = Game.Save.GetStringValue(GameSave.KeyString.LAST_TITLE_DATA_FETCH);
 		if (latestFetchData.NotNullOrEmpty())
 		{
-			// The stored value was written with GetNow().ToString(), so it is parsed back with the
-			// current culture; a culture change between write and read makes this parse throw.
-			latestFetch = DateTime.Parse(latestFetchData);
+			// The stored value was written with the invariant culture, so a change of the device's
+			// culture between write and read does not change how it parses.
+			latestFetch = DateTime.Parse(latestFetchData, CultureInfo.InvariantCulture);
 		}
 
 		if (HasLoggedInBefore() && IsConnected() && !IsConnecting() && m_lastLoginTime.HasValue) //if we were already connected

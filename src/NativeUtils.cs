@@ -140,7 +140,7 @@ public static class NativeUtils
             {
                 UnityEngine.Debug.Log("ShowMessage: " + title + " " + message);
             }
-            OnNativeAlertResult = OnOk;
+            OnNativeAlertResult = OnOk ?? (result => { });
             m_nativeAlertOkString = ok;
             // The handlers are subscribed per alert and removed in both result handlers. This
             // stops one tap from firing the callback more than once.
@@ -169,8 +169,7 @@ public static class NativeUtils
                 OnNativeAlertResult(DialogResult.NO);
             }
         }
-        // This clears the pending alert even when the callback was null, so the next ShowMessage
-        // call can go ahead.
+        // This clears the pending alert, so the next ShowMessage call can go ahead.
         OnNativeAlertResult = null;
         EtceteraAndroidManager.alertButtonClickedEvent -= OnNativeAlertClicked;
         EtceteraAndroidManager.alertCancelledEvent -= OnNativeAlertCancelled;
@@ -202,11 +201,11 @@ public static class NativeUtils
         {
             UnityEngine.Debug.Log("ShowMessage: " + title + " " + message);
         }
-        // An alert that is already open blocks this one as well. The log above still runs in the
-        // editor.
+        // An alert that is already open blocks this one as well, also one shown without a
+        // callback. The log above still runs in the editor.
         if (OnNativeAlertResult == null)
         {
-            OnNativeAlertResult = OnOk;
+            OnNativeAlertResult = OnOk ?? (result => { });
             // The label is stored so that OnNativeAlertClicked can match the clicked button
             // against it.
             m_nativeAlertOkString = StringTable.Localise("GAME/OK");
@@ -620,10 +619,12 @@ public static class NativeUtils
     {
         try
         {
-            AndroidJavaClass locmanager = new AndroidJavaClass("java.util.Locale");
-            AndroidJavaObject locale = locmanager.CallStatic<AndroidJavaObject>("getDefault");
-            string languageCode = locale.Call<string>("getLanguage");
-            return languageCode;
+            using (AndroidJavaClass locmanager = new AndroidJavaClass("java.util.Locale"))
+            using (AndroidJavaObject locale = locmanager.CallStatic<AndroidJavaObject>("getDefault"))
+            {
+                string languageCode = locale.Call<string>("getLanguage");
+                return languageCode;
+            }
         }
         catch (Exception)
         {

@@ -217,6 +217,7 @@ class NewsClient
             // The previous m_newsImage is destroyed in SetNews before a new download starts, so no
             // old texture is lost here.
             m_newsImage = m_imageDownloadRequest.texture;
+            m_imageDownloadRequest.Dispose();
             m_imageDownloadRequest = null;
         }
     }
@@ -310,8 +311,9 @@ class NewsClient
                 // the raw text and converts it again.
                 Game.Save.SetStringValue(GameSave.KeyString.NEWS, JsonUtility.ToJson(newNews));
 
-                // we have an important update - we need to attempt to download any image for it as well.
-                if (IsImportantNewNews() && m_update.imageUrl.NotNullOrEmpty())
+                // we have an important update - we need to attempt to download any image for it as well,
+                // in place of any download still pending for the news it replaces.
+                if (IsNewNews() && m_update.IsImportant() && m_update.imageUrl.NotNullOrEmpty())
                 {
                     if (m_newsImage.NotNull())
                     {
@@ -319,6 +321,10 @@ class NewsClient
                         m_newsImage = null;
                     }
 
+                    if (m_imageDownloadRequest.NotNull())
+                    {
+                        m_imageDownloadRequest.Dispose();
+                    }
                     m_imageDownloadRequest = new WWW(m_update.imageUrl);
                 }
             }
@@ -393,6 +399,7 @@ class NewsClient
             Debug.LogError(error);
         }
 
+        m_serverReq.Dispose();
         m_serverReq = null;
     }
 

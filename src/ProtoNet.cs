@@ -108,6 +108,7 @@ public class ProtoNet : GameServices
 					Debug.Log(current.text);
 				}
 					
+				current.Dispose();
 				m_scoreSubmit.RemoveAt(i);
 			}
 		}
@@ -119,8 +120,9 @@ public class ProtoNet : GameServices
 			
 			if(current.IsComplete())
 			{
-				// Every finished request goes to the one leaderboard currently requesting. The
-				// data is applied only if its ID matches, but the cache is updated either way.
+				// Every finished request goes to the one leaderboard currently requesting. Its
+				// data or failure is applied only if its ID matches, but the cache is updated
+				// either way.
 				ProtoNetLeaderboard outLeaderboard = (ProtoNetLeaderboard)GetRequestingLeaderboard();
 						
 				// something went wrong
@@ -129,7 +131,7 @@ public class ProtoNet : GameServices
 					if(m_settings.m_debugMode)
 						Debug.Log("ProtoNet: Got Errors:" + current.GetErrors());
 					
-					if(outLeaderboard.NotNull())
+					if(outLeaderboard.NotNull() && outLeaderboard.LeaderboardId == current.Id)
 						outLeaderboard.SetLoadState(LeaderboardBase.LoadResult.FAILED, false);
 				}
 				else
@@ -148,9 +150,12 @@ public class ProtoNet : GameServices
 					
 				}
 				
-				// Called once per finished request, even if several finish in the same frame.
-				LoadScoresComplete();
+				// Called once per finished request for the requesting board, even if several finish
+				// in the same frame; a late one for another board leaves the current load waiting.
+				if(outLeaderboard.NotNull() && outLeaderboard.LeaderboardId == current.Id)
+					LoadScoresComplete();
 				
+				current.Dispose();
 				m_requests.RemoveAt(i);
 			}
 		}
@@ -262,6 +267,7 @@ public class ProtoNet : GameServices
 		internal bool IsComplete() { return m_scoreRetrieve != null && m_scoreRetrieve.isDone; }
 		internal string GetData() { return m_scoreRetrieve.text; }
 		internal object GetErrors() { return m_scoreRetrieve.error; }
+		internal void Dispose() { m_scoreRetrieve.Dispose(); }
 	}
 
 }

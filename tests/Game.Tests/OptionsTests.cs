@@ -176,6 +176,21 @@ public class OptionsTests : EngineTest
         Game.Instance.News.ApplyNewsUpdate(News(3, 0, "en", "Minor", ""));
         Assert.True(Game.Instance.News.IsNewNews());
         Assert.False(Game.Instance.News.IsImportantNewNews());
+
+        // An important update that replaces one whose image is still on its way brings its own image.
+        string folder = Path.Combine(DataDir, "server");
+        Directory.CreateDirectory(folder);
+        Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", LocalServer.Start(folder));
+        foreach (int width in new[] { 2, 3 })
+        {
+            byte[] png = new byte[24];
+            new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82 }.CopyTo(png, 0);
+            png[19] = (byte)width;
+            File.WriteAllBytes(Path.Combine(folder, width + ".png"), png);
+            Game.Instance.News.ApplyNewsUpdate("{\"seq\":" + (width + 2) + ",\"options\":1,\"imageUrl\":\"https://news.example/" + width + ".png\",\"local\":[{\"lang\":\"en\",\"txt\":\"Pictured\"}]}");
+        }
+        FramesUntil(() => Game.Instance.News.NewsImage != null);
+        Assert.Equal(3, Game.Instance.News.NewsImage.width);
     }
 
     [Fact]
