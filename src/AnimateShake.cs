@@ -22,13 +22,16 @@ public class AnimateShake : MonoBehaviour
 
     void OnEnable()
     {
-        m_shake.StartShake(m_magnitude, m_period, m_time, CameraShake.ShakeFade.LINEAR, CameraShake.ShakeMovement.COS);
+        if (m_triggerOnEnabled)
+        {
+            StartShake();
+        }
     }
 
     public void StartShake()
     {
         // Restarts the shake even when the component is already enabled.
-        OnEnable();
+        m_shake.StartShake(m_magnitude, m_period, m_time, CameraShake.ShakeFade.LINEAR, CameraShake.ShakeMovement.COS);
     }
 
     void Update()

@@ -56,8 +56,11 @@ public class AnimationSway : MonoBehaviour
     }
     void OnDisable()
     {
-        LeanTween.cancel(m_itemToAnimate);
-        // Cancelling leaves the item mid-swing, so the saved rotation is put back.
-        m_itemToAnimate.transform.rotation = m_startingRotation;
+        if (m_itemToAnimate.NotNull())
+        {
+            LeanTween.cancel(m_itemToAnimate);
+            // Cancelling leaves the item mid-swing, so the saved rotation is put back.
+            m_itemToAnimate.transform.rotation = m_startingRotation;
+        }
     }
 }

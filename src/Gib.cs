@@ -118,9 +118,9 @@ public class Gib : EntityTemplated<GibTemplate>
             }
             else
             {
-                // With no hit, the gib lands a full spreadDistance along sendDirection, scaled by
-                // that vector's length as well.
-                Vector2 rhsVector = sendDirection * spreadDistance;
+                // With no hit, the gib lands along sendDirection, scaled by that vector's length,
+                // but no farther than the spreadDistance the raycast checked.
+                Vector2 rhsVector = Vector2.ClampMagnitude(sendDirection, 1f) * spreadDistance;
                 this.Transform.position = this.Transform.position.ToVector2() + rhsVector;
                 this.m_delay = SPLAT_TIME * rhsVector.magnitude / Template.m_spread.Max;
             }

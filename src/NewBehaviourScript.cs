@@ -41,6 +41,7 @@ public class NewBehaviourScript : MonoBehaviour {
 
 
             StuckPixel.SPAndroidShare.ShareByteArray(snap.EncodeToPNG(), "me", "A pic!", false, false);
+            Destroy(snap);
             takenCount++;
 
             webCamTexture.Stop();

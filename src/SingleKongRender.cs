@@ -68,9 +68,12 @@ public class SingleKongRender : MonoBehaviour {
 
     void Awake()
     {
-        // Never unsubscribed, so the handler stays on the static event after this object is
-        // destroyed.
         StringTable.OnSetLanguage += OnSetLanguage;
+    }
+
+    void OnDestroy()
+    {
+        StringTable.OnSetLanguage -= OnSetLanguage;
     }
 
     // Invoked from editor

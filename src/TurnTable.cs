@@ -75,6 +75,7 @@ public class TurnTable : EntityTemplated<TurnTableTemplate>
 	{		
 		m_rotArrayPos.current = 0;
 		m_inSwing = false;
+		m_tweenTimer = 0;
 			
 		// Takes the wait of the first movement, so m_movements must not be empty.
 		m_waitTimer = Template.m_movements[0].waitTime;

@@ -51,20 +51,30 @@ public class LeafFileTests : EngineTest
     }
 
     [Fact]
-    public void ShakeOffsetsFromTheLoadPositionAndSettles()
+    public void ShakeStartsOnEnableOnlyWhenSetOffsetsFromTheLoadPositionAndSettles()
     {
         GameObject go = new GameObject("shaken");
         go.SetActive(false);
         go.transform.localPosition = new Vector3(2f, 3f, 0f);
         AnimateShake shake = go.AddComponent<AnimateShake>();
-        typeof(AnimateShake).GetField("m_magnitude", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shake, 1f);
-        typeof(AnimateShake).GetField("m_period", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shake, 0.2f);
-        typeof(AnimateShake).GetField("m_time", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shake, 0.5f);
+        foreach ((string field, object value) in new (string, object)[] { ("m_magnitude", 1f), ("m_period", 0.2f), ("m_time", 0.5f) })
+        {
+            typeof(AnimateShake).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shake, value);
+        }
         go.SetActive(true);
+        EngineLoop.Frame();
+        Assert.Equal(2f, go.transform.localPosition.x);
+        shake.StartShake();
         EngineLoop.Frame();
         Assert.NotEqual(2f, go.transform.localPosition.x);
         EngineLoop.Run(1f);
         Assert.Equal(new Vector3(2f, 3f, 0f), go.transform.localPosition);
+
+        typeof(AnimateShake).GetField("m_triggerOnEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shake, true);
+        go.SetActive(false);
+        go.SetActive(true);
+        EngineLoop.Frame();
+        Assert.NotEqual(2f, go.transform.localPosition.x);
     }
 
     [Fact]

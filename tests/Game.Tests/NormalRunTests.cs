@@ -158,11 +158,11 @@ public class NormalRunTests : EngineTest
         Assert.Contains("text: 2d 03h 00m", Program.ScreenText());
     }
 
-    /// <summary>A live frenzy event of 20 s rounds.</summary>
-    static string Frenzy()
+    /// <summary>A live frenzy event of rounds of the given seconds.</summary>
+    static string Frenzy(int seconds = 20)
     {
         long now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        return "{\"id\":\"f1\",\"title\":\"Frenzy\",\"start\":" + (now - 1000L) + ",\"end\":" + (now + 86400000L) + ",\"frenzyType\":\"COINS\",\"frenzyDuration\":20}";
+        return "{\"id\":\"f1\",\"title\":\"Frenzy\",\"start\":" + (now - 1000L) + ",\"end\":" + (now + 86400000L) + ",\"frenzyType\":\"COINS\",\"frenzyDuration\":" + seconds + "}";
     }
 
     static void AssertFrenzyCountsIn()
@@ -175,11 +175,14 @@ public class NormalRunTests : EngineTest
         EngineLoop.Run(1f);
     }
 
-    [Fact]
-    public void AFrenzyCountsInOnTheTitleRevivesItsDeathsEndsAfterItsTimeAndTheNextCountsInAgain()
+    /// <summary>Rounds of 20 s, and of 63 s, whose first death comes with a minute and under a second left.</summary>
+    [Theory]
+    [InlineData(20)]
+    [InlineData(63)]
+    public void AFrenzyCountsInOnTheTitleRevivesItsDeathsEndsAfterItsTimeAndTheNextCountsInAgain(int seconds)
     {
         ReturningPlayer();
-        PlayerPrefs.SetString("liveEvents", "{\"currentJson\":\"" + Frenzy().Replace("\"", "\\\"") + "\"}");
+        PlayerPrefs.SetString("liveEvents", "{\"currentJson\":\"" + Frenzy(seconds).Replace("\"", "\\\"") + "\"}");
         StartGame(1);
         Assert.Contains("not shown", Assert.Throws<System.InvalidOperationException>(() => Program.Press("UITitle.OnOptions", null)).Message);
         AssertFrenzyCountsIn();
@@ -187,7 +190,7 @@ public class NormalRunTests : EngineTest
         // Slings every 0.6 s: a death in the round's last 2 s is not revived, and the round's end
         // brings the results.
         float start = Time.timeSinceLevelLoad;
-        for (int i = 0; i < 100 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
+        for (int i = 0; i < 200 && EngineLoop.FindAll<UIResults>().Count == 0; i++)
         {
             Program.Run("tap");
             EngineLoop.Run(0.6f);
