@@ -179,10 +179,8 @@ public class UIDialog : MonoBehaviour
 		info.bodyImage = bodyImage;
 
 		// Store the offset and reset (restored in Dismiss). 
-		m_previousOffset = Game.Camera.CurrentOffsetType;
-		// The camera offset is changed even when the dialog is only queued. A second request
-		// before Dismiss overwrites m_previousOffset with NORMAL, so the earlier offset is not
-		// brought back.
+		StorePreviousOffset();
+		// The camera offset is changed even when the dialog is only queued.
 		Game.Camera.SetupPassageOffset(GameCamera.OffsetType.NORMAL, false);		
 
 		info.isReminder = isReminderDialog;
@@ -234,7 +232,7 @@ public class UIDialog : MonoBehaviour
 		info.image = null;
 		
 		// Store the offset and reset (restored in Dismiss). 
-		m_previousOffset = Game.Camera.CurrentOffsetType;
+		StorePreviousOffset();
 		Game.Camera.SetupPassageOffset(GameCamera.OffsetType.NORMAL, false);
 		
 		info.button0 = button0;
@@ -270,7 +268,7 @@ public class UIDialog : MonoBehaviour
 		info.image = null;
 
 		// Store the offset and reset (restored in Dismiss). 
-		m_previousOffset = Game.Camera.CurrentOffsetType;
+		StorePreviousOffset();
 		Game.Camera.SetupPassageOffset(GameCamera.OffsetType.NORMAL, false);
 
 		info.button0 = button0;
@@ -305,7 +303,7 @@ public class UIDialog : MonoBehaviour
 		info.image = null;
 
 		// Store the offset and reset (restored in Dismiss). 
-		m_previousOffset = Game.Camera.CurrentOffsetType;
+		StorePreviousOffset();
 		Game.Camera.SetupPassageOffset(GameCamera.OffsetType.NORMAL, false);
 
 		// With no buttons at all, button0 becomes the back button, but all three button rows are
@@ -343,7 +341,7 @@ public class UIDialog : MonoBehaviour
 		info.image = null;
 
 		// Store the offset and reset (restored in Dismiss). 
-		m_previousOffset = Game.Camera.CurrentOffsetType;
+		StorePreviousOffset();
 		Game.Camera.SetupPassageOffset(GameCamera.OffsetType.NORMAL, false);
 
 		info.button0 = button0;
@@ -613,6 +611,19 @@ public class UIDialog : MonoBehaviour
 		{
 			PopDialog();
         }
+	}
+
+
+	/// <summary>
+	/// Keeps the camera offset from before the first dialog: one showing or queued has already
+	/// set it to NORMAL.
+	/// </summary>
+	private void StorePreviousOffset()
+	{
+		if (!IsShowingDialog() && !IsDialogsOnStack())
+		{
+			m_previousOffset = Game.Camera.CurrentOffsetType;
+		}
 	}
 
 

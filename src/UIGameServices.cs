@@ -86,14 +86,16 @@ public class UIGameServices : UIScreen
 
 	private void InternalSetGameServicesToggle()
 	{
+		m_switchingGameServicesState = true;
 		m_gameServiceToggle.value = (Game.GameServicesNative.IsLoggedIn() ? 1 : 0);
+		m_switchingGameServicesState = false;
 	}
 
 	public void OnChangeGameService()
 	{
-		// Skipped while the toggle is inactive so programmatic value changes from the refresh do
-		// not rewrite the preference.
-		if (m_gameServiceToggle.isActiveAndEnabled)
+		// Skipped while the toggle is inactive or set by the refresh, so programmatic value
+		// changes do not rewrite the preference.
+		if (m_gameServiceToggle.isActiveAndEnabled && !m_switchingGameServicesState)
 		{
 			int num = (int)m_gameServiceToggle.value;
 			// Slider values of 0 or below mean disabled; any positive value means enabled.

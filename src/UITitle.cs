@@ -565,7 +565,7 @@ public class UITitle : UIScreen
 		m_hatButtonHolder.SetActive(false);
 		EnableFrenzyArrows(false);
 
-		LeanTween.delayedCall(1, DoFrenzyReady);
+		DoFrenzyReady();
         m_frenzyInputBlocker.SetActive(true);
 
         m_frenzyCountdown.gameObject.SetActive(true);

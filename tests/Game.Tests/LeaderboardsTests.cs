@@ -98,6 +98,15 @@ public class LeaderboardsTests : EngineTest
         EngineLoop.Run(0.5f);
         Assert.True(Game.GameServicesNative.IsLoggedIn());
         Assert.Equal(GameServices.GameServicesPreference.ENABLED, Game.GameServicesNative.EnabledPreference);
+
+        // Switched on while the sign-in does not get through: the sheet's refresh shows it off but
+        // keeps the player's choice.
+        Program.Run("press UIGameServices.GameServiceToggle 0");
+        Environment.SetEnvironmentVariable("PLAYER_OFFLINE", "1");
+        Program.Run("press UIGameServices.GameServiceToggle 1");
+        EngineLoop.Run(2f);
+        Assert.Contains("gameServiceToggle = 0", Program.ScreenText());
+        Assert.Equal(GameServices.GameServicesPreference.ENABLED, Game.GameServicesNative.EnabledPreference);
     }
 
     [Fact]

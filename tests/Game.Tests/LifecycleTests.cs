@@ -91,12 +91,13 @@ public class LifecycleTests : EngineTest
         StartGame();
         PlayUntilDeath();
         Program.Press("UIResults.OnContinue", null);
+        Game.Camera.SetupPassageOffset(GameCamera.OffsetType.LEFT, false);
         Game.UI.Dialog.ShowDialogOk("LATER", "body", null);
         Assert.False(Game.UI.Dialog.IsShowingDialog());
 
+        // A second dialog asked for while the first shows keeps the offset from before the first.
         EngineLoop.Run(4f);
         Assert.Contains("title: LATER", Program.ScreenText());
-        Game.Camera.SetupPassageOffset(GameCamera.OffsetType.LEFT, false);
         Game.UI.Dialog.ShowDialogOk("NEXT", "body", null);
         Assert.Equal(GameCamera.OffsetType.NORMAL, Game.Camera.CurrentOffsetType);
         EngineLoop.Run(1f);

@@ -5,12 +5,12 @@ using Xunit;
 
 public class NormalRunTests : EngineTest
 {
-    static void StartGame(int seed = 7)
+    static void StartGame(int seed = 7, float seconds = 2f)
     {
         Random.InitState(seed);
         Scene.Load();
         Program.Boot();
-        EngineLoop.Run(2f);
+        EngineLoop.Run(seconds);
     }
 
     [Fact]
@@ -165,8 +165,14 @@ public class NormalRunTests : EngineTest
         return "{\"id\":\"f1\",\"title\":\"Frenzy\",\"start\":" + (now - 1000L) + ",\"end\":" + (now + 86400000L) + ",\"frenzyType\":\"COINS\",\"frenzyDuration\":" + seconds + "}";
     }
 
+    /// <summary>From the intro's start: READY, then SET and GO a second apart.</summary>
     static void AssertFrenzyCountsIn()
     {
+        for (int i = 0; i < 600 && !Program.ScreenText().Contains("frenzyCountdown"); i++)
+        {
+            EngineLoop.Frame();
+        }
+        EngineLoop.Run(0.5f);
         Assert.Contains("frenzyCountdown: GAME/READY", Program.ScreenText());
         EngineLoop.Run(1f);
         Assert.Contains("frenzyCountdown: GAME/SET", Program.ScreenText());
@@ -175,17 +181,17 @@ public class NormalRunTests : EngineTest
         EngineLoop.Run(1f);
     }
 
-    /// <summary>Rounds of 20 s, and of 63 s, whose first death comes with a minute and under a second left.</summary>
+    /// <summary>Rounds of 20 s, and of 68 s, whose first death comes with a minute and under a second left.</summary>
     [Theory]
     [InlineData(20)]
-    [InlineData(63)]
+    [InlineData(68)]
     public void AFrenzyCountsInOnTheTitleRevivesItsDeathsEndsAfterItsTimeAndTheNextCountsInAgain(int seconds)
     {
         ReturningPlayer();
         PlayerPrefs.SetString("liveEvents", "{\"currentJson\":\"" + Frenzy(seconds).Replace("\"", "\\\"") + "\"}");
-        StartGame(1);
-        Assert.Contains("not shown", Assert.Throws<System.InvalidOperationException>(() => Program.Press("UITitle.OnOptions", null)).Message);
+        StartGame(1, 0f);
         AssertFrenzyCountsIn();
+        Assert.Contains("not shown", Assert.Throws<System.InvalidOperationException>(() => Program.Press("UITitle.OnOptions", null)).Message);
 
         // Slings every 0.6 s: a death in the round's last 2 s is not revived, and the round's end
         // brings the results.
@@ -201,7 +207,6 @@ public class NormalRunTests : EngineTest
         Assert.Single(EngineLoop.FindAll<UIResults>());
 
         Program.Press("UIResults.OnContinue", null);
-        EngineLoop.Run(2.5f);
         AssertFrenzyCountsIn();
     }
 
@@ -214,13 +219,9 @@ public class NormalRunTests : EngineTest
         System.IO.Directory.CreateDirectory(DataDir);
         System.IO.File.WriteAllText(titleData, "{\"liveEvent\":\"" + Frenzy().Replace("\"", "\\\"") + "\"}");
         System.Environment.SetEnvironmentVariable("PLAYFAB_TITLE_DATA", titleData);
-        StartGame();
-        for (int i = 0; i < 600 && !Program.ScreenText().Contains("frenzyCountdown"); i++)
-        {
-            EngineLoop.Frame();
-        }
-        Assert.True(Game.Backend.HasLoggedInBefore());
+        StartGame(7, 0f);
         AssertFrenzyCountsIn();
+        Assert.True(Game.Backend.HasLoggedInBefore());
     }
 
     /// <summary>
