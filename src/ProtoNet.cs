@@ -124,6 +124,7 @@ public class ProtoNet : GameServices
 				// data or failure is applied only if its ID matches, but the cache is updated
 				// either way.
 				ProtoNetLeaderboard outLeaderboard = (ProtoNetLeaderboard)GetRequestingLeaderboard();
+				bool requested = outLeaderboard.NotNull() && outLeaderboard.LeaderboardId == current.Id;
 						
 				// something went wrong
 				if(current.GetErrors() != null)
@@ -131,7 +132,7 @@ public class ProtoNet : GameServices
 					if(m_settings.m_debugMode)
 						Debug.Log("ProtoNet: Got Errors:" + current.GetErrors());
 					
-					if(outLeaderboard.NotNull() && outLeaderboard.LeaderboardId == current.Id)
+					if(requested)
 						outLeaderboard.SetLoadState(LeaderboardBase.LoadResult.FAILED, false);
 				}
 				else
@@ -143,7 +144,7 @@ public class ProtoNet : GameServices
 					
 					m_leaderboards[current.Id] = data;
 					
-					if(outLeaderboard.NotNull() && outLeaderboard.LeaderboardId == current.Id)
+					if(requested)
 					{
 						outLeaderboard.SetLoadedData(data, false);
 					}
@@ -152,7 +153,7 @@ public class ProtoNet : GameServices
 				
 				// Called once per finished request for the requesting board, even if several finish
 				// in the same frame; a late one for another board leaves the current load waiting.
-				if(outLeaderboard.NotNull() && outLeaderboard.LeaderboardId == current.Id)
+				if(requested)
 					LoadScoresComplete();
 				
 				current.Dispose();

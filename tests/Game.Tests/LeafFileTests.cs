@@ -57,10 +57,10 @@ public class LeafFileTests : EngineTest
         go.SetActive(false);
         go.transform.localPosition = new Vector3(2f, 3f, 0f);
         AnimateShake shake = go.AddComponent<AnimateShake>();
-        foreach ((string field, object value) in new (string, object)[] { ("m_magnitude", 1f), ("m_period", 0.2f), ("m_time", 0.5f) })
-        {
-            typeof(AnimateShake).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shake, value);
-        }
+        void Set(string field, object value) => typeof(AnimateShake).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shake, value);
+        Set("m_magnitude", 1f);
+        Set("m_period", 0.2f);
+        Set("m_time", 0.5f);
         go.SetActive(true);
         EngineLoop.Frame();
         Assert.Equal(2f, go.transform.localPosition.x);
@@ -70,7 +70,7 @@ public class LeafFileTests : EngineTest
         EngineLoop.Run(1f);
         Assert.Equal(new Vector3(2f, 3f, 0f), go.transform.localPosition);
 
-        typeof(AnimateShake).GetField("m_triggerOnEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(shake, true);
+        Set("m_triggerOnEnabled", true);
         go.SetActive(false);
         go.SetActive(true);
         EngineLoop.Frame();

@@ -183,10 +183,7 @@ public class OptionsTests : EngineTest
         Environment.SetEnvironmentVariable("PLAYER_LOCAL_SERVER", LocalServer.Start(folder));
         foreach (int width in new[] { 2, 3 })
         {
-            byte[] png = new byte[24];
-            new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82 }.CopyTo(png, 0);
-            png[19] = (byte)width;
-            File.WriteAllBytes(Path.Combine(folder, width + ".png"), png);
+            File.WriteAllBytes(Path.Combine(folder, width + ".png"), new Texture2D(width, 1).EncodeToPNG());
             Game.Instance.News.ApplyNewsUpdate("{\"seq\":" + (width + 2) + ",\"options\":1,\"imageUrl\":\"https://news.example/" + width + ".png\",\"local\":[{\"lang\":\"en\",\"txt\":\"Pictured\"}]}");
         }
         FramesUntil(() => Game.Instance.News.NewsImage != null);
