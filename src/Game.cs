@@ -266,26 +266,26 @@ public class Game : MonoBehaviour
     /// advance false. The character turns into its easter-egg form only when the code completes
     /// while a player exists, and the code then resets for reuse.
     /// </summary>
-    public bool TestCode(CharacterBase c, MapDirection.Id cond, out bool advance)
+    public bool TestCode(CharacterBase character, MapDirection.Id direction, out bool advance)
     {
-        EasterEggCode cur = null;
+        EasterEggCode code = null;
         advance = false;
-        if (c.Template.Id == "matt")
+        if (character.Template.Id == "matt")
         {
-            cur = m_codeMatt;
+            code = m_codeMatt;
         }
-        else if (c.Template.Id == "dean")
+        else if (character.Template.Id == "dean")
         {
-            cur = m_codeDean;
+            code = m_codeDean;
         }
-        if (cur.NotNull() == true)
+        if (code.NotNull() == true)
         {
-            advance = cur.Test(cond);
-            if (advance == true && cur.IsComplete() == true && Player.NotNull() == true)
+            advance = code.Test(direction);
+            if (advance == true && code.IsComplete() == true && Player.NotNull() == true)
             {
-                cur.Reset();
-                Player.EasterEggTransform(c.Template);
-                c.ForceDetach();
+                code.Reset();
+                Player.EasterEggTransform(character.Template);
+                character.ForceDetach();
                 Sound.Play("characterRollover", 1f);
                 return true;
             }
@@ -293,14 +293,14 @@ public class Game : MonoBehaviour
         return false;
     }
 
-    public bool TestCodeComplete(string tpl)
+    public bool TestCodeComplete(string templateId)
     {
         // Any template other than matt or dean reports incomplete.
-        if (tpl == "matt")
+        if (templateId == "matt")
         {
             return m_codeMatt.IsComplete();
         }
-        else if (tpl == "dean")
+        else if (templateId == "dean")
         {
             return m_codeDean.IsComplete();
         }
@@ -677,7 +677,7 @@ public class Game : MonoBehaviour
 
     public void OnVersionUpdatePostInit()
     {
-        Save.SetIntValue(GameSave.KeyInt.RATE_US_STATUS, 3); // Always show rate us dialog if they celebrate a new version
+        Save.SetIntValue(GameSave.KeyInt.RATE_US_STATUS, (int)DialogResult.REMIND); // Always show rate us dialog if they celebrate a new version
         NativeUtils.SetRateUsReminder();
 
         m_inventory.OnVersionUpdatePostInit();
@@ -917,8 +917,7 @@ public class Game : MonoBehaviour
 
         m_quitting = true;
         float quitDelay = 0.1f;
-        System.Action a = Application.Quit;
-        LeanTween.delayedCall(quitDelay, a);
+        LeanTween.delayedCall(quitDelay, Application.Quit);
     }
 
     public void OnApplicationQuit()
@@ -958,15 +957,15 @@ public class Game : MonoBehaviour
         Save.SetIntValue(GameSave.KeyInt.OPTION_ENABLED_SFX, 1);
         Save.SetIntValue(GameSave.KeyInt.OPTION_ENABLED_HEAD_START, 1);
 
-        string s = NativeUtils.GetAndroidDeviceLanguage();
-        Debug.Log("Application First Start : Detected language code as : " + s);
+        string languageCode = NativeUtils.GetAndroidDeviceLanguage();
+        Debug.Log("Application First Start : Detected language code as : " + languageCode);
 
         // Set the language based on android device language. Assume/assert that the GetLanguageFromCode function is mapping the ISO 639-2 codes to the DESCRIPTORS
-        if (s.NotNullOrEmpty() == true)
+        if (languageCode.NotNullOrEmpty() == true)
         {
             // The device language code is used both to look up the language and as its code; this
             // only happens on first startup and only if a code was returned.
-            LocalizationManager.SetLanguageAndCode(LocalizationManager.GetLanguageFromCode(s), s);
+            LocalizationManager.SetLanguageAndCode(LocalizationManager.GetLanguageFromCode(languageCode), languageCode);
         }
 
         TeltaVanAnalytics.PostStartingLanguage();
@@ -1086,35 +1085,35 @@ public class Game : MonoBehaviour
 
     internal static void SwitchPlayerCharacter(CharacterTemplate newCharacter)
     {
-        CharacterBase oldPlayer = Instance.m_player;
+        CharacterBase player = Instance.m_player;
         if (newCharacter == null)
         {
             Debug.LogError("SwitchPlayerCharacter: newCharacter is nuull");
             return;
         }
-        if (oldPlayer != null)
+        if (player != null)
         {
             // Velocity, position and grab node are captured before Despawn so the replacement
             // continues the old player's motion and hold. Nothing is spawned when there is no
             // current player, as in the menus.
-            Vector2 vel = oldPlayer.Rigidbody.velocity;
-            Vector2 pos = oldPlayer.Rigidbody.position;
-            GrabNode grabNode = oldPlayer.Node;
-            oldPlayer.Despawn();
+            Vector2 vel = player.Rigidbody.velocity;
+            Vector2 pos = player.Rigidbody.position;
+            GrabNode grabNode = player.Node;
+            player.Despawn();
             // The player is cleared before spawning so nothing reads the despawned character
             // during the swap.
             Instance.m_player = null;
 
-            oldPlayer = SpawnCharacter(newCharacter.Id, pos);
+            player = SpawnCharacter(newCharacter.Id, pos);
             Inventory.SetLastUsedCharacter(newCharacter);
-            oldPlayer.Rigidbody.velocity = vel;
+            player.Rigidbody.velocity = vel;
             if (grabNode.NotNull() == true)
             {
                 // The new character is re-attached to the node the old one was holding, so a
                 // switch mid-swing keeps the grip.
-                oldPlayer.ForceAttach(grabNode);
+                player.ForceAttach(grabNode);
             }
-            Instance.SetPlayer(oldPlayer);
+            Instance.SetPlayer(player);
         }
     }
 
