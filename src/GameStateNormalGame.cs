@@ -92,7 +92,7 @@ public class GameStateNormalGame : GameStateBase
 	/// </summary>
 	public bool IsSettledOnTitleScreen()
 	{
-		return this.m_state == GameStateBase.SessionState.READY && !Game.UI.InMenus && Game.Player.NotNull<CharacterBase>() && Game.Player.IsAttached;
+		return this.m_state == GameStateBase.SessionState.READY && !Game.UI.InMenus && Game.Player.NotNull() && Game.Player.IsAttached;
 	}
 	internal override void OnLoggedIn()
 	{
@@ -108,8 +108,7 @@ public class GameStateNormalGame : GameStateBase
 		{
 			// The music level steps up every 75 distance units. For example, a distance of 160
 			// gives level 2.
-			int i = Score.Distance / 75;
-			Game.MusicManager.SwitchLevel(i);
+			Game.MusicManager.SwitchLevel(Score.Distance / 75);
 			Game.Level.UpdateLevel();
 		}
 		else if (this.m_state == GameStateBase.SessionState.DEAD && this.m_seenFrenzyIntro && Game.LiveEvents.IsFrenzyOver())
@@ -154,7 +153,7 @@ public class GameStateNormalGame : GameStateBase
 	/// ReviveLevel runs one second before RevivePlayer, clamped at zero. With the default delay of
 	/// 2 it runs at 1s and the player appears at 2s.
 	/// </summary>
-	public void DoRevive(float delay = 2f)
+	public void DoRevive(float delay = REVIVE_TIME)
 	{
 		this.m_state = GameStateBase.SessionState.PLAYING;
 		Game.UI.ShowInGame();
@@ -168,8 +167,8 @@ public class GameStateNormalGame : GameStateBase
 			particle.transform.parent = this.m_reviveNode.transform;
 		}
 		// The level reacts first so it is ready before the character reappears on the node.
-		LeanTween.delayedCall(Mathf.Max(0f, delay - 1f), new System.Action(this.ReviveLevel));
-		LeanTween.delayedCall(delay, new System.Action(this.RevivePlayer));
+		LeanTween.delayedCall(Mathf.Max(0f, delay - 1f), this.ReviveLevel);
+		LeanTween.delayedCall(delay, this.RevivePlayer);
 		this.m_hasRevived = true;
 	}
 	private void ReviveLevel()
@@ -272,7 +271,7 @@ public class GameStateNormalGame : GameStateBase
 		this.m_state = GameStateBase.SessionState.DEAD;
 		this.SetReviveNode(chara);
 		this.Score.Submit();
-		Game.Stats.AdjustStat("totalDist", (float)this.Score.Distance, true);
+		Game.Stats.AdjustStat("totalDist", this.Score.Distance, true);
 		if (Game.Stats.GetStatPersistent("totalDist") > 20000f)
 		{
 			GameServices.ReportAchievementCombined("<ACHIEVEMENT_ID_TOTAL_DISTANCE>");
@@ -313,14 +312,14 @@ public class GameStateNormalGame : GameStateBase
 			Game.MusicManager.PlayMusic("songAmbient");
 		}
 		// Recording stops 1.1 seconds later, so a short stretch after death is kept in the replay.
-		LeanTween.delayedCall(1.1f, new System.Action(this.StopRecording));
-        float retVal = 0;
-        // retVal is the allowed number of revives. With a value of 2, deaths one and two revive,
+		LeanTween.delayedCall(1.1f, this.StopRecording);
+        float allowedRevives = 0;
+        // With two allowed revives, deaths one and two revive,
         // death three shows the results and resets the count.
-        if (Game.LiveEvents.IsModifierActive(LiveEventManager.EventDefinition.EventModifierType.REVIVE_AFTER_DEATH, out retVal))
+        if (Game.LiveEvents.IsModifierActive(LiveEventManager.EventDefinition.EventModifierType.REVIVE_AFTER_DEATH, out allowedRevives))
         {
             ++m_liveEventRespawnTracker;
-            if(m_liveEventRespawnTracker <= retVal)
+            if(m_liveEventRespawnTracker <= allowedRevives)
             {
                 EventRespawn(chara);
                 Game.UI.InGame.DoFreeRevive();

@@ -56,7 +56,7 @@ public class GameStatePachinko : GameStateBase
 	public override void UpdateState()
 	{
 		base.UpdateState();
-		if (Game.Player.NotNull<CharacterBase>() && Game.Player.IsAttached && this.m_state == GameStateBase.SessionState.PLAYING)
+		if (Game.Player.NotNull() && Game.Player.IsAttached && this.m_state == GameStateBase.SessionState.PLAYING)
 		{
 			// m_sessionEndTimer is reset on the prize grab. Once the player has been attached for
 			// more than 0.4 seconds while playing, it is forced off so the drop keeps going.
@@ -117,7 +117,7 @@ public class GameStatePachinko : GameStateBase
 			this.m_hasWonPrize = prize.NotNullOrEmpty();
 			Game.Offers.WinPrize(prize, slotIndex);
 			CharacterBase currentGrabber = node.Grabber;
-			if (currentGrabber.NotNull<CharacterBase>())
+			if (currentGrabber.NotNull())
 			{
 				// The grabber is released at once, so the attach is only used to pick the slot.
 				currentGrabber.ForceDetach(false);

@@ -117,7 +117,7 @@ public class Scoreboard : MonoBehaviour
     /// </summary>
     internal void OnScored(int distance)
     {
-        if(ExtensionsObject.NotNull<GameServices>(Game.GameServicesNative))
+        if(Game.GameServicesNative.NotNull())
         {
             Game.GameServicesNative.SubmitScore(distance, GameServicesDefines.Leaderboards.DISTANCE);
         }
@@ -127,7 +127,7 @@ public class Scoreboard : MonoBehaviour
         m_myBestPrev = m_myBest;
         if(distance > m_myBest)
         {
-            if(ExtensionsObject.NotNull<GameServices>(Game.GameServicesPlayfab))
+            if(Game.GameServicesPlayfab.NotNull())
             {
                 Game.GameServicesPlayfab.SubmitScore(distance, GameServicesDefines.Leaderboards.DISTANCE);
             }
