@@ -325,7 +325,7 @@ public class EntityManager : MonoBehaviour
             {
                 GrabNodeTemplate node = FindNodeTemplate(templateId);
                 bool start = node != null && node.m_isStartNode;
-                prefab = start ? (EntityBase)m_startNodePrefab : m_grabNodePrefab;
+                prefab = start ? m_startNodePrefab : m_grabNodePrefab;
                 fallbackType = start ? typeof(StartNode) : typeof(GrabNode);
                 poolKey = start ? "startNode" : GRAB_NODE;
                 break;

@@ -121,26 +121,26 @@ static public class ExtensionsStringBuilder
         int floatSeconds = span.Milliseconds / 10;
 
         // use booleans to make logic more readable.
-        bool days1 = TimerComponent.DAYS <= maxComponent && !(TimerComponent.DAYS < minComponent);
+        bool showDays = TimerComponent.DAYS <= maxComponent && !(TimerComponent.DAYS < minComponent);
 
-        bool hours1 = TimerComponent.HOURS <= maxComponent && !(TimerComponent.HOURS < minComponent);
+        bool showHours = TimerComponent.HOURS <= maxComponent && !(TimerComponent.HOURS < minComponent);
 
-        bool mins1 = TimerComponent.MINS <= maxComponent && !(TimerComponent.MINS < minComponent);
+        bool showMins = TimerComponent.MINS <= maxComponent && !(TimerComponent.MINS < minComponent);
 
-        bool seconds1 = TimerComponent.SECONDS <= maxComponent && !(TimerComponent.SECONDS < minComponent);
+        bool showSeconds = TimerComponent.SECONDS <= maxComponent && !(TimerComponent.SECONDS < minComponent);
         bool finalSecs = TimerComponent.SPLITS <= maxComponent && !(TimerComponent.SPLITS < minComponent);
 
 
         // Days print only when nonzero, and any day count suppresses seconds: 1d 2h 5m 7s from
         // SECONDS to DAYS gives "1d 02h 05m ".
-        if (days1 && days > 0)
+        if (showDays && days > 0)
         {
             str.AppendPositiveInt(days);
             str.Append('d');
             str.Append(' ');
         }
 
-        if (hours1)
+        if (showHours)
         {
             // A negative span gives negative parts, which get padded and then print as "00".
             if (hours < 10)
@@ -152,7 +152,7 @@ static public class ExtensionsStringBuilder
             str.Append(' ');
         }
 
-        if (mins1)
+        if (showMins)
         {
             if (minutes < 10)
             {
@@ -163,7 +163,7 @@ static public class ExtensionsStringBuilder
             str.Append(' ');
         }
 
-        if (seconds1 && days <= 0)
+        if (showSeconds && days <= 0)
         {
             if (seconds < 10)
             {
@@ -199,53 +199,53 @@ static public class ExtensionsStringBuilder
         int floatSeconds = span.Milliseconds / 10;
 
         // use booleans to make logic more readable.
-        bool days1 = TimerComponent.DAYS <= maxComponent && !(TimerComponent.DAYS < minComponent);
+        bool showDays = TimerComponent.DAYS <= maxComponent && !(TimerComponent.DAYS < minComponent);
 
-        bool hours1 = TimerComponent.HOURS <= maxComponent && !(TimerComponent.HOURS < minComponent);
+        bool showHours = TimerComponent.HOURS <= maxComponent && !(TimerComponent.HOURS < minComponent);
 
-        bool mins1 = TimerComponent.MINS <= maxComponent && !(TimerComponent.MINS < minComponent);
+        bool showMins = TimerComponent.MINS <= maxComponent && !(TimerComponent.MINS < minComponent);
 
-        bool seconds1 = TimerComponent.SECONDS <= maxComponent && !(TimerComponent.SECONDS < minComponent);
+        bool showSeconds = TimerComponent.SECONDS <= maxComponent && !(TimerComponent.SECONDS < minComponent);
         bool finalSecs = TimerComponent.SPLITS <= maxComponent && !(TimerComponent.SPLITS < minComponent);
 
 
         // Days print even when zero and are not padded; each separator appears only when the next
         // smaller part is enabled.
-        if (days1)
+        if (showDays)
         {
             str.AppendPositiveInt(days);
-            if (hours1)
+            if (showHours)
             {
                 str.Append(':');
             }
         }
-        if (hours1)
+        if (showHours)
         {
             if (hours < 10)
             {
                 str.Append('0');
             }
             str.AppendPositiveInt(hours);
-            if (mins1)
+            if (showMins)
             {
                 str.Append(':');
             }
         }
 
-        if (mins1)
+        if (showMins)
         {
             if (minutes < 10)
             {
                 str.Append('0');
             }
             str.AppendPositiveInt(minutes);
-            if (seconds1)
+            if (showSeconds)
             {
                 str.Append(':');
             }
         }
 
-        if (seconds1)
+        if (showSeconds)
         {
             if (seconds < 10)
             {

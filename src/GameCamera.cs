@@ -67,9 +67,6 @@ public class GameCamera : MonoBehaviour
         get { return m_nudgeZoom; }
     }
 
-    /// <summary>
-    /// Half the height of the view in world units.
-    /// </summary>
     private GameObject m_cullZone;
 
     internal GameObject CullZone
@@ -77,6 +74,9 @@ public class GameCamera : MonoBehaviour
         get { return m_cullZone; }
     }
 
+    /// <summary>
+    /// Half the height of the view in world units.
+    /// </summary>
     internal float HalfHeight
     {
         get { return m_orthographicSize; }

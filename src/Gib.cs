@@ -120,9 +120,9 @@ public class Gib : EntityTemplated<GibTemplate>
             {
                 // With no hit, the gib lands along sendDirection, scaled by that vector's length,
                 // but no farther than the spreadDistance the raycast checked.
-                Vector2 rhsVector = Vector2.ClampMagnitude(sendDirection, 1f) * spreadDistance;
-                this.Transform.position = this.Transform.position.ToVector2() + rhsVector;
-                this.m_delay = SPLAT_TIME * rhsVector.magnitude / Template.m_spread.Max;
+                Vector2 offset = Vector2.ClampMagnitude(sendDirection, 1f) * spreadDistance;
+                this.Transform.position = this.Transform.position.ToVector2() + offset;
+                this.m_delay = SPLAT_TIME * offset.magnitude / Template.m_spread.Max;
             }
             this.m_targetScale = Template.m_distanceToScale.GetOutput(spreadDistance);
             if (Template.m_scaleVariation > 0f)

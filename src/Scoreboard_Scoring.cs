@@ -29,20 +29,20 @@ public class Scoring
         SetScore(0);
     }
 
-    private void SetScore(int p)
+    private void SetScore(int distance)
     {
-        m_distance = p;
+        m_distance = distance;
     }
 
     /// <summary>
     /// Only ever raises the distance, truncating toward zero. With a distance of 12, a height of
     /// 12.9 still stores 12.
     /// </summary>
-    internal void SetHeight(float p)
+    internal void SetHeight(float height)
     {
-        if(p > m_distance)
+        if(height > m_distance)
         {
-            m_distance = (int)p;
+            m_distance = (int)height;
         }
     }
 

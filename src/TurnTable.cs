@@ -150,10 +150,10 @@ public class TurnTable : EntityTemplated<TurnTableTemplate>
 				diffF = diffF.Abs();
 				diffF = diffF.ClampToCeiling(0.8f);
 				
-				float distFromPlayer = (transform.position.y - Game.Camera.Position.y).Abs() - 1.0f;
-				distFromPlayer = distFromPlayer.ClampToFloor(1.0f);
+				float distFromCamera = (transform.position.y - Game.Camera.Position.y).Abs() - 1.0f;
+				distFromCamera = distFromCamera.ClampToFloor(1.0f);
 
-				diffF /= distFromPlayer;
+				diffF /= distFromCamera;
 
 				m_sound.ActingVariation.AdjustVolume(diffF);
 			}
@@ -354,7 +354,7 @@ public class TurnTable : EntityTemplated<TurnTableTemplate>
 
 	float EvaluateCurrentTween()
 	{
-		return LeanTween.EvaluateTween(Template.m_movements[m_rotArrayPos.current].tweenType, m_startRot, m_endRot, m_tweenTimer / (float)Template.m_movements[m_rotArrayPos.current].moveTime);
+		return LeanTween.EvaluateTween(Template.m_movements[m_rotArrayPos.current].tweenType, m_startRot, m_endRot, m_tweenTimer / Template.m_movements[m_rotArrayPos.current].moveTime);
 	}
 
 	//Also sets up perspective style elements
