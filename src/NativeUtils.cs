@@ -105,18 +105,18 @@ public static class NativeUtils
     public static DateTime AdjustPushToReasonableTime(DateTime pCurrentPushTime)
     {
         DateTime time = pCurrentPushTime;
-        if (pCurrentPushTime.Hour < 8)
+        if (pCurrentPushTime.Hour < NotificationDefines.MIN_PUSH_HOUR)
         {
             // if push set day before to early next day set to a reasonable time that day (8am)
-            time = time.AddHours(8 - pCurrentPushTime.Hour);
+            time = time.AddHours(NotificationDefines.MIN_PUSH_HOUR - pCurrentPushTime.Hour);
         }
-        else if (pCurrentPushTime.Hour > 21)
+        else if (pCurrentPushTime.Hour > NotificationDefines.MAX_PUSH_HOUR)
         {
             // if push set for day currently too late to next day (8am)
             time = time.AddDays(1);
             // Rebuilding the DateTime resets minutes and seconds to zero. The Kind is not kept, so
             // it comes back as Unspecified.
-            time = new DateTime(time.Year, time.Month, time.Day, 8, 0, 0);
+            time = new DateTime(time.Year, time.Month, time.Day, NotificationDefines.MIN_PUSH_HOUR, 0, 0);
         }
         return time;
     }
@@ -453,7 +453,7 @@ public static class NativeUtils
         // gives a negative delay.
         diff = (int)diffTime.TotalSeconds;
 
-        AndroidNotificationConfiguration config = new AndroidNotificationConfiguration((long)diff, actionText, bodyText, bodyText);
+        AndroidNotificationConfiguration config = new AndroidNotificationConfiguration(diff, actionText, bodyText, bodyText);
         config.smallIcon = icon;
         config.largeIcon = string.Empty;
         config.color = 0;
@@ -464,7 +464,7 @@ public static class NativeUtils
         // replaces the earlier notification.
         config.requestCode = id;
         config.cancelsNotificationId = id;
-        int notificationId = EtceteraAndroid.scheduleNotification(config);
+        EtceteraAndroid.scheduleNotification(config);
     }
 
     /// <summary>
@@ -519,8 +519,7 @@ public static class NativeUtils
         {
             IntPtr version = AndroidJNI.FindClass ("android/os/Build$VERSION");
             IntPtr sdkInt = AndroidJNI.GetStaticFieldID (version, "SDK_INT", "I");
-            int intValue = AndroidJNI.GetStaticIntField (version, sdkInt);
-            return intValue;
+            return AndroidJNI.GetStaticIntField (version, sdkInt);
         }
         catch (System.Exception)
         {
@@ -594,9 +593,9 @@ public static class NativeUtils
                 using (AndroidJavaObject ca = up.GetStatic<AndroidJavaObject>("currentActivity")) {
                     string packageName = ca.Call<string>("getPackageName");
 
-                    using (AndroidJavaClass android = new AndroidJavaClass("android.net.Uri")) {
-                        using (AndroidJavaObject null1 = android.CallStatic<AndroidJavaObject>("fromParts", "package", packageName, null)) {
-                            using (AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", "android.settings.APPLICATION_DETAILS_SETTINGS", null1)) {
+                    using (AndroidJavaClass uriClass = new AndroidJavaClass("android.net.Uri")) {
+                        using (AndroidJavaObject packageUri = uriClass.CallStatic<AndroidJavaObject>("fromParts", "package", packageName, null)) {
+                            using (AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", "android.settings.APPLICATION_DETAILS_SETTINGS", packageUri)) {
                                 intent.Call<AndroidJavaObject>("addCategory", "android.intent.category.DEFAULT");
                                 // This sets FLAG_ACTIVITY_NEW_TASK on the settings intent.
                                 intent.Call<AndroidJavaObject>("setFlags", 0x10000000);
@@ -619,8 +618,8 @@ public static class NativeUtils
     {
         try
         {
-            using (AndroidJavaClass locmanager = new AndroidJavaClass("java.util.Locale"))
-            using (AndroidJavaObject locale = locmanager.CallStatic<AndroidJavaObject>("getDefault"))
+            using (AndroidJavaClass localeClass = new AndroidJavaClass("java.util.Locale"))
+            using (AndroidJavaObject locale = localeClass.CallStatic<AndroidJavaObject>("getDefault"))
             {
                 string languageCode = locale.Call<string>("getLanguage");
                 return languageCode;
