@@ -268,8 +268,7 @@ public class BackendManager {
 	private float m_lastFetchTitleData = -1000;
 	private string CreateNewCustomId()
 	{
-		string newId = System.Guid.NewGuid().ToString();
-		return newId;
+		return System.Guid.NewGuid().ToString();
 	}
 
 	private static bool m_debugLog = false;
@@ -646,8 +645,8 @@ public class BackendManager {
 			{
 				if (result.LastLoginTime.HasValue)
 				{
-					DateTime utcTime = GetNow();
-					if ((utcTime.ToUniversalTime() - result.LastLoginTime.Value).TotalHours > 24)
+					DateTime now = GetNow();
+					if ((now.ToUniversalTime() - result.LastLoginTime.Value).TotalHours > 24)
 					{
 						Game.Offers.TriggerNewPrizes();
 					}
@@ -964,8 +963,7 @@ public class BackendManager {
 				string paramsJSON;
 				if (jsonResult.TryGetValue(KEY_MISC_PARAMS, out paramsJSON))
 				{
-					JSONObjectTorlavan paramsJSONProto = JSONObjectTorlavan.Create(paramsJSON, -2, false, false);
-					ApplyMiscParams(paramsJSONProto);
+					ApplyMiscParams(JSONObjectTorlavan.Create(paramsJSON, -2, false, false));
 				}
 
 				string liveEvent;
@@ -1150,7 +1148,7 @@ public class BackendManager {
 			}
 		}
 
-		CloudAccountRecords.AccountRecord lavValidCloudAccount = null;
+		CloudAccountRecords.AccountRecord accountToRestore = null;
 		bool restorePromptOffsetedExceededPage1 = false;
 		if (m_cloudAccountRecords != null && m_cloudAccountRecords.HasAccounts() && offset < m_cloudAccountRecords.records.Count)
 		{
@@ -1160,12 +1158,12 @@ public class BackendManager {
 			// it.
 			for (int i = offset; i < m_cloudAccountRecords.records.Count; i++)
 			{
-				CloudAccountRecords.AccountRecord access = m_cloudAccountRecords.records[i];
-				if (m_currentAccount == null || m_currentAccount.GetPlayfabId() != access.GetPlayfabId())
+				CloudAccountRecords.AccountRecord record = m_cloudAccountRecords.records[i];
+				if (m_currentAccount == null || m_currentAccount.GetPlayfabId() != record.GetPlayfabId())
 				{
-					if (lavValidCloudAccount.IsNull())
+					if (accountToRestore.IsNull())
 					{
-						lavValidCloudAccount = access;
+						accountToRestore = record;
 						offset = i;
 						continue;
 					}
@@ -1177,19 +1175,19 @@ public class BackendManager {
 				}
 			}
 		}
-		if (lavValidCloudAccount.NotNull() && lavValidCloudAccount.IsValidForRestore())
+		if (accountToRestore.NotNull() && accountToRestore.IsValidForRestore())
 		{
 			Game.UI.Dialog.ShowDialog(
 				//Title
 				"GAME/CLOUD_ACCOUNT_RESTORE_TITLE",
 				//Body
-				StringTable.LocaliseWithInsertions("GAME/CLOUD_ACCOUNT_RESTORE_MSG", lavValidCloudAccount.GetKongs(), lavValidCloudAccount.GetCoins()),
+				StringTable.LocaliseWithInsertions("GAME/CLOUD_ACCOUNT_RESTORE_MSG", accountToRestore.GetKongs(), accountToRestore.GetCoins()),
 				(btn) => { if (btn == UIDialog.ButtonPressed.BUTTON_0)
 					{
 						//Fast Restore
 						//Account is not linked to a facebook record, so login with the customId. This account will link the playfab account to the custom ID it already has,
 						//no need to generate a new custom id. If the user decides to link to facebook, we will deal with it then.
-						lavValidCloudAccount.UnLinkFacebook();
+						accountToRestore.UnLinkFacebook();
 						//We cant be assured the login will be quick (i.e from cache) - 
 						//if there are bugs, eg cancelling the loading of the cloud account record could cause a screen lock
 						//In the future we should probably put in a timeout in those cases and allow a retry
@@ -1197,7 +1195,7 @@ public class BackendManager {
 						// This logs in with a copy of the chosen record. On success the current
 						// account becomes the server's, and with a different PlayFab ID the local
 						// data is replaced.
-						InternalConnectToPlayfab(lavValidCloudAccount);
+						InternalConnectToPlayfab(accountToRestore);
 						Game.Save.SetIntValue(GameSave.KeyInt.HAS_HAD_RESTORE_PROMPT, 1);
 					}
 				else if(btn == UIDialog.ButtonPressed.BUTTON_1)

@@ -103,7 +103,7 @@ public class GameServicesGPGS : GameServices
     public override void Init()
     {
         base.Init();
-        GPGManager.loadScoresSucceededEvent += OnScoreListLoaded31;
+        GPGManager.loadScoresSucceededEvent += OnScoreListLoaded;
         GPGManager.loadScoresFailedEvent += OnLoadScoresFailed;
 
         GPGManager.submitScoreSucceededEvent += OnSubmitScoreSucceededEvent;
@@ -269,7 +269,7 @@ public class GameServicesGPGS : GameServices
     /// cast assumes every board this provider allocates is a GameServicesGPGSLeaderboard, which
     /// CreateLeaderboard ensures. LoadScoresComplete runs even when no board is waiting.
     /// </summary>
-    private void OnScoreListLoaded31(List<GPGScore> scores)
+    private void OnScoreListLoaded(List<GPGScore> scores)
     {
         LeaderboardInternal requestingBoard = GetRequestingLeaderboard();
         if (requestingBoard != null)

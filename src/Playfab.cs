@@ -45,8 +45,7 @@ public class PlayfabLeaderboard : GameServices.LeaderboardInternal
             // rank 25. Ranks are 1-based positions in the list, not server positions.
             index = Mathf.Clamp(index, 0, GetNumRowsInternal() - 1);
             PlayerLeaderboardEntry row = m_lastScoresGot[index];
-            GameServicesLeaderboardRow retVal = new GameServicesLeaderboardRow(index + 1, row.PlayFabId, Game.Backend.GetPlayerNameByPlayFabId(row.PlayFabId), row.StatValue, Game.Backend.GetFriendPic(row.PlayFabId));
-            return retVal;
+            return new GameServicesLeaderboardRow(index + 1, row.PlayFabId, Game.Backend.GetPlayerNameByPlayFabId(row.PlayFabId), row.StatValue, Game.Backend.GetFriendPic(row.PlayFabId));
         }
         // Placeholder row with a 0-based rank, used when no data is loaded.
         return new GameServicesLeaderboardRow(index, "error", "error", 0, null);
@@ -292,7 +291,7 @@ public class GameServicesPlayfab : GameServices
         }
     }
 
-    private void RetrieveScores(string customId, GameServicesDefines.Leaderboards id, TimeScope timeSpan, UserScope scope)
+    private void RetrieveScores(string statisticName, GameServicesDefines.Leaderboards id, TimeScope timeSpan, UserScope scope)
     {
         // Nothing is requested unless the backend is logged in and on Facebook. In that case no
         // completion fires and the board stays in its pending state.
@@ -301,7 +300,7 @@ public class GameServicesPlayfab : GameServices
             if (scope == UserScope.FriendsOnly)
             {
                 GetFriendLeaderboardRequest request = new GetFriendLeaderboardRequest();
-                request.StatisticName = customId;
+                request.StatisticName = statisticName;
                 request.MaxResultsCount = 100;
                 // The enum index travels as CustomData, so the error and success handlers can tell
                 // which board a reply is for.
@@ -310,11 +309,11 @@ public class GameServicesPlayfab : GameServices
             else
             {
                 GetLeaderboardRequest request = new GetLeaderboardRequest();
-                request.StatisticName = customId;
+                request.StatisticName = statisticName;
                 request.MaxResultsCount = 100;
                 PlayFabClientAPI.GetLeaderboard(request, OnRetrieveScores, OnRetrieveScoresError, ((int)id).ToString()); // We use the index as the custom data so we can find which board it comes from            
             }
-            Debug.Log("Playfab: Retrieving " + customId);
+            Debug.Log("Playfab: Retrieving " + statisticName);
         }       
     }
 

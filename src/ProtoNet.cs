@@ -73,8 +73,6 @@ public class ProtoNet : GameServices
 	// override this to make the leaderboard ping for data
 	protected override void PlatformLoadScores(GameServices.LeaderboardBase leaderboard)
 	{
-		string idString = leaderboard.PlatformLeaderboardId;
-		
 		RetrieveScores(leaderboard.LeaderboardId, leaderboard.TimeSpan);
 	}
 	

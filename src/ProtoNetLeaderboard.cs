@@ -26,14 +26,11 @@ public class ProtoNetLeaderboard : GameServices.LeaderboardInternal
 			JSONObjectTorlavan row = m_lastScoresGot.list[index];
 			// Ranks are 1-based here, but the error row below passes the raw index. The name is
 			// used for both the ID and the display name.
-			GameServices.LeaderboardBase.GameServicesLeaderboardRow rowTest 
-				= new GameServices.LeaderboardBase.GameServicesLeaderboardRow(index + 1,
+			return new GameServices.LeaderboardBase.GameServicesLeaderboardRow(index + 1,
 				                                                 row[(int)LBRowIndicies.NAME].str, 
 				                                                 row[(int)LBRowIndicies.NAME].str, 
 				                                                 (int)row[(int)LBRowIndicies.SCORE].n, 
 				                                                 null);
-			
-			return rowTest;
 		}
 		
 		return new GameServices.LeaderboardBase.GameServicesLeaderboardRow(index, "error", "error", 0, null);
