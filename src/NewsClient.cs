@@ -364,7 +364,6 @@ class NewsClient
 
     private void RequestServerUpdate()
     {
-        WWWForm form = new WWWForm();
         NewsRequest request = new NewsRequest
         {
             sku = Game.Instance.SKU,

@@ -7,8 +7,7 @@ public class PersianConversion : MonoBehaviour
     void Start()
     {
 		// Converts once at start; later text changes stay as they are.
-		string str = m_textToConvert.text;
-		m_textToConvert.text = System.Collections.Fa.faConvert(str);
+		m_textToConvert.text = System.Collections.Fa.faConvert(m_textToConvert.text);
     }
 
     void Update()

@@ -77,7 +77,7 @@ public static class TeltaVanAnalytics
 
 	const string STARFISH_CROSS_PROMO_LINK = "starfishMoreInfo_";
 
-	static GameObject m_gameAnalyticsPrefab;
+	static GameObject m_gameAnalyticsObject;
 
 	/// <summary>
 	/// Creates the analytics object once. EU users need an ACCEPTED consent state first; everyone
@@ -87,7 +87,7 @@ public static class TeltaVanAnalytics
 	{
 		if ( Game.GameAnalyticsPrefab.NotNull() )
 		{
-			if ( m_gameAnalyticsPrefab.IsNull() )
+			if ( m_gameAnalyticsObject.IsNull() )
 			{
 				if ( Game.GDPRManager.IsUserInEU() )
 				{
@@ -117,7 +117,7 @@ public static class TeltaVanAnalytics
 
 	static void LoadAnalyticsPrefab()
 	{
-		m_gameAnalyticsPrefab = GameObject.Instantiate( Game.GameAnalyticsPrefab ) as GameObject;
+		m_gameAnalyticsObject = GameObject.Instantiate( Game.GameAnalyticsPrefab );
 	}
 
 	/// <summary>
@@ -126,9 +126,9 @@ public static class TeltaVanAnalytics
 	/// </summary>
 	public static void UnloadGameAnalytics()
 	{
-		if ( m_gameAnalyticsPrefab.NotNull() )
+		if ( m_gameAnalyticsObject.NotNull() )
 		{
-			GameObject.Destroy( m_gameAnalyticsPrefab );
+			GameObject.Destroy( m_gameAnalyticsObject );
 		}
 	}
 
@@ -138,7 +138,7 @@ public static class TeltaVanAnalytics
 	/// </summary>
 	static bool IsAnalyticsDisabled()
 	{
-		if ( m_gameAnalyticsPrefab.IsNull() )
+		if ( m_gameAnalyticsObject.IsNull() )
 			return true;
 
 		if ( Game.GDPRManager.IsUserInEU() )
