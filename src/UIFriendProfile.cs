@@ -79,9 +79,9 @@ public class UIFriendProfile : MonoBehaviour
 		base.gameObject.SetActive(true);
 		m_rawScore = rawScore;
 		m_playerId = playfabId;
-		string playerNameByPlayFabId = Game.Backend.GetPlayerNameByPlayFabId(playfabId);
-		m_profileName.text = playerNameByPlayFabId;
-		m_profilePic.texture = (Texture)Game.Backend.GetFriendPic(playfabId);
+		string playerName = Game.Backend.GetPlayerNameByPlayFabId(playfabId);
+		m_profileName.text = playerName;
+		m_profilePic.texture = Game.Backend.GetFriendPic(playfabId);
 		// Both challenge modes use the challenge panel; the two differ only in buttons and whether
 		// the friend render cheers.
 		if (mode == ModeType.NEW_CHALLENGE || mode == ModeType.CHALLENGED)
@@ -105,12 +105,12 @@ public class UIFriendProfile : MonoBehaviour
 			{
 				m_profileScoreChallenge.text = StringTable.Localise("GAME/SCORE_UNSET");
 			}
-			string input = StringTable.Localise(TermDefines.CHALLENGE_RECEIVED);
+			string statusFormat = StringTable.Localise(TermDefines.CHALLENGE_RECEIVED);
 			// The localised text is used as a format string, so an empty lookup leaves the
 			// previous status text in place.
-			if (input.NotNullOrEmpty())
+			if (statusFormat.NotNullOrEmpty())
 			{
-				m_profileStatusChallenge.text = string.Format(input, playerNameByPlayFabId);
+				m_profileStatusChallenge.text = string.Format(statusFormat, playerName);
 			}
 			if (mode == ModeType.NEW_CHALLENGE)
 			{
@@ -135,12 +135,12 @@ public class UIFriendProfile : MonoBehaviour
 			m_challengeInfo.SetActive(false);
 			if (rawScore != -1)
 			{
-				int character2;
-				HatDefines.HatId hat2;
-				int seconds2;
-				CharacterDefines.DecodeScore(rawScore, out seconds2, out character2, out hat2);
-				m_profileScore.text = UILeaderboard.FormatTime(seconds2);
-				Game.Level.FriendKongRender.Show(Game.Inventory.GetCharacterByIndex(character2), hat2);
+				int character;
+				HatDefines.HatId hat;
+				int seconds;
+				CharacterDefines.DecodeScore(rawScore, out seconds, out character, out hat);
+				m_profileScore.text = UILeaderboard.FormatTime(seconds);
+				Game.Level.FriendKongRender.Show(Game.Inventory.GetCharacterByIndex(character), hat);
 				Sound.Play(SoundDefines.DAILY_STAR_STING_0);
 				// Beating a friend's challenge plays the sting and explodes the friend render, and
 				// the send button is re-enabled with the default label.
@@ -150,7 +150,7 @@ public class UIFriendProfile : MonoBehaviour
 			{
 				m_profileScore.text = StringTable.Localise("GAME/SCORE_UNSET");
 			}
-			m_profileStatus.text = string.Format(StringTable.Localise(TermDefines.DAILY_FB_CHALLENGE_BEATEN_MSG), playerNameByPlayFabId);
+			m_profileStatus.text = string.Format(StringTable.Localise(TermDefines.DAILY_FB_CHALLENGE_BEATEN_MSG), playerName);
 			m_backButton.transform.parent.gameObject.SetActive(false);
 			m_sendChallengeButton.transform.parent.gameObject.SetActive(true);
 			m_continueButton.transform.parent.gameObject.SetActive(true);
@@ -175,12 +175,12 @@ public class UIFriendProfile : MonoBehaviour
 			}
 			if (rawScore != -1)
 			{
-				int character3;
-				HatDefines.HatId hat3;
-				int seconds3;
-				CharacterDefines.DecodeScore(rawScore, out seconds3, out character3, out hat3);
-				m_profileScore.text = UILeaderboard.FormatTime(seconds3);
-				Game.Level.FriendKongRender.Show(Game.Inventory.GetCharacterByIndex(character3), hat3);
+				int character;
+				HatDefines.HatId hat;
+				int seconds;
+				CharacterDefines.DecodeScore(rawScore, out seconds, out character, out hat);
+				m_profileScore.text = UILeaderboard.FormatTime(seconds);
+				Game.Level.FriendKongRender.Show(Game.Inventory.GetCharacterByIndex(character), hat);
 			}
 			else
 			{
@@ -188,21 +188,21 @@ public class UIFriendProfile : MonoBehaviour
 			}
 			// The player is winning when the friend has no score or the player's best is lower,
 			// since scores here are times and lower is better.
-			bool flag = rawScore == -1 || Game.DailyChallengeManager.GetBestScore() < rawScore;
-			if (Game.DailyChallengeManager.IsCompleted() && flag)
+			bool playerWinning = rawScore == -1 || Game.DailyChallengeManager.GetBestScore() < rawScore;
+			if (Game.DailyChallengeManager.IsCompleted() && playerWinning)
 			{
-				string input2 = StringTable.Localise("GAME/CHALLENGE_WINNING");
-				if (input2.NotNullOrEmpty())
+				string statusFormat = StringTable.Localise("GAME/CHALLENGE_WINNING");
+				if (statusFormat.NotNullOrEmpty())
 				{
-					m_profileStatus.text = string.Format(input2, playerNameByPlayFabId);
+					m_profileStatus.text = string.Format(statusFormat, playerName);
 				}
 			}
 			else
 			{
-				string input3 = StringTable.Localise("GAME/TRY_BEAT_FRIEND");
-				if (input3.NotNullOrEmpty())
+				string statusFormat = StringTable.Localise("GAME/TRY_BEAT_FRIEND");
+				if (statusFormat.NotNullOrEmpty())
 				{
-					m_profileStatus.text = string.Format(input3, playerNameByPlayFabId);
+					m_profileStatus.text = string.Format(statusFormat, playerName);
 				}
 				m_sendChallengeButtonText.SetLocalisionTerm(CHALLENGE_STRING_DEFAULT);
 				// Sending a challenge is only allowed while the player is winning after completing

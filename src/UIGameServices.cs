@@ -60,9 +60,9 @@ public class UIGameServices : UIScreen
 		}
 		else if (Game.GameServicesNative.NotNull() && Game.GameServicesNative.Provider == GameServices.GameServicesProvider.GAME_CIRCLE)
 		{
-			bool interactable2 = Game.GameServicesNative.IsLoggedIn();
-			m_googlePlayLeaderboards.ButtonEnabled = interactable2;
-			m_googlePlayAchievements.ButtonEnabled = interactable2;
+			bool interactable = Game.GameServicesNative.IsLoggedIn();
+			m_googlePlayLeaderboards.ButtonEnabled = interactable;
+			m_googlePlayAchievements.ButtonEnabled = interactable;
 		}
 		// The toggle is refreshed each second so it follows login changes made outside this
 		// screen.
@@ -97,9 +97,8 @@ public class UIGameServices : UIScreen
 		// changes do not rewrite the preference.
 		if (m_gameServiceToggle.isActiveAndEnabled && !m_switchingGameServicesState)
 		{
-			int num = (int)m_gameServiceToggle.value;
 			// Slider values of 0 or below mean disabled; any positive value means enabled.
-			Game.GameServicesNative.EnabledPreference = ((num <= 0) ? GameServices.GameServicesPreference.DISABLED : GameServices.GameServicesPreference.ENABLED);
+			Game.GameServicesNative.EnabledPreference = (((int)m_gameServiceToggle.value <= 0) ? GameServices.GameServicesPreference.DISABLED : GameServices.GameServicesPreference.ENABLED);
 		}
 		Sound.Play("uiButtonDown");
 	}

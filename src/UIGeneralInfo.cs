@@ -86,7 +86,7 @@ public class UIGeneralInfo : UIScreen
 			m_entries = currentChallengeStats.entries;
 			// Rate is entries per elapsed second over 60; e.g. 3600 entries after 3600 s gives
 			// 1/60 per frame, about one per second at 60 fps.
-			m_fakeEntriesIncreaseRate = (float)m_entries / ElapsedSeconds() / 60f;
+			m_fakeEntriesIncreaseRate = m_entries / ElapsedSeconds() / 60f;
 			// Never below the real count; the rate times elapsed seconds times 60 projects the
 			// count back to the real total.
 			m_fakeEntriesCount = Mathf.Max(m_entries, m_fakeEntriesIncreaseRate * ElapsedSeconds() * 60f);
@@ -115,21 +115,21 @@ public class UIGeneralInfo : UIScreen
 			m_difficultyUnknown.SetActive(false);
 			// The z component of the rotation quaternion is converted and doubled to give an
 			// approximate needle angle.
-			float num = m_difficultyArrow.localRotation.z.ToDegrees() * 2f;
+			float angle = m_difficultyArrow.localRotation.z.ToDegrees() * 2f;
 			// Maps difficulty 0..1 onto +16..-16 degrees; e.g. 0.75 gives -8.
-			float num2 = -(m_difficulty.Value - 0.5f) * m_maxDifficultyAngle * 2f;
+			float targetAngle = -(m_difficulty.Value - 0.5f) * m_maxDifficultyAngle * 2f;
 			// Spring toward the target, plus jitter so the needle keeps trembling.
-			m_difficultyArrowVelocity += (num2 - num) * 0.06f;
+			m_difficultyArrowVelocity += (targetAngle - angle) * 0.06f;
 			m_difficultyArrowVelocity += UnityEngine.Random.Range(-0.05f, 0.05f);
-			num += m_difficultyArrowVelocity * 0.5f;
-			num = Mathf.Lerp(num, num2, 0.04f);
-			if (Mathf.Abs(num) > m_maxDifficultyAngle)
+			angle += m_difficultyArrowVelocity * 0.5f;
+			angle = Mathf.Lerp(angle, targetAngle, 0.04f);
+			if (Mathf.Abs(angle) > m_maxDifficultyAngle)
 			{
 				// Past ±16 degrees the velocity reverses at 40 percent, bouncing the needle off
 				// the end stop.
 				m_difficultyArrowVelocity = (0f - m_difficultyArrowVelocity) * 0.4f;
 			}
-			m_difficultyArrow.SetLocalRotZ(num);
+			m_difficultyArrow.SetLocalRotZ(angle);
 		}
 		else
 		{
@@ -161,15 +161,15 @@ public class UIGeneralInfo : UIScreen
 		{
 			// The shown time is the lower of the global top and the player's best, when the player
 			// has one.
-			int num = CharacterDefines.DecodeScore((long)currentChallengeStats.top);
-			int num2 = CharacterDefines.DecodeScore(Game.DailyChallengeManager.GetBestScore());
+			int shownTime = CharacterDefines.DecodeScore(currentChallengeStats.top);
+			int playerBest = CharacterDefines.DecodeScore(Game.DailyChallengeManager.GetBestScore());
 			m_entries = currentChallengeStats.entries;
-			if (num2 != -1 && num2 < num)
+			if (playerBest != -1 && playerBest < shownTime)
 			{
-				num = num2;
+				shownTime = playerBest;
 			}
-			// The decoded value is treated as milliseconds; 10000 ticks make one millisecond.
-			TimeSpan elapsedTime = new TimeSpan((long)num * 10000L);
+			// The decoded value is treated as milliseconds.
+			TimeSpan elapsedTime = new TimeSpan(shownTime * TimeSpan.TicksPerMillisecond);
 			m_timeBuilder.FormatTimer(elapsedTime, ExtensionsStringBuilder.TimerComponent.SPLITS, ExtensionsStringBuilder.TimerComponent.SECONDS);
 			m_topScore.text = m_timeBuilder.ToString();
 			SetDifficulty(currentChallengeStats.difficulty);

@@ -76,8 +76,8 @@ public class UIInGame : UIScreen
 			if (Game.LiveEvents.IsCurrentQuestDistanceBased())
 			{
 				// Distance left for the quest is the remaining total minus this run's distance.
-				int num = Game.LiveEvents.GetNumDistanceRemaining() - Game.State.Score.Distance;
-				if (num <= 0)
+				int distanceLeft = Game.LiveEvents.GetNumDistanceRemaining() - Game.State.Score.Distance;
+				if (distanceLeft <= 0)
 				{
 					HideDistanceCounter();
 					if (Game.LiveEvents.GetCurrentEventQuestType() == LiveEventManager.EventDefinition.QuestType.DISTANCE_SINGLE_GAME || Game.LiveEvents.GetCurrentEventQuestType() == LiveEventManager.EventDefinition.QuestType.DISTANCE_SINGLE_GAME)
@@ -89,7 +89,7 @@ public class UIInGame : UIScreen
 				}
 				else
 				{
-					UpdateDistanceCount(num);
+					UpdateDistanceCount(distanceLeft);
 				}
 			}
 		}
@@ -177,17 +177,17 @@ public class UIInGame : UIScreen
 		{
 			m_liveEventDistanceObject.SetActive(false);
 		}
-		bool flag = Game.LiveEvents.IsFrenzyActive();
+		bool frenzyActive = Game.LiveEvents.IsFrenzyActive();
 		// Non-coin frenzies reuse the collectible counter with the event icon.
-		if (flag && Game.LiveEvents.GetFrenzyType() != LiveEventManager.EventDefinition.FrenzyType.COINS)
+		if (frenzyActive && Game.LiveEvents.GetFrenzyType() != LiveEventManager.EventDefinition.FrenzyType.COINS)
 		{
 			EnableCollectableCounter();
 			m_collectableIcon.sprite = Game.LiveEvents.GetEventIcon();
 		}
 		// Frenzy swaps the score panel and pause button for the frenzy timer.
-		m_scorePanel.SetActive(!flag);
-		m_frenzyTimer.SetActive(flag);
-		m_pauseButton.SetActive(!flag);
+		m_scorePanel.SetActive(!frenzyActive);
+		m_frenzyTimer.SetActive(frenzyActive);
+		m_pauseButton.SetActive(!frenzyActive);
 	}
 
 	private void EnableCollectableCounter()
@@ -236,7 +236,7 @@ public class UIInGame : UIScreen
 		LeanTween.scale(m_freeRevive, Vector3.one, 1f).setEaseOutElastic();
 		// The badge starts shrinking 1.5 s after appearing, about 0.5 s after its 1 s pop-in
 		// finishes.
-		LeanTween.delayedCall(1.5f, new Action(DismissFreeRevive));
+		LeanTween.delayedCall(1.5f, DismissFreeRevive);
 		Sound.Play(SoundDefines.DAILY_STAR_FINISH);
 	}
 
