@@ -104,11 +104,11 @@ public class DailyChallengeManager
     }
 
     private const string SAVE_KEY = "dailyChallenge";
-    private const int MAX_LIVES = 3;
+    internal const int MAX_LIVES = 3;
     /// <summary>
     /// The number of owned characters that opens the daily challenge.
     /// </summary>
-    private const int CHARACTERS_TO_UNLOCK = 5;
+    internal const int CHARACTERS_TO_UNLOCK = 5;
     /// <summary>
     /// Seconds the challenge screen shows the star being awarded after a winning run.
     /// </summary>

@@ -220,7 +220,7 @@ public class ResultsRender : MonoBehaviour
     /// </summary>
     public void TakeScreenie(System.Action<RenderTexture> OnComplete)
     {
-        if(m_character.NotNull<CharacterBase>() && m_selectedLayout.NotNull<UIResultsLayout>())
+        if(m_character.NotNull() && m_selectedLayout.NotNull())
         {
             // Subtracting the marker's offset from the root makes the result independent of where
             // the root was before.

@@ -37,7 +37,7 @@ public class ScreenshotCamera : MonoBehaviour
     /// </summary>
     public void TakeScreenie(System.Action<RenderTexture> OnComplete)
     {
-        if(m_displayCanvas.NotNull<Canvas>())
+        if(m_displayCanvas.NotNull())
         {
             m_displayCanvas.enabled = true;
         }
@@ -61,7 +61,7 @@ public class ScreenshotCamera : MonoBehaviour
 
             gameObject.SetActive(false);
 
-            if(m_displayCanvas.NotNull<Canvas>())
+            if(m_displayCanvas.NotNull())
             {
                 m_displayCanvas.enabled = false;
             }

@@ -104,7 +104,7 @@ public class UIChallenge : UIScreen
     private bool m_AdvertisingWasStarted;
     private bool m_countUpCoins;
 
-    private int m_displayedNumLives = 3;
+    private int m_displayedNumLives = DailyChallengeManager.MAX_LIVES;
     private float m_secondsTimer = 1.0f;
     private StringBuilder m_tempTimerText = new StringBuilder(128);
     private StringBuilder m_tempTimer = new StringBuilder(8);

@@ -204,7 +204,6 @@ public class UILeaderboard : MonoBehaviour
         if (m_friendScores.NotNull() && Game.DailyChallengeManager.IsModeReady())
         {
             var lr = m_friendScores.RefreshScores();
-            var isNewBest = Game.DailyChallengeManager.WasLastSubmittedScoreNewBest;
             if (AllowStateChange())
             {
                 switch (lr)
@@ -344,12 +343,12 @@ public class UILeaderboard : MonoBehaviour
         if (!Game.DailyChallengeManager.IsCompleted())
         {
             //Add the current player's score to the bottom of the list
-            UILeaderboardEntry entry2 = Instantiate(m_leaderboardPrefab);
-            entry2.GetComponent<RectTransform>().SetParent(m_entriesContainer, false);
-            entry2.Backing.SetActive((ct & 1) == 0);
-            var row2 = new LeaderboardBase.GameServicesLeaderboardRow(ct, Game.Backend.UserId, Game.Backend.PlayerDisplayName, -1, Game.Backend.PlayerPic());
-            entry2.SetInfo(this, row2, true);
-            m_leaderboardEntries.Add(entry2);
+            UILeaderboardEntry playerEntry = Instantiate(m_leaderboardPrefab);
+            playerEntry.GetComponent<RectTransform>().SetParent(m_entriesContainer, false);
+            playerEntry.Backing.SetActive((ct & 1) == 0);
+            var playerRow = new LeaderboardBase.GameServicesLeaderboardRow(ct, Game.Backend.UserId, Game.Backend.PlayerDisplayName, -1, Game.Backend.PlayerPic());
+            playerEntry.SetInfo(this, playerRow, true);
+            m_leaderboardEntries.Add(playerEntry);
             ct++;
         }
 
@@ -457,11 +456,11 @@ public class UILeaderboard : MonoBehaviour
 
         var localisedText = StringTable.Localise("GAME/UNLOCK_CHALLENGE_REQUIREMENT");
         if (localisedText.NotNullOrEmpty())
-            m_lockedRequirementText.text = string.Format(localisedText, 5);
+            m_lockedRequirementText.text = string.Format(localisedText, DailyChallengeManager.CHARACTERS_TO_UNLOCK);
 
         localisedText = StringTable.Localise("GAME/UNLOCK_CHALLENGE_REMAINING");
         if (localisedText.NotNullOrEmpty())
-            m_lockedRemainingText.text = string.Format(localisedText, Mathf.Clamp(5 - Game.Inventory.GetNumUnlockedNonPremium(), 0, 5));
+            m_lockedRemainingText.text = string.Format(localisedText, Mathf.Clamp(DailyChallengeManager.CHARACTERS_TO_UNLOCK - Game.Inventory.GetNumUnlockedNonPremium(), 0, DailyChallengeManager.CHARACTERS_TO_UNLOCK));
 
         Game.UI.ChallengeTitle.ShowLockedInfo(allowPlayerGrabbing);
         m_state = StateType.INFO_PANEL;

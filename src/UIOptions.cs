@@ -167,8 +167,7 @@ public class UIOptions : UIScreen
             NativeUtils.OpenUrl(localNews.url, localNews.url2);
         } else
         {
-            string url = "YOUR_FACEBOOK_PAGE_ID";
-            NativeUtils.FollowFacebook(url);
+            NativeUtils.FollowFacebook("YOUR_FACEBOOK_PAGE_ID");
         }
     }
 

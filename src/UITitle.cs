@@ -682,7 +682,7 @@ public class UITitle : UIScreen
 		// and never opens over another dialog.
 		if(!Game.UI.Dialog.IsShowingDialog() && Game.IsOnline() && Game.Player.NotNull() 
 			&& Game.Player.IsAttached && !Game.Player.IsGrabbed 
-			&& Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS) == 3 
+			&& Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS) == (int)DialogResult.REMIND 
 			&& NativeUtils.IsTimeForRateUs())
 		{
 			NativeUtils.ShowRateAppDialog(Game.Instance.RateUsStrings);
@@ -895,7 +895,7 @@ public class UITitle : UIScreen
 
 	private void ShowNews()
 	{
-		NewsClient.NewsUpdate.LocalNews txt = Game.Instance.News.GetNews();
+		NewsClient.NewsUpdate.LocalNews news = Game.Instance.News.GetNews();
 
 		Sprite sticker = null;
 		if(Game.Instance.News.GetSticker().NotNull())
@@ -903,14 +903,14 @@ public class UITitle : UIScreen
 			sticker = UIResourceTextures.GetKongSprite(Game.Instance.News.GetSticker());
 		}
 
-		if (txt.url.NotNullOrEmpty())
+		if (news.url.NotNullOrEmpty())
 		{
-			Game.UI.Dialog.ShowDialog(TermDefines.NEWS_TITLE.Localise(), txt.txt, OnNewsPromptWithLink, TermDefines.NEWS_CHECK_IT, "GAME/OK",
+			Game.UI.Dialog.ShowDialog(TermDefines.NEWS_TITLE.Localise(), news.txt, OnNewsPromptWithLink, TermDefines.NEWS_CHECK_IT, "GAME/OK",
 				localize: UIDialog.LocaliseFlags.BUTTONS, giftSprite: sticker, topImage: Game.Instance.News.NewsImage);
 		}
 		else
 		{
-			Game.UI.Dialog.ShowDialog(TermDefines.NEWS_TITLE.Localise(), txt.txt, OnNewsPromptWithNoLink, "GAME/OK",
+			Game.UI.Dialog.ShowDialog(TermDefines.NEWS_TITLE.Localise(), news.txt, OnNewsPromptWithNoLink, "GAME/OK",
 				localize: UIDialog.LocaliseFlags.BUTTONS, giftSprite: sticker, topImage: Game.Instance.News.NewsImage);
 		}
 	}
@@ -939,16 +939,16 @@ public class UITitle : UIScreen
 
 	private static void ExecuteNewsLink()
 	{
-		NewsClient.NewsUpdate.LocalNews txt = Game.Instance.News.GetNews();
-		if(txt.url.NotNullOrEmpty())
+		NewsClient.NewsUpdate.LocalNews news = Game.Instance.News.GetNews();
+		if(news.url.NotNullOrEmpty())
 		{
 			//Are we doing a special internal sling protocol?
-			if(txt.url.StartsWith("sling:"))
+			if(news.url.StartsWith("sling:"))
 			{
 				// The rest after "sling:" is split on '.', so "sling:setTheme.name" gives the
 				// command "setTheme" and the argument "name". Any further dot-separated parts are
 				// ignored.
-				string[] info = txt.url.Substring("sling:".Length).Split('.');
+				string[] info = news.url.Substring("sling:".Length).Split('.');
 
 				if(info.Length > 0)
 				{
@@ -974,7 +974,7 @@ public class UITitle : UIScreen
 			}
 			else
 			{
-				NativeUtils.OpenUrl(txt.url, txt.url2);
+				NativeUtils.OpenUrl(news.url, news.url2);
 			}
 		}
 	}
@@ -1026,8 +1026,7 @@ public class UITitle : UIScreen
 
 	private bool NeedsCustomizePrompt()
 	{
-		bool doCustomIntro = Game.CustomCharacters.NeedToDoCustomIntro();
-		return doCustomIntro;
+		return Game.CustomCharacters.NeedToDoCustomIntro();
 	}
 
 	/// <summary>
@@ -1307,8 +1306,8 @@ public class UITitle : UIScreen
 
 	private void SetUpPrizesButtonPreSettle()
 	{
-		bool numPrizesAvailable = Game.Offers.NumPrizesAvailable > 0;
-		if(numPrizesAvailable)
+		bool prizesAvailable = Game.Offers.NumPrizesAvailable > 0;
+		if(prizesAvailable)
 		{
 			m_newPrizes.gameObject.SetActive(false);
 		}
