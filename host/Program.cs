@@ -185,13 +185,13 @@ public static class Program
             FieldInfo field = t.GetField(member, ALL) ?? t.GetField("m_" + char.ToLower(member[0]) + member.Substring(1), ALL);
             if (field != null && field.GetValue(component) is Button button)
             {
-                Touch(target, button);
+                RefuseIfUnreachable(target, button);
                 button.onClick.Invoke();
                 return;
             }
             if (field != null && arg != null && field.GetValue(component) is Slider slider)
             {
-                Touch(target, slider);
+                RefuseIfUnreachable(target, slider);
                 slider.value = float.Parse(arg, CultureInfo.InvariantCulture);
                 return;
             }
@@ -202,7 +202,7 @@ public static class Program
             throw new InvalidOperationException("can't press " + target + ": no control on the screen calls it");
         }
         Button shown = wired.FirstOrDefault(b => b.gameObject.activeInHierarchy && b.interactable) ?? wired.FirstOrDefault(b => b.gameObject.activeInHierarchy) ?? wired[0];
-        Touch(target, shown);
+        RefuseIfUnreachable(target, shown);
         shown.onClick.Invoke();
     }
 
@@ -222,7 +222,7 @@ public static class Program
         return components;
     }
 
-    static void Touch(string target, Selectable control)
+    static void RefuseIfUnreachable(string target, Selectable control)
     {
         string refusal = !control.gameObject.activeInHierarchy ? "not shown" : !control.interactable ? "not interactable" : null;
         for (Transform t = control.transform; t != null && refusal == null; t = t.parent)

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The main scene: a GameObject "game" with Game, its serialised references built as the engine
-/// builds prefabs, and the few serialised values the jobs need set here, in one place.
+/// builds prefabs, and the few serialised values the game needs set here, in one place.
 /// </summary>
 public static class Scene
 {
@@ -135,14 +135,14 @@ public static class Scene
         }
         foreach (SingleKongRender render in ui.GetComponentsInChildren<SingleKongRender>(true))
         {
-            GameObject name = render.m_characterName.gameObject;
-            if (name.GetComponent<Gradient>() == null)
+            GameObject nameLabel = render.m_characterName.gameObject;
+            if (nameLabel.GetComponent<Gradient>() == null)
             {
-                name.AddComponent<Gradient>();
+                nameLabel.AddComponent<Gradient>();
             }
-            if (name.GetComponent<UnityEngine.UI.Outline>() == null)
+            if (nameLabel.GetComponent<UnityEngine.UI.Outline>() == null)
             {
-                name.AddComponent<UnityEngine.UI.Outline>();
+                nameLabel.AddComponent<UnityEngine.UI.Outline>();
             }
         }
         foreach (ResultsRender results in ui.GetComponentsInChildren<ResultsRender>(true))

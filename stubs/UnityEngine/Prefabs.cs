@@ -91,7 +91,7 @@ namespace UnityEngine
 
         #region Build
 
-        /// <summary>A prefab asset of T, its null serialised references filled as DESIGN describes.</summary>
+        /// <summary>A prefab asset of T, its null serialised references filled: a component or GameObject with a new child object, a string with "", a serialisable class with an instance.</summary>
         public static T Build<T>(string name) where T : Component
         {
             return (T)Build(typeof(T), name);
