@@ -3,7 +3,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-public class LeafFileTests : EngineTest
+public class HelperAndEffectTests : EngineTest
 {
     [Fact]
     public void TimersFormatOnlyTheChosenComponents()
@@ -30,10 +30,10 @@ public class LeafFileTests : EngineTest
     [Fact]
     public void ScoresPackScoreCharacterAndHat()
     {
-        long raw = CharacterDefines.EncodeScore(100, 3, (HatDefines.HatId)2);
+        long raw = CharacterDefines.EncodeScore(100, 3, HatDefines.HatId.PLACEHOLDER_2);
         Assert.Equal(409650L, raw);
         CharacterDefines.DecodeScore(raw, out int score, out int character, out HatDefines.HatId hat);
-        Assert.Equal((100, 3, (HatDefines.HatId)2), (score, character, hat));
+        Assert.Equal((100, 3, HatDefines.HatId.PLACEHOLDER_2), (score, character, hat));
         Assert.Equal(100, CharacterDefines.DecodeScore(raw));
 
         // Scores from 2^19 up survive the shift; hat bits of 9 and up decode as no hat.

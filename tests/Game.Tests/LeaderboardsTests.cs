@@ -127,7 +127,7 @@ public class LeaderboardsTests : EngineTest
     }
 
     [Fact]
-    public void PlayfabTakesANewBestThroughPostScoreAndItsBoardHoldsIt()
+    public void PlayfabTakesANewBestThroughPostScoreAndWithoutFacebookItsBoardWaits()
     {
         StartGame();
         Game.GDPRManager.SetServerConnectState(GDPRManager.ServerConnectState.ACCEPTED);

@@ -158,7 +158,7 @@ public class LifecycleTests : EngineTest
     public void WhatIsSavedOutlivesARestartAndTheFirstPlayAndVersionHooksRunOnce()
     {
         StartGame();
-        Assert.Equal(3, Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS));
+        Assert.Equal((int)DialogResult.REMIND, Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS));
         Assert.Equal(5, Game.Save.GetIntValue(GameSave.KeyInt.NEXT_RATE_US_PROMPT));
         Game.Stats.SetStat("sessions", 4, true);
         Game.Save.SetIntValue(GameSave.KeyInt.OPTION_ENABLED_MUSIC, 0);
@@ -178,7 +178,7 @@ public class LifecycleTests : EngineTest
         try
         {
             Restart();
-            Assert.Equal(3, Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS));
+            Assert.Equal((int)DialogResult.REMIND, Game.Save.GetIntValue(GameSave.KeyInt.RATE_US_STATUS));
             Assert.Equal(9, Game.Save.GetIntValue(GameSave.KeyInt.NEXT_RATE_US_PROMPT));
             Assert.Equal("1.0.1", Game.Save.GetStringValue(GameSave.KeyString.LAST_PLAYED_VERSION));
             Assert.Equal(0, Game.Save.GetIntValue(GameSave.KeyInt.OPTION_ENABLED_MUSIC));

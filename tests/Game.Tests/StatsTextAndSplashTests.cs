@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class PlugInFileTests : EngineTest
+public class StatsTextAndSplashTests : EngineTest
 {
     [Fact]
     public void StatsSurviveASaveAndKeepSessionOnlyValuesOut()
