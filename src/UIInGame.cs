@@ -1,5 +1,4 @@
 using HeavyDutyInspector;
-using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
